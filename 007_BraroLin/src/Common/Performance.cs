@@ -1,0 +1,45 @@
+using System.Windows.Forms;
+
+namespace BraroLin.Common
+{
+  #region Performance
+  internal class Performance
+  {
+    [System.Runtime.InteropServices.DllImport("coredll")]
+    private static extern uint GetTickCount();
+
+    private static double lr;
+    public static double LastResult
+    {
+      get { return lr; }
+      private set { lr = value; }
+    }
+
+    /// <summary>
+    /// Runs the delegate synchronously and stores the elapsed seconds in shared static state. Each
+    /// call overwrites LastResult. If the delegate throws, LastResult is left unchanged.
+    /// </summary>
+    public static double MeasureOne(MeasuredMethodDelegate method)
+    {
+      double start = GetTimer();
+      method();
+      double finish = GetTimer();
+      double total = finish - start;
+      LastResult = total;
+      return total;
+    }
+
+    public static double MeasureOneToDebugConsole(string methodName, MeasuredMethodDelegate method)
+    {
+      double result = MeasureOne(method);
+      return result;
+    }
+
+    private static double GetTimer()
+    {
+      // GetTickCount counts milliseconds, so this returns seconds: 1500 ticks gives 1.5.
+      return GetTickCount() * 0.001;
+    }
+  }
+  #endregion
+}

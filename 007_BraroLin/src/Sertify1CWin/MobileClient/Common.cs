@@ -1,0 +1,96 @@
+using System;
+using System.IO;
+using System.Reflection;
+using System.Windows.Forms;
+using System.Data;
+using log4net;
+using System.Runtime.Remoting;
+using System.Data.SqlServerCe;
+using BraroLin.Terminal;
+using BraroLin.Sertify1CWin.Common;
+using Microsoft.Win32;
+using BraroLin.Sertify1CWin.MobileClient;
+using BraroLin.Sertify1CWin.MobileClient.ObjectModel;
+
+namespace BraroLin.Sertify1CWin.MobileClient
+{
+    /// <summary>
+    /// Static helpers shared by the mobile client: database location and connection,
+    /// registry-backed exchange state, and the main window reference.
+    /// </summary>
+    class Common
+    {
+        // main log
+        private static ILog _log = LogManager.GetLogger("Common");
+
+        // database
+        private static string _databasePath = null;
+
+        private static string GetDefaultDirectory()
+        {
+            return Path.GetDirectoryName(Assembly.GetExecutingAssembly().GetModules()[0].FullyQualifiedName);
+        }
+
+        private static string DatabasePath
+        {
+            get
+            {
+                // The path is only ever set here, so the registry value is always overwritten with
+                // the default next to the program on first use.
+                if (String.IsNullOrEmpty(_databasePath))
+                {
+                    // generate default database path
+                    string defaultPath = Path.Combine(GetDefaultDirectory(), "Sertify1CWin.sdf");
+
+                    // save this path in registry
+                    Registry.SetValue(RegKeyName, "DatabasePath", defaultPath);
+
+                    // save default path
+                    _databasePath = defaultPath;
+                }
+
+                return _databasePath;
+            }
+        }
+
+        public static SqlCeConnection OpenDBConnection()
+        {
+            string connectionString = "Data Source=" + DatabasePath;
+                
+            // if database file not found - create it
+            if (!File.Exists(DatabasePath))
+            {
+                // Creation must happen before the connection opens, since opening a missing file
+                // fails.
+                ObjectModel.DataLayer.CreateDatabase(DatabasePath, connectionString);
+            }
+
+            SqlCeConnection conn = new SqlCeConnection(connectionString);
+            // The caller owns the open connection and must close or dispose it.
+            conn.Open();
+
+            _log.DebugFormat("Открыта база данных: {0}", connectionString);
+
+            return conn;
+        }
+
+        public static frmMain MainForm = null;
+
+        internal static readonly string RegKeyName = DLM1c_common.RegHive + @"\" + DLM1c_common.RegPath;
+
+        public static DataExchangeState ExchangeState
+        {
+            get
+            {
+                // Registry.GetValue returns null when the key itself is absent, and the cast then
+                // throws; a missing value alone yields Unready.
+                return (DataExchangeState)Registry.GetValue(RegKeyName, "ExchangeState", DataExchangeState.Unready);
+            }
+            set
+            {
+                // Stored as an integer so the getter can cast it back to the enum.
+                Registry.SetValue(RegKeyName, "ExchangeState", (int)value);
+            }
+        }
+    }
+}

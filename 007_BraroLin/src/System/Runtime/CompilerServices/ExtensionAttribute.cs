@@ -1,0 +1,9 @@
+namespace System.Runtime.CompilerServices
+{
+    /// <summary>
+    /// Enables extension methods on platforms that do not provide this attribute.
+    /// </summary>
+    public class ExtensionAttribute : Attribute
+    {
+    }
+}
