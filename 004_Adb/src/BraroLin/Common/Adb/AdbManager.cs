@@ -26,7 +26,7 @@ namespace BraroLin.Common.Adb
 			internal static readonly string AndroidSdkRegValueName = "Path";
 			internal static readonly string AndroidSdkAdbSubDir = @"platform-tools";
 			internal static readonly string AndroidSdkVS2019PFSubDir = @"Android\android-sdk";
-			internal static readonly string AdbExe = "adb.exe";
+			internal static readonly string AdbExe = Path.DirectorySeparatorChar == '\\' ? "adb.exe" : "adb";
 			internal static readonly string PointMobilePM66 = "PM66";
 			internal static readonly string PointMobilePM70 = "PM70";
 			internal static readonly string PointMobilePM80 = "PM80";
@@ -611,7 +611,8 @@ namespace BraroLin.Common.Adb
 				lst.Add(GetAdbPathBySdkDir(Path.Combine(pf, AdbManager.Consts.AndroidSdkVS2019PFSubDir)));
 			// Каталог "Program Files" (на 32-разрядных системах и на 64-разрядных — каталог для 64-разрядных подсистем)
 			pf = System.Environment.GetEnvironmentVariable("ProgramFiles");
-			lst.Add(GetAdbPathBySdkDir(Path.Combine(pf, AdbManager.Consts.AndroidSdkVS2019PFSubDir)));
+			if (!string.IsNullOrEmpty(pf))
+				lst.Add(GetAdbPathBySdkDir(Path.Combine(pf, AdbManager.Consts.AndroidSdkVS2019PFSubDir)));
 			// Возможные пути к adb.exe через реестр.
 			lst.Add(FindInstalledAdbByRegistry(AdbManager.Consts.AndroidSdkRegPath));
 			lst.Add(FindInstalledAdbByRegistry(AdbManager.Consts.AndroidSdkRegPathWow));
@@ -619,6 +620,11 @@ namespace BraroLin.Common.Adb
 			// unless the custom copy is the one running.
 			if (!string.IsNullOrEmpty(_customAdbDir))
 				lst.Add(Path.GetFullPath(Path.Combine(_customAdbDir, AdbManager.Consts.AdbExe)));
+			// Off Windows adb is also looked for on the PATH, after the custom directory.
+			if (Path.DirectorySeparatorChar == '/')
+				foreach (string dir in (System.Environment.GetEnvironmentVariable("PATH") ?? "").Split(Path.PathSeparator))
+					if (dir != "")
+						lst.Add(Path.Combine(dir, AdbManager.Consts.AdbExe));
 			// Drops registry lookups that found nothing.
 			lst.RemoveAll(x => string.IsNullOrEmpty(x));
 			// Проверка существующих запущенных процессов
@@ -768,6 +774,23 @@ namespace BraroLin.Common.Adb
 		private void ExecuteProgram(string executable, string arguments, out int exitCode, out string output, out string errorOutput)
 		{
 			this._log.DebugFormat("Запуск {0} {1}", executable, arguments);
+
+			// Off Windows there is no cmd.exe or CreateProcess: adb is started directly, its output read
+			// through pipes.
+			if (Path.DirectorySeparatorChar == '/')
+			{
+				System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo(executable, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+				using (System.Diagnostics.Process up = System.Diagnostics.Process.Start(psi))
+				{
+					System.Threading.Tasks.Task<string> err = up.StandardError.ReadToEndAsync();
+					output = up.StandardOutput.ReadToEnd().Trim(new char[] { '\r', '\n' });
+					errorOutput = err.Result.Trim(new char[] { '\r', '\n' });
+					up.WaitForExit();
+					exitCode = up.ExitCode;
+				}
+				this._log.DebugFormat("Код возврата: {0}", exitCode);
+				return;
+			}
 
 			// Получение пути к cmd.exe
 			string cmdexe = System.Environment.GetEnvironmentVariable("COMSPEC");
