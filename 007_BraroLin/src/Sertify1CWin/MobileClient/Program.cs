@@ -30,8 +30,9 @@ namespace BraroLin.Sertify1CWin.MobileClient
     [MTAThread]
     static void Main()
     {
-      // Only these major/minor pairs set IsWindowsMobile; any other major version leaves it false.
-      Version ver = Environment.OSVersion.Version;
+      // Only these major/minor pairs of Windows CE set IsWindowsMobile; any other major version
+      // or platform (Linux gives its kernel version here) leaves it false.
+      Version ver = Environment.OSVersion.Platform == PlatformID.WinCE ? Environment.OSVersion.Version : new Version(0, 0);
       if (ver.Major == 4)
       {
         IsWindowsMobile = ver.Minor >= 21; 

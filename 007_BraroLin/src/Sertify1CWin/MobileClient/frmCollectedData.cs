@@ -41,7 +41,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
 					Name = !string.IsNullOrEmpty(x.Name) ? x.Name : x.Barcode,
 					Qty = x.CollectedQty,
 					Price = x.Price,
-					Amount = x.Quantity * x.Price
+					Amount = x.CollectedQty * x.Price
 				};
 		};
 		#endregion

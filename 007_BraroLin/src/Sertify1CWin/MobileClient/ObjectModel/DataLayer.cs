@@ -551,7 +551,12 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
                 {
                     Task task = null;
                     if( reader.Read() )
-                        task = new Task( this, reader, GetCollectedQtyById( id ) );
+                    {
+                        // CollectedQty is the task's total over all its rows, as the forms
+                        // take it, not the quantity of this one row.
+                        task = new Task( this, reader, 0 );
+                        task.RefreshCollectedQty();
+                    }
                     return task;
                 }
             }
@@ -598,15 +603,15 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
                         try
                         {
                             reader.GetOrdinal( "ItemId" );
-                            hasItemId = true;
+                            hasItemId = reader[ "ItemId" ] != DBNull.Value;
                         }
                         catch( Exception )
                         {
                             hasItemId = false;
                         }
-                        // When the reader has an ItemId column the quantity is summed per item
-                        // code, otherwise per barcode. GetOrdinal throws for a missing column, and
-                        // that throw is what selects the barcode sum.
+                        // When the row has an item code the quantity is summed per item code,
+                        // otherwise (no ItemId column, or NULL in it) per barcode. GetOrdinal
+                        // throws for a missing column, and that throw selects the barcode sum.
                         tasks.Add( new Task( this, reader, hasItemId ? GetCollectedQtyByItemId( reader[ "ItemId" ].ToString() ) : GetCollectedQty( barcode ) ) );
                     }
                     return tasks;

@@ -1,0 +1,3 @@
+// These namespaces are named by using directives (frmCollectedData.cs) and hold no types.
+namespace BraroLin.Sertify1CWin.MobileClient.Automation { }
+namespace BraroLin.Sertify1CWin.MobileClient.Devices { }
