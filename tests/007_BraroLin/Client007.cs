@@ -9,6 +9,8 @@ using BraroLin.Sertify1CWin.MobileClient;
 
 namespace BraroLin.Tests.Client007
 {
+    using Common = BraroLin.Sertify1CWin.MobileClient.Common;
+
     /// <summary>Test helpers for 007: a fresh database per test, private members, message boxes.</summary>
     static class Client007
     {
@@ -61,7 +63,7 @@ namespace BraroLin.Tests.Client007
 
         public static object Call(object target, string name, params object[] args)
         {
-            return target.GetType().GetMethod(name, Any).Invoke(target, args);
+            return target.GetType().GetMethods(Any).First(m => m.Name == name && m.GetParameters().Length == args.Length).Invoke(target, args);
         }
     }
 

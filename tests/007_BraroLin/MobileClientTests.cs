@@ -12,6 +12,8 @@ using static BraroLin.Tests.Client007.Client007;
 
 namespace BraroLin.Tests.Client007
 {
+    using Common = BraroLin.Sertify1CWin.MobileClient.Common;
+
     /// <summary>
     /// 007 behind its licence check: its own forms and DataLayer over a fresh database each.
     /// One collection, since Common and Settings are static.
@@ -94,7 +96,8 @@ namespace BraroLin.Tests.Client007
                     form.Show();
                     IList items = (IList)Get(form, "_items");
                     Assert.Equal(4, items.Count);
-                    Assert.Equal(20.0, Get(items[1], "Amount"));
+                    Assert.Equal("Хлеб", Get(items[2], "Name"));
+                    Assert.Equal(20.0, Get(items[2], "Amount"));
                     Assert.Equal("Итого:", Get(items[3], "Name"));
                     Assert.Equal(24.0, Get(items[3], "Amount"));
                     form.Close();
