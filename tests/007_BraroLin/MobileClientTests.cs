@@ -56,6 +56,31 @@ namespace BraroLin.Tests.Client007
         }
 
         [Fact]
+        public void CollectingByBarcodeWritesRowsAndRefusesMoreThanPlanned()
+        {
+            NewDatabase();
+            AddTask("4607001234567", "Молоко", 10, 5);
+            Settings.Initialize();
+            Settings.EnableQtyControl = true;
+            frmCollecting form = new frmCollecting(new DataLayer(Common.OpenDBConnection()));
+            form.Show();
+            using (MessageBoxes boxes = new MessageBoxes(DialogResult.OK))
+            {
+                Call(form, "HandleBarcodeReading", "4607001234567");
+                Assert.Equal("5", ((Label)Get(form, "lblRemain")).Text);
+                TextBox qty = (TextBox)Get(form, "txtQty");
+                qty.Text = "3";
+                Assert.True((bool)Call(form, "HandleQty"));
+                qty.Text = "3";
+                Assert.False((bool)Call(form, "HandleQty"));
+                Assert.Equal(new[] { "Новое количество 6 превышает заданное (5)!" }, boxes.Texts);
+            }
+            Assert.Equal(3.0, Exec("SELECT SUM(CollectedQty) FROM CollectedData WHERE Barcode = '4607001234567'"));
+            Set(form, "_allowClosing", true);
+            form.Close();
+        }
+
+        [Fact]
         public void CollectedDataTableAmountsAreCollectedTimesPrice()
         {
             NewDatabase();
@@ -78,6 +103,40 @@ namespace BraroLin.Tests.Client007
                     form.Close();
                 }
             }
+        }
+
+        [Fact]
+        public void ExchangeScreenFollowsExchangeStateAndClearsDownloadedData()
+        {
+            NewDatabase();
+            AddTask("111", "Хлеб", 10, 5);
+            Settings.Initialize();
+            Settings.ClearCollectedTasks = false;
+            using (DataLayer dl = new DataLayer(Common.OpenDBConnection()))
+                dl.GetTask("111").AddCollected(2);
+            using (frmDataExchange form = new frmDataExchange())
+            {
+                form.Show();
+                Assert.Equal(DataExchangeState.Ready, Common.ExchangeState);
+                Label text = (Label)Get(form, "lblText");
+
+                Common.ExchangeState = DataExchangeState.DownloadInProgress;
+                Call(form, "tmrCheckForCompleted_Tick", form, EventArgs.Empty);
+                Assert.StartsWith("Подождите, идёт загрузка данных из терминала в 1C", text.Text);
+
+                Registry.SetValue(Common.RegKeyName, "DownloadedDBNumbers", "0");
+                Common.ExchangeState = DataExchangeState.DownloadDone;
+                using (MessageBoxes boxes = new MessageBoxes(DialogResult.Yes))
+                {
+                    Call(form, "tmrCheckForCompleted_Tick", form, EventArgs.Empty);
+                    Assert.Equal(new[] { "Очистить собранные данные?" }, boxes.Texts);
+                }
+                Assert.StartsWith("Загрузка данных из терминала в 1C завершена.", text.Text);
+                Assert.Equal(0, Exec("SELECT COUNT(*) FROM CollectedData"));
+                Assert.Equal("", Registry.GetValue(Common.RegKeyName, "DownloadedDBNumbers", null));
+                form.Close();
+            }
+            Assert.Equal(DataExchangeState.Unready, Common.ExchangeState);
         }
 
         [Fact]
