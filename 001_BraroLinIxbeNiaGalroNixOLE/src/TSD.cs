@@ -14,6 +14,7 @@ using log4net.Config;
 using Microsoft.Win32;
 using BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess;
 using BraroLin.Common.Translation;
+using BraroLin.Sertify1CWin.Driver1C;
 
 namespace BraroLin.IxbeNia.GalroNix.OLE
 {
@@ -1220,18 +1221,18 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 
 				// Dependent Documents and Units rows are deleted before their nomenclature row.
 				// Rows already marked Deleted are skipped, because reading their fields would
-				// throw.
+				// throw. A row not yet saved has no ID, so nothing refers to it.
 				for (int j = _documentsTable.Rows.Count - 1; j >= 0; j--)
 				{
 					if (_documentsTable.Rows[j].RowState != DataRowState.Deleted
-						&& (long)_documentsTable.Rows[j]["IdNom"] == (long)idNom)
+						&& !(idNom is DBNull) && idNom.Equals(_documentsTable.Rows[j]["IdNom"]))
 						_documentsTable.Rows[j].Delete();
 				}
 
 				for (int j = _unitsTable.Rows.Count - 1; j >= 0; j--)
 				{
 					if (_unitsTable.Rows[j].RowState != DataRowState.Deleted
-						&& (long)_unitsTable.Rows[j]["IdNom"] == (long)idNom)
+						&& !(idNom is DBNull) && idNom.Equals(_unitsTable.Rows[j]["IdNom"]))
 						_unitsTable.Rows[j].Delete();
 				}
 

@@ -511,6 +511,8 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 					{
 						ProtocolVersion version;
 						DatabaseDriverType databaseDriver;
+						bool isDemo = _isDemo;
+						int demoLimitNomenclature = _demoLimitNomenclature;
 						string currentSerialNumber = QuerySerialNumber(connectionContext, out version, out databaseDriver);
 						if (_activeConnectionSerialNumber == currentSerialNumber)
 						{
@@ -518,6 +520,12 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 							_activeConnectionSerialNumber = currentSerialNumber;
 							_activeConnectionVersion = version;
 							DatabaseDriver = databaseDriver;
+						}
+						else
+						{
+							// Another terminal: the active one keeps its demo state.
+							_isDemo = isDemo;
+							_demoLimitNomenclature = demoLimitNomenclature;
 						}
 					}
 					// TerminalConnected is raised only while no usable active connection exists.

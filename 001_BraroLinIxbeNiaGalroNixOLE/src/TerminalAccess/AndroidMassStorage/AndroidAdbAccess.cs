@@ -25,7 +25,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess.AndroidMassStorage
 
 		private static class AdbConsts
 		{
-			internal static readonly string InternalAdbDir = @"..\Android\Adb"; // from the current DLL directory 
+			internal static readonly string InternalAdbDir = Path.Combine("..", "Android", "Adb"); // from the current DLL directory 
 		}
 
 		public AndroidAdbAccess()

@@ -43,7 +43,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess.AndroidMassStorage
 
 			foreach (NetResource remoteDrive in WinApi.WNetResource(RESOURCE_TYPE.RESOURCETYPE_DISK, null))
 				if (remoteDrive.lpRemoteName.StartsWith(ConstsMassStorage.RemoteDesktopPathPrefix, StringComparison.CurrentCultureIgnoreCase))
-					drivers.Add(remoteDrive.lpRemoteName);
+					drivers.Add(remoteDrive.lpLocalName ?? remoteDrive.lpRemoteName);
 
 			foreach (string disk in drivers)
 			{

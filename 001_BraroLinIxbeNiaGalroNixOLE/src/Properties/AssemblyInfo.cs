@@ -1,0 +1,2 @@
+[assembly: System.Reflection.AssemblyVersion(VersionConsts.VersionString)]
+[assembly: System.Runtime.CompilerServices.InternalsVisibleTo("BraroLin.Tests")]
