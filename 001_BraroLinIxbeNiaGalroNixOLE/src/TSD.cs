@@ -14,7 +14,6 @@ using log4net.Config;
 using Microsoft.Win32;
 using BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess;
 using BraroLin.Common.Translation;
-using BraroLin.Sertify1CWin.Driver1C;
 
 namespace BraroLin.IxbeNia.GalroNix.OLE
 {

@@ -350,9 +350,10 @@ namespace BraroLin.Common.Adb
 			// 192.168.199.58:5555    device product:nhl model:ED20S device:ED20S
 			// SPWCZ080I7USBC0900421 device product:EDA50K model:EDA50K device:EDA50KUS features:cmd,stat_v1,ls_v2
 			// SPWCTQNAVZUSBC0900453 device product:EDA60K-G model:EDA60K device:EDA60K transport_id:3
-			Regex rowParser = new Regex(@"^(?<deviceId>\S+)\s+device\s+product:(?<product>\S+)\s+model:(?<model>\S+)\s+device:(?<device>\S+)(\s+features:\S+)?(\s+transport_id:\S+)?$");
+			Regex rowParser = new Regex(@"^(?<deviceId>\S+)\s+device\s+(usb:\S+\s+)?product:(?<product>\S+)\s+model:(?<model>\S+)\s+device:(?<device>\S+)(\s+features:\S+)?(\s+transport_id:\S+)?$");
 			// Rows that do not match, such as the header or devices not in the "device" state, are
-			// skipped. features and transport_id are accepted only in that order.
+			// skipped. features and transport_id are accepted only in that order. adb on Linux adds
+			// usb:<port> before product: for USB devices.
 			foreach (string row in output.Split(new char[] { '\r', '\n' }, StringSplitOptions.RemoveEmptyEntries))
 			{
 				Match m = rowParser.Match(row);
@@ -439,9 +440,13 @@ namespace BraroLin.Common.Adb
 				throw new Exception($"Не удалось разрешить символьную ссылку {path}.");
 
 			Match m = rowParser.Match(output);
+			// Newer Android (toybox) prints 1K blocks: Filesystem 1K-blocks Used Available Use% Mounted on.
 			// Output in any other df layout yields 0, not an exception.
 			if (!m.Success)
-				return 0;
+			{
+				m = Regex.Match(output, @"^Filesystem\s+1K-blocks\s+Used\s+Available\s+Use%\s+Mounted on\s+\S+\s+\d+\s+\d+\s+(?<free>\d+)\s");
+				return m.Success ? ulong.Parse(m.Groups["free"].Value, CultureInfo.InvariantCulture) * 1024 : 0;
+			}
 
 			string s = m.Groups["free"].Value;
 			ulong mult;
