@@ -16,7 +16,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
     /// Process-wide settings. Reload fills defaults and then overrides them from the config file or
     /// the registry. Save writes to both.
     /// </summary>
-    internal class Settings
+    internal partial class Settings
     {
         #region Константы
 
