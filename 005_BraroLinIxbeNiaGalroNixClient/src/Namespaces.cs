@@ -4,5 +4,3 @@ namespace BraroLin.IxbeNia.GalroNix.Client.DataSets { }
 namespace BraroLin.IxbeNia.GalroNix.Client.BL.Commands { }
 namespace BraroLin.IxbeNia.GalroNix.Common.BusinessLogic { }
 namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess.AndroidMassStorage { }
-// Tools.cs imports it; the InputPanel stand-in fills it.
-namespace Microsoft.WindowsCE.Forms { }

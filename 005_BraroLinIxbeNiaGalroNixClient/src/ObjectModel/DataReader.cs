@@ -211,7 +211,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             if(values.Length != 1)
                 throw new InvalidFileFormatException(TranslationTools.Translate("Строка в таблице WeightcodeMasks должна содержать ровно 1 значение (весовая маска)."));
 
-            string weightcodeMask = values[0];
+            string weightcodeMask = values[0].ToUpper();
             _model.InsertWeightcodeMask(weightcodeMask);
         }
  
@@ -427,7 +427,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             {
                 if(i > nextSep)
                 {
-                    nextSep = str.IndexOf(separator, nextSep + 1);
+                    nextSep = str.IndexOf(separator, i);
                     if(nextSep < 0)
                         nextSep = str.Length;
                 }
@@ -466,7 +466,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                     //пропускаем сепаратор
                     i += separator.Length - 1;
                     //новый элемент следует после сепаратора
-                    start = i + separator.Length;
+                    start = i + 1;
                 }
             }
 
