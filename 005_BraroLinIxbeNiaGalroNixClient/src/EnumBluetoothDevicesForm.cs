@@ -16,7 +16,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
             InitializeComponent();
 
             TranslationTools.TranslateForm(this);
-            BraroLin.Common.FontCache.SetFontDeep(this);
+            FontCache.SetFontDeep(this);
         }
 
         #region Designer generated code

@@ -313,9 +313,9 @@ namespace BraroLin.IxbeNia.GalroNix.Client
         #region PAINT EVENTS
 
         /// <summary>
-        /// The base grid draws first. Then every row is unselected and only _selectedRowIndex is
-        /// selected again, so the full-row highlight always matches the field. This visits every
-        /// row on each paint.
+        /// The base grid draws first. Then every other row is unselected and _selectedRowIndex is
+        /// selected if it is not yet, so the full-row highlight always matches the field. This visits
+        /// every row on each paint; a row already in its state is left alone, since each change repaints.
         /// </summary>
         protected override void OnPaint(PaintEventArgs pea)
         {
@@ -330,10 +330,10 @@ namespace BraroLin.IxbeNia.GalroNix.Client
             base.OnPaint(pea);
 
             for (int i = 0; i < rowCount; i++)
-                if (IsSelected(i))
+                if (IsSelected(i) && i != _selectedRowIndex)
                     UnSelect(i);
 
-            if (_selectedRowIndex < rowCount && _selectedRowIndex >= 0)
+            if (_selectedRowIndex < rowCount && _selectedRowIndex >= 0 && !IsSelected(_selectedRowIndex))
                 Select(_selectedRowIndex);
         }
         #endregion
@@ -410,16 +410,14 @@ namespace BraroLin.IxbeNia.GalroNix.Client
             // Reads the grid's non-public vertical scroll bar field by name and sets its value to
             // the selected row index. Nothing scrolls when the bar is hidden or the index is above
             // its Maximum.
-            FieldInfo field = this.GetType().GetField("m_sbVert", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.GetField);
-            VScrollBar sb = (VScrollBar)field.GetValue(this);
+            VScrollBar sb = (VScrollBar)GetDataGridField(this, "m_sbVert");
             if (sb != null && sb.Visible && _selectedRowIndex <= sb.Maximum)
                 sb.Value = _selectedRowIndex;
         }
 
         internal void Scroll(int offset)
         {
-            FieldInfo field = this.GetType().GetField("m_sbVert", BindingFlags.Instance | BindingFlags.NonPublic | BindingFlags.GetField);
-            VScrollBar sb = (VScrollBar)field.GetValue(this);
+            VScrollBar sb = (VScrollBar)GetDataGridField(this, "m_sbVert");
             // The offset is applied only if the result stays within Minimum..Maximum; it is not
             // clamped. With Value 3, Maximum 10 and offset 8, nothing happens.
             if (sb != null && sb.Visible && sb.Value+offset<=sb.Maximum && sb.Value+offset>=sb.Minimum )
@@ -545,7 +543,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
         }
 
         /// <summary>
-        /// Returns null when the field is not found, so the int casts in the callers throw for a
+        /// Falls back to Mono's grid, then returns null, so the int casts in the callers throw for a
         /// missing field. FlattenHierarchy only adds static members of base types.
         /// </summary>
         public static object GetDataGridField(DataGrid dg, string fieldName)
@@ -555,7 +553,26 @@ namespace BraroLin.IxbeNia.GalroNix.Client
             {
                 return field.GetValue(dg);
             }
-            return null;
+            return GetMonoDataGridField(dg, fieldName);
+        }
+
+        /// <summary>
+        /// Mono's DataGrid keeps these under other names, or has the desktop grid's fixed values.
+        /// </summary>
+        private static object GetMonoDataGridField(DataGrid dg, string fieldName)
+        {
+            string[] names = { "m_sbVert", "vert_scrollbar", "m_sbHorz", "horiz_scrollbar", "m_cyColumnHeader", "column_headers_area" };
+            int i = Array.IndexOf(names, fieldName);
+            object value = i < 0 ? null : typeof(DataGrid).GetField(names[i + 1], BindingFlags.Instance | BindingFlags.NonPublic).GetValue(dg);
+            if (value is Rectangle)
+                return ((Rectangle)value).Height;
+            if (fieldName == "v_cxDefaultRowHdrWidth")
+                return dg.RowHeaderWidth;
+            if (fieldName == "v_cxyDefaultBorderWidth")
+                return 2;
+            if (fieldName == "v_cxyDefaultGridLineWidth")
+                return 1;
+            return value;
         }
 
         public static DataGridTableStyle GetDataGridStyle<T>(T tbl, DataGrid dg)

@@ -30,7 +30,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
 			InitializeComponent();
 
 			// Подключаем переводчик.
-			Common.Translation.TranslationTools.TranslateForm(this);
+			BraroLin.Common.Translation.TranslationTools.TranslateForm(this);
 
 			// Выставляем тот же шрифт, которым была нарисована основная форма.
 			FontCache.SetFontDeep(this);

@@ -34,7 +34,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             lblProgress.Text = string.Empty;
             lblCollectedInfo.Text = string.Empty;
             TranslationTools.TranslateForm(this);
-            BraroLin.Common.FontCache.SetFontDeep(this);
+            FontCache.SetFontDeep(this);
         }
         #endregion
 

@@ -362,6 +362,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             Size = settings.PhotoSize,
             Description = string.Format("{0} x {1}", settings.PhotoSize.Width, settings.PhotoSize.Height)
           };
+          photoSizes.Add(selectedPhotoSize);
         }
         cmbPhotoSize.DataSource = photoSizes;
         cmbPhotoSize.SelectedItem = selectedPhotoSize;
@@ -2236,7 +2237,6 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
       chkReplaceOctothorpWithComma.Size = new Size(227, 20);
       chkReplaceOctothorpWithComma.TabIndex = 2;
       chkReplaceOctothorpWithComma.Text = "Заменять '#' на ',' при вводе кол-ва";
-      chkReplaceOctothorpWithComma.CheckStateChanged += chkQtyEnterHotkey_CheckStateChanged;
       // 
       // chkQtyEnterHotkey
       // 
