@@ -5,7 +5,7 @@ using BraroLin.Terminal.Hardware;
 
 namespace BraroLin.IxbeNia.GalroNix.Client
 {
-    static class Program
+    static partial class Program
     {
         /// <summary>
         /// The folder of the program's module. Settings, the database and the log are looked up
