@@ -46,16 +46,16 @@ namespace BraroLin.Barcode {
         }
 
         /// <summary>
-        /// Called on the reader's thread. The active form is chosen on the UI thread.
+        /// Called on the reader's thread. The active form is chosen on the UI thread, that of the
+        /// form given an Owner last.
         /// </summary>
         internal static void Dispatch(string barcode) {
             Form form = null;
             lock (_consumers) {
                 _consumers.RemoveAll(delegate(BarcodeConsumer c) { return c._owner.IsDisposed; });
-                foreach (BarcodeConsumer consumer in _consumers) {
-                    if (consumer._owner.IsHandleCreated) {
-                        form = consumer._owner;
-                        break;
+                for (int i = _consumers.Count - 1; form == null && i >= 0; i--) {
+                    if (_consumers[i]._owner.IsHandleCreated) {
+                        form = _consumers[i]._owner;
                     }
                 }
             }
