@@ -5,7 +5,7 @@ using System.Runtime.InteropServices;
 namespace BraroLin.Sertify1CWin.Driver1C
 	{
 
-	public enum INVOKE_CONNECT {START, STOP};
+	public enum INVOKE_CONNECT {START, STOP, CONNECTED = START};
 
 
 	public delegate void ActiveSyncDetectCallbackDelegate(INVOKE_CONNECT reason);

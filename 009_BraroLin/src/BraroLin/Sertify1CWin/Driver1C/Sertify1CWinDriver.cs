@@ -10,6 +10,7 @@ using Microsoft.Win32;
 using BraroLin.Common.Translation;
 using BraroLin.Sertify1CWin.Common;
 using BraroLin.Sertify1CWin.Driver1C.Entites;
+using BraroLin.IxbeNia.GalroNix.ManagedCelDriver.XmlEntites;
 using System.Data.SqlServerCe;
 using System.Xml.Serialization;
 using System.Xml;
@@ -489,6 +490,7 @@ namespace BraroLin.Sertify1CWin.Driver1C
                 }
                 else if (ConnectDevice())
                 {
+                    result = true;
                     // Проверяем, можно ли открыть файл БД на чтение и запись 
                     // (на случай, если БД занята драйвером SqlCeNet1C).
                     string dbPath = GetMobileDatabasePath();
@@ -496,12 +498,12 @@ namespace BraroLin.Sertify1CWin.Driver1C
                     {
                         additionalDescription = TranslationTools.Translate("Не удаётся определить путь к базе данных на устройстве. Возможно, терминальный клиент не запущен.");
                         HandleError(ErrorCode.UnexpectedError, additionalDescription);
+                        result = false;
                     }
                     else
                     {
                         // The file is opened with no sharing only to probe whether the terminal
-                        // client holds it. The handle is closed at once. A locked file records an
-                        // error, but the test still reports success below.
+                        // client holds it. The handle is closed at once. A locked file fails the test.
                         IntPtr hDst = RAPI.CeCreateFile(dbPath, RAPI.DesiredAccess.GENERIC_READ,
                                            FileShare.None, IntPtr.Zero, FileMode.Open, 0, IntPtr.Zero);
 
@@ -509,6 +511,7 @@ namespace BraroLin.Sertify1CWin.Driver1C
                         {
                             additionalDescription = TranslationTools.Translate("Не удаётся открыть базу данных на устройстве. Возможно, она заблокирована терминальным клиентом.");
                             HandleError(ErrorCode.DatabaseIsLocked, additionalDescription);
+                            result = false;
                         }
                         else
                         {
@@ -517,15 +520,16 @@ namespace BraroLin.Sertify1CWin.Driver1C
                     }
 
                     // This fills strDeviceID for the message below. As a side effect, it also
-                    // overwrites the last-error state with OK.
-                    GetDeviceID();
+                    // overwrites the last-error state with OK, so it runs only when the probe passed.
+                    if (result)
+                        GetDeviceID();
 
                     // The test session is always released, because DeviceTest is not followed by
                     // Close.
                     RAPI.CeRapiUninit();
 
-                    additionalDescription = string.Format(TranslationTools.Translate("Успешно выполнено тестовое подключение к устройству с серийным номером {0}."), strDeviceID);
-                    result = true;
+                    if (result)
+                        additionalDescription = string.Format(TranslationTools.Translate("Успешно выполнено тестовое подключение к устройству с серийным номером {0}."), strDeviceID);
                 }
                 else
                 {
@@ -721,9 +725,9 @@ namespace BraroLin.Sertify1CWin.Driver1C
         private bool UploadTable(string deviceId, int dbNumber,
             bool clearDb, IEnumerable<TaskLine> records, bool uploadDatabase)
         {
-            // Every package re-checks the state. A middle or last package therefore still sees
-            // UploadInProgress from the first one and is rejected by this check.
-            if (!CheckIfTerminalIsReadyForNewOperation())
+            // The first package needs a terminal ready for a new operation; later packages find it
+            // in the UploadInProgress state the first one set.
+            if (mDL == null ? !CheckIfTerminalIsReadyForNewOperation() : !CheckIfTerminalIsReady())
                 return false;
 
             // mDL stays set between packages. Only the first package of a series downloads the
@@ -758,8 +762,8 @@ namespace BraroLin.Sertify1CWin.Driver1C
 
             if (uploadDatabase)
             {
-                // WriteAll closes mDL but does not null it. The result of WriteAll is ignored, so
-                // UploadDone is set even if the write-back failed.
+                // WriteAll closes mDL. The result of WriteAll is ignored, so UploadDone is set even
+                // if the write-back failed.
                 WriteAll();
                 ExchangeState = DataExchangeState.UploadDone;
             }
@@ -827,13 +831,15 @@ namespace BraroLin.Sertify1CWin.Driver1C
                         {
                             XmlCollectedDataLine line = new XmlCollectedDataLine()
                             {
-                                BarCode = (string)rdData["Barcode"],
+                                Barcode = (string)rdData["Barcode"],
                                 Quantity = rdData["Qty"] is DBNull ? 0 : Convert.ToDouble(rdData["Qty"])
                             };
 
                             lines.Add(line);
                         }
                     }
+                    mDL.Close();
+                    mDL = null;
 
                     // With no collected rows, the call fails with DatabaseNoData even though the
                     // read itself worked.
@@ -1004,8 +1010,9 @@ namespace BraroLin.Sertify1CWin.Driver1C
         private bool WriteAll()
         {
             // The connection must be closed before the temp file is read with no sharing and then
-            // deleted.
+            // deleted; the next operation reads the database anew.
             mDL.Close();
+            mDL = null;
 
             string strMobileDBPath = GetMobileDatabasePath();
 

@@ -1,0 +1,4 @@
+using System.Reflection;
+
+[assembly: AssemblyTitle("BraroLin.Sertify1CWin.Driver1C")]
+[assembly: AssemblyVersion(VersionConsts.VersionString)]
