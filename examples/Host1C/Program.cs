@@ -139,7 +139,7 @@ namespace Host1C
           values[i] = parameters[i].IsOut ? null : Convert(Value(args[i]), pt.IsByRef ? pt.GetElementType() : pt);
         }
         object result = m.Invoke(driver, values);
-        Console.WriteLine(m.ReturnType == typeof(void) ? "{0}()" : "{0}() = {1}", m.Name, Format(result));
+        Console.WriteLine(m.ReturnType == typeof(void) ? "{0}" : "{0} = {1}", Shorten(line), Format(result));
         for (int i = 0; i < values.Length; i++)
         {
           if (!parameters[i].ParameterType.IsByRef) continue;
@@ -151,8 +151,13 @@ namespace Host1C
       catch (Exception x)
       {
         if (x is TargetInvocationException && x.InnerException != null) x = x.InnerException;
-        Console.WriteLine("! {0}: {1}: {2}", line.Length > 60 ? line.Substring(0, 60) + "..." : line, x.GetType().Name, x.Message);
+        Console.WriteLine("! {0}: {1}: {2}", Shorten(line), x.GetType().Name, x.Message);
       }
+    }
+
+    static string Shorten(string line)
+    {
+      return line.Length > 80 ? line.Substring(0, 60) + " ... " + line.Substring(line.Length - 15) : line;
     }
 
     static PropertyInfo FindProperty(Type type, string name)
