@@ -3,7 +3,10 @@ using System.Collections.Concurrent;
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
+using System.Net;
+using System.Net.Sockets;
 using System.Threading;
+using BraroLin.Barcode;
 using BraroLin.IxbeNia.GalroNix.Client;
 using BraroLin.IxbeNia.GalroNix.Client.ObjectModel;
 using BraroLin.IxbeNia.GalroNix.Client.TcpAccess;
@@ -55,10 +58,15 @@ namespace BraroLin.Tests.P005
             _model = new AppModel(Settings.Instance.ConnectionString);
             _model.InsertNomenclature("4600000000017", "Молоко", 50m, "M1");
 
+            TcpListener probe = new TcpListener(IPAddress.Loopback, 0);
+            probe.Start();
+            int port = ((IPEndPoint)probe.LocalEndpoint).Port;
+            probe.Stop();
             TSD tsd = new TSD(false);
             ((IInitDone)tsd).Init(this);
+            tsd.Port = port;
             tsd.StartListening();
-            Settings.Instance.WiFiConnectionHost = "127.0.0.1";
+            Settings.Instance.WiFiConnectionHost = "127.0.0.1:" + port;
             ConnectionManager.Settings = Settings.Instance;
             ConnectionManager.StateChanged += ConnectionManager_StateChanged;
             ConnectionManager.Connect();
@@ -69,6 +77,17 @@ namespace BraroLin.Tests.P005
                     Thread.Sleep(100);
                 Assert.Equal(0, (int)tsd.InitComm());
                 Assert.False(tsd.IsDemo);
+                Assert.Equal(BarcodeReader.SerialNumber, tsd.SerialNumber);
+                Assert.Equal(0, (int)tsd.LinkTest());
+                Assert.Equal(BarcodeReader.CurrentReader.Model.ToString(), tsd.TerminalModel);
+                Assert.True(tsd.AvailableMemory > 0);
+                tsd.TerminalTagText = "Склад 1";
+                Assert.Equal("Склад 1", tsd.TerminalTagText);
+                Settings.Instance.Mode = Modes.Revaluation;
+                Settings.Instance.TranslateUnits = false;
+                Assert.Equal(0, (int)tsd.WriteTask("11"));
+                Assert.Equal(Modes.BarcodeQuantity, Settings.Instance.Mode);
+                Assert.True(Settings.Instance.TranslateUnits);
 
                 Assert.Equal(0, (int)tsd.ReadAll());
                 tsd.SetCurrentTable("Nomenclature");

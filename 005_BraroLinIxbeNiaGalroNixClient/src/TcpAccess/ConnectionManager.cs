@@ -50,12 +50,14 @@ namespace BraroLin.IxbeNia.GalroNix.Client
         public static bool IsConnectionAlive { get; private set; }
 
         /// <summary>
-        /// Throws when the PC cannot be reached.
+        /// Throws when the PC cannot be reached. The host may name a port ("host:port") for a PC
+        /// whose component listens on another port than the default (its registry value Port).
         /// </summary>
         public static void Connect()
         {
+            string[] hostPort = Settings.WiFiConnectionHost.Split(':');
             Socket socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
-            socket.Connect(Settings.WiFiConnectionHost, TcpTerminalAccessProtocol.Consts.Port);
+            socket.Connect(hostPort[0], hostPort.Length > 1 ? int.Parse(hostPort[1]) : TcpTerminalAccessProtocol.Consts.Port);
             ConnectionContext connection = new ConnectionContext(socket);
             connection.PacketReceived += Connection_PacketReceived;
             connection.ConnectionClosed += Connection_ConnectionClosed;
