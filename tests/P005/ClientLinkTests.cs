@@ -53,6 +53,9 @@ namespace BraroLin.Tests.P005
         [Fact]
         public void ThePcReadsAndReplacesTheClientsDatabaseAndGetsItsEvents()
         {
+            // WriteTask saves the settings: the stored ones are put back at the end.
+            Settings.Instance.Reload();
+            string host = Settings.Instance.WiFiConnectionHost, file = Settings.Instance.DatabaseFile;
             Settings.Instance.DatabaseFile = Path.Combine(_dir, "GalroNix.sdf");
             DataLayer.CreateDatabase(Settings.Instance.ConnectionString);
             _model = new AppModel(Settings.Instance.ConnectionString);
@@ -115,6 +118,9 @@ namespace BraroLin.Tests.P005
                 ConnectionManager.Disconnect();
                 tsd.StopListening();
                 ((IInitDone)tsd).Done();
+                Settings.Instance.WiFiConnectionHost = host;
+                Settings.Instance.DatabaseFile = file;
+                Settings.Instance.Save();
             }
         }
 
