@@ -88,6 +88,7 @@ namespace BraroLin.Tests.P005
                 Assert.Equal("Склад 1", tsd.TerminalTagText);
                 Settings.Instance.Mode = Modes.Revaluation;
                 Settings.Instance.TranslateUnits = false;
+                Assert.NotEqual(0, (int)tsd.WriteTask("19"));
                 Assert.Equal(0, (int)tsd.WriteTask("11"));
                 Assert.Equal(Modes.BarcodeQuantity, Settings.Instance.Mode);
                 Assert.True(Settings.Instance.TranslateUnits);

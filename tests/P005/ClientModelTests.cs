@@ -74,6 +74,8 @@ namespace BraroLin.Tests.P005
             Event evt = model.InsertEvent(null, milk, cell, 1.5m, null, 0m);
             Assert.Same(evt, model.GetEvents().Single());
             Assert.Same(cell, evt.Cell);
+            Assert.Same(evt, model.GetEvent(null, milk, cell));
+            Assert.Null(model.GetEvent(null, milk, null));
             Assert.Null(evt.DocumentRow);
             Assert.Equal(1.5m, model.GetCollectedByNomenclature(milk));
         }
@@ -133,6 +135,9 @@ namespace BraroLin.Tests.P005
                 DocumentRow row = model.GetDocument("Заказ 1").GetRows().Single();
                 Assert.Equal(10m, row.Total);
                 Assert.Equal(2m, row.GetCollected());
+                Assert.Same(row, model.GetDocument("Заказ 1").GetRows().Single());
+                Assert.Same(row, model.GetEvents().Single().DocumentRow);
+                Assert.Null(model.GetDocumentRow(milk));
 
                 string output = Path.Combine(_dir, "events.output");
                 new DataWriter(settings).Write(output, model.GetEvents());

@@ -157,7 +157,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                 DateTime date = DateTime.ParseExact(request.GetString(0), DataWriter.Consts.DateTimeFormat, CultureInfo.InvariantCulture);
                 SYSTEMTIME time = new SYSTEMTIME { wYear = (ushort)date.Year, wMonth = (ushort)date.Month, wDayOfWeek = (ushort)date.DayOfWeek,
                     wDay = (ushort)date.Day, wHour = (ushort)date.Hour, wMinute = (ushort)date.Minute, wSecond = (ushort)date.Second };
-                NativeMethods.SetLocalTime(ref time);
+                if (!NativeMethods.SetLocalTime(ref time))
+                    throw new InvalidOperationException("Не удалось установить время терминала.");
                 return new object[0];
             }
             if (code == TcpTerminalAccessProtocol.Consts.ReadText)
