@@ -293,8 +293,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
         }
 
         /// <summary>
-        /// A unit barcode is accepted only when it resolves to exactly one base item. Otherwise the
-        /// result is an empty array, so ambiguous units add nothing.
+        /// A unit barcode is accepted only when its unit is one piece (coefficient 1). Otherwise the
+        /// result is an empty array, so packs of several pieces add nothing.
         /// </summary>
         public Nomenclature[] GetNomenclaturesByPieceUnitBarcode(string barcode)
         {
