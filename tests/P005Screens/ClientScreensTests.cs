@@ -271,8 +271,6 @@ namespace BraroLin.Tests.P005Screens
                 ClientUi.WaitUntil(() => _ui.Get(form, () => ClientUi.Field(form, "SelectedNomenclature")) == curd);
                 _ui.Handler(form, "picCamera_Click");
                 Form camera = _ui.WaitForm("CameraForm");
-                // Without a window manager no form is activated: the camera form's own handler stands in.
-                _ui.Handler(camera, "CameraForm_Activated");
                 ClientUi.WaitUntil(() => _ui.Get(camera, () => ClientUi.Control<PictureBox>(camera, "picPhoto").Image != null));
                 _ui.Do(camera, () => ClientUi.Control<TextBox>(camera, "txtComments").Text = "Упаковка");
                 _ui.Handler(camera, "btnOK_Click");
