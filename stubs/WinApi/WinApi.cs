@@ -38,10 +38,12 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess.AndroidMassStorage
             freeBytesAvailable = totalNumberOfBytes = totalNumberOfFreeBytes = 0;
             if (!Directory.Exists(directoryName))
                 return false;
-            string path = Path.GetFullPath(directoryName);
+            // The drive is the mount point that holds the folder: the longest root that prefixes it.
+            char separator = Path.DirectorySeparatorChar;
+            string path = Path.GetFullPath(directoryName).TrimEnd(separator) + separator;
             DriveInfo drive = null;
             foreach (var d in DriveInfo.GetDrives())
-                if (path.StartsWith(d.Name) && (drive == null || d.Name.Length > drive.Name.Length))
+                if (path.StartsWith(d.Name.TrimEnd(separator) + separator) && (drive == null || d.Name.Length > drive.Name.Length))
                     drive = d;
             if (drive == null)
                 return false;
