@@ -264,6 +264,9 @@ namespace BraroLin.Tests.P001
             string devices = Path.Combine(_host.Dir, "adb");
             string appDir = Path.Combine(devices, "ADB42", "sdcard", "GalroNix");
             WriteDevice(appDir, "ADB42-SN", "SQ50");
+            // A USB device on a newer Android: adb lists it with usb:, df prints 1K blocks.
+            Directory.CreateDirectory(Path.Combine(devices, "ADB42", "system"));
+            File.WriteAllText(Path.Combine(devices, "ADB42", "system", "build.prop"), "ro.build.version.sdk=29\n");
             try
             {
                 WaitAndConnect(() => Environment.SetEnvironmentVariable("ADB_DEVICES_DIR", devices));
