@@ -4,7 +4,9 @@ using System.Collections.Concurrent;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Text;
 using System.Threading;
+using System.Xml;
 using BraroLin.IxbeNia.GalroNix.OLE;
 using BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess;
 using Microsoft.Win32;
@@ -124,6 +126,25 @@ namespace BraroLin.Tests.P001
                 Assert.Equal(1, _tsd.Connected);
                 Assert.Equal(ErrorCode.OK, _tsd.CloseComm());
                 Assert.Equal(0, _tsd.Connected);
+            }
+        }
+
+        [Fact]
+        public void DiscoveryAnswersWithTheServiceItsVersionAndPort()
+        {
+            using (var udp = new UdpClient(0, AddressFamily.InterNetwork))
+            {
+                udp.Client.ReceiveTimeout = 10000;
+                byte[] request = Encoding.UTF8.GetBytes("<discovery><request app=\"GalroNix\"/></discovery>");
+                udp.Send(request, request.Length, new IPEndPoint(IPAddress.Loopback, _host.Port));
+                IPEndPoint from = null;
+                var reply = new XmlDocument();
+                reply.LoadXml(Encoding.UTF8.GetString(udp.Receive(ref from)).TrimStart('\uFEFF'));
+                var service = (XmlElement)reply.SelectSingleNode("/discovery/service");
+                Assert.Equal("GalroNix", service.GetAttribute("app"));
+                Assert.Equal("4.6.28.1064", service.GetAttribute("ver"));
+                Assert.Equal(_host.Port.ToString(), service.GetAttribute("port"));
+                Assert.Equal(Dns.GetHostName(), service.GetAttribute("host"));
             }
         }
 
