@@ -119,8 +119,13 @@ namespace BraroLin.Tests.P001
                     Execute(connection, "insert into Units(IDNOM, UnitBarcode, Coef) values(@ID, @Barcode, 6)", "@ID", (long)i, "@Barcode", "47000000000" + i);
                     Execute(connection, "insert into Documents(IDNOM, Total, DocNum, CreatedOnTSD) values(@ID, 5, 'Д-1', 0)", "@ID", (long)i);
                 }
-                if (nomenclatureCount > 0)
-                    Execute(connection, "insert into Events(IDDOC, IDNOM, TimeStamp, IDCELL, Quantity) values(1, 1, @Time, 1, 2.5)", "@Time", new DateTime(2026, 12, 14, 1, 0, 0));
+                if (nomenclatureCount == 0)
+                    return path;
+                Execute(connection, "insert into Events(IDDOC, IDNOM, TimeStamp, IDCELL, Quantity) values(1, 1, @Time, 1, 2.5)", "@Time", new DateTime(2026, 12, 14, 1, 0, 0));
+                // A photo taken on the terminal, stored in two chunks.
+                Execute(connection, "insert into Photos(Comments, ItemBarcode) values('фото', '460000000001')");
+                Execute(connection, "insert into PhotoChunks(PhotoID, Number, Data) values(1, 2, @Data)", "@Data", new byte[] { 3, 4 });
+                Execute(connection, "insert into PhotoChunks(PhotoID, Number, Data) values(1, 1, @Data)", "@Data", new byte[] { 1, 2 });
             }
             return path;
         }

@@ -162,6 +162,11 @@ namespace BraroLin.Tests.P001
                 Assert.Equal(2, _tsd.GetField("ID"));
                 Assert.Equal(10.0, _tsd.GetField("Price"));
                 Assert.Null(_tsd.GetField("IsMarked"));
+                Assert.Equal(ErrorCode.OK, _tsd.SetCurrentTable("Фотографии"));
+                _tsd.MoveToRecord(1);
+                Assert.Equal(new byte[] { 1, 2, 3, 4 }, File.ReadAllBytes((string)_tsd.GetField("FileName")));
+                _tsd.SetCurrentTable("Nomenclature");
+                _tsd.MoveToRecord(2);
                 Assert.Equal(ErrorCode.OK, _tsd.SetField("Price", "12.50"));
                 Assert.Equal(ErrorCode.OK, _tsd.AddRecord());
                 Assert.Equal(ErrorCode.OK, _tsd.SetField("Barcode", "4600000000099"));
