@@ -128,6 +128,20 @@ namespace BraroLin.Tests.P005Screens
         }
 
         [Fact]
+        public void EditOpensInTheDocumentModeBesideRecordsOutsideAnyDocumentAndCloses()
+        {
+            Nomenclature milk = Item("4600000000017", "Молоко", 50m, "M1");
+            _ui.Do(_ui.Main, () => _ui.Model.InsertEvent(null, milk, null, 1m, null, 0m));
+            _ui.Configure(s => s.Mode = Modes.BarcodeNameTotal);
+            _ui.Handler(_ui.Main, "editButton_Click");
+            Form edit = _ui.WaitForm("EditForm");
+
+            Assert.Empty(_ui.Get(edit, () => (EventData[])ClientUi.Field(edit, "_gridDataSource")));
+            _ui.Handler(edit, "OKButton_Click");
+            ClientUi.WaitUntil(() => !_ui.Get(_ui.Main, () => edit.Visible));
+        }
+
+        [Fact]
         public void TheExchangeScreenImportsAFileAndExportsTheCollectedEvents()
         {
             string input = Path.Combine(_ui.Dir, "base.input");
@@ -140,12 +154,15 @@ namespace BraroLin.Tests.P005Screens
             _ui.Handler(exchange, "btnImportData_Click");
             _ui.ChooseFile(ClientUi.Control<FileDialog>(exchange, "openFileDialog1"), input);
             Assert.Equal("Загрузка завершена.", _ui.AnswerMessage(DialogResult.OK));
-            _ui.Do(exchange, () =>
+            Close(exchange);
+            _ui.Do(_ui.Main, () =>
             {
                 Nomenclature kefir = _ui.Model.GetNomenclatureByBarcode("4600000000055").Single();
                 _ui.Model.InsertEvent(null, kefir, null, 4m, null, 0m);
             });
 
+            _ui.Handler(_ui.Main, "DataExchangeButton_Click");
+            exchange = _ui.WaitForm("DataExchangeForm");
             _ui.Handler(exchange, "btnExportData_Click");
             _ui.ChooseFile(ClientUi.Control<FileDialog>(exchange, "saveFileDialog1"), output);
             Assert.Equal("Выгрузка завершена.", _ui.AnswerMessage(DialogResult.OK));

@@ -368,11 +368,11 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                 // Закрываем собранную часть
                 if (Settings.Instance.Mode == Modes.BarcodeNameTotal)
                 {
-                    // Rows whose document row has no nomenclature are dropped before any view is
-                    // built.
+                    // Rows without a document row, or whose document row has no nomenclature, are
+                    // dropped before any view is built: the views group by document row.
                     tmpEventDataList = tmpEventDataList.FindAll(delegate(EventData x)
                     {
-                        return x.DocumentRow.Nomenclature != null;
+                        return x.DocumentRow != null && x.DocumentRow.Nomenclature != null;
                     });
 
                     if (ViewMode == ViewModes.CollectedData)
@@ -804,6 +804,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
 
         private void quantityTextBox_Validating(object sender, CancelEventArgs e)
         {
+            // Mono validates every field when the form closes, those on the hidden tab too.
+            if (!((Control)sender).Visible) return;
             try
             {
                 decimal val = Tools.ParseDecimal(quantityTextBox.Text);
@@ -822,6 +824,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
         /// </summary>
         private void barcodeTextBox_Validating(object sender, CancelEventArgs e)
         {
+            // Mono validates every field when the form closes, those on the hidden tab too.
+            if (!((Control)sender).Visible) return;
             string error = null;
 
             string barcode = barcodeTextBox.Text.Trim();
@@ -1089,6 +1093,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
 
         private void priceTextBox_Validating(object sender, CancelEventArgs e)
         {
+            // Mono validates every field when the form closes, those on the hidden tab too.
+            if (!((Control)sender).Visible) return;
             string error = null;
             decimal price = 0;
             try
