@@ -332,9 +332,7 @@ namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.ComTypes {
                     if (_useSeries && !string.IsNullOrEmpty(record.SeriesOfNomenclature)) {
                         actualName += GetExtraInfoSeparator("Серия") + record.SeriesOfNomenclature;
                     }
-                    // This condition tests the unit of measurement, not the quality, so the
-                    // quality suffix is appended only when a unit is present.
-                    if (_useQuality && !string.IsNullOrEmpty(record.UnitOfMeasurement)) {
+                    if (_useQuality && !string.IsNullOrEmpty(record.Quality)) {
                         actualName += GetExtraInfoSeparator("Качество") + record.Quality;
                     }
 
@@ -540,7 +538,7 @@ namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.ComTypes {
                         }
                     } else {
                         using (var connectEvent = new ManualResetEvent(false)) {
-                            TerminalAccess.TerminalConnectedDelegate handler = () => {
+                            OLE.TerminalAccess.TerminalConnectedDelegate handler = () => {
                                 //защита от дабл-диспоузов на всякий случай
                                 try {
                                     connectEvent.Set();
@@ -592,7 +590,7 @@ namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.ComTypes {
         }
 
         private void SetMode() {
-            if (_mode != Objects.Mode.Auto) { // при установке режима в "Автоопределение" ничего не делаем, драйвер сам разбирается
+            if (_mode != Objects.Mode.DoNotChange) { // при установке режима в "Автоопределение" ничего не делаем, драйвер сам разбирается
                 //устанавливаем номер задачи в baza.dbf
                 string task = (_translateUnits ? "1" : "0") + ((int)_mode - 1);
                 CheckError(Consts.Functions.WriteTask, _ole.WriteTask(task));

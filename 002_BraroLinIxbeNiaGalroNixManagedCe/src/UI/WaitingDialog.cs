@@ -37,7 +37,7 @@ namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.UI
             if (InvokeRequired)
             {
                 // Нельзя ждать завершения, т.к. это ожидание приведёт к блокировке.
-                BeginInvoke(new TerminalAccess.TerminalConnectedDelegate(OnTerminalConnected));
+                BeginInvoke(new OLE.TerminalAccess.TerminalConnectedDelegate(OnTerminalConnected));
                 return;
             }
             try
