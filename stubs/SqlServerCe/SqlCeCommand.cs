@@ -84,7 +84,12 @@ namespace System.Data.SqlServerCe
 		{
 			if (Connection == null || Connection.Inner == null)
 				throw new InvalidOperationException("The connection is not open.");
-			var command = new SQLiteCommand(Translate(CommandText), Connection.Inner);
+			string sql = Translate(CommandText);
+			// SQL CE matches parameter names ignoring case; SQLite does not.
+			foreach (SqlCeParameter parameter in _parameters)
+				if (parameter.ParameterName.StartsWith("@"))
+					sql = Regex.Replace(sql, Regex.Escape(parameter.ParameterName) + @"\b", parameter.ParameterName.Replace("$", "$$"), Options);
+			var command = new SQLiteCommand(sql, Connection.Inner);
 			foreach (SqlCeParameter parameter in _parameters)
 				command.Parameters.Add(new SQLiteParameter(parameter.ParameterName, parameter.Value ?? DBNull.Value));
 			return command;

@@ -6,6 +6,7 @@ using System.Threading;
 using System.Windows.Forms;
 using BraroLin.IxbeNia.GalroNix.Client;
 using BraroLin.IxbeNia.GalroNix.Client.ObjectModel;
+using BraroLin.IxbeNia.GalroNix.Client.TcpAccess;
 
 namespace BraroLin.Tests.P005Screens
 {
@@ -62,6 +63,10 @@ namespace BraroLin.Tests.P005Screens
         {
             Post(Main, () => Main.Close());
             _thread.Join(TimeSpan.FromSeconds(30));
+            // The closed MainForm stays subscribed to ConnectionManager's static events: later
+            // tests that connect must not reach it.
+            foreach (string name in new[] { "ConnectionEstablished", "ConnectionClosed", "StateChanged" })
+                typeof(ConnectionManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
             try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
 
