@@ -768,6 +768,9 @@ namespace BraroLin.Common.Adb
 			this.ExecuteProgram(executable, arguments, out exitCode, out output, out errorOutput);
 		}
 
+		[System.Runtime.InteropServices.DllImport("libc")]
+		private static extern int waitpid(int pid, out int status, int options);
+
 		/// <summary>
 		/// Выполняет программу.
 		/// </summary>
@@ -781,17 +784,24 @@ namespace BraroLin.Common.Adb
 			this._log.DebugFormat("Запуск {0} {1}", executable, arguments);
 
 			// Off Windows there is no cmd.exe or CreateProcess: adb is started directly, its output read
-			// through pipes.
+			// through pipes. Mono reaps child processes on its finalizer thread and has no thread pool
+			// at shutdown, so neither is waited for: this also runs from 002's finalizer. adb writes
+			// little to stderr, which is read after stdout.
 			if (Path.DirectorySeparatorChar == '/')
 			{
 				System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo(executable, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
 				using (System.Diagnostics.Process up = System.Diagnostics.Process.Start(psi))
 				{
-					System.Threading.Tasks.Task<string> err = up.StandardError.ReadToEndAsync();
 					output = up.StandardOutput.ReadToEnd().Trim(new char[] { '\r', '\n' });
-					errorOutput = err.Result.Trim(new char[] { '\r', '\n' });
-					up.WaitForExit();
-					exitCode = up.ExitCode;
+					errorOutput = up.StandardError.ReadToEnd().Trim(new char[] { '\r', '\n' });
+					int status;
+					if (waitpid(up.Id, out status, 0) == up.Id)
+						exitCode = (status >> 8) & 0xff;
+					else
+					{
+						up.WaitForExit();
+						exitCode = up.ExitCode;
+					}
 				}
 				this._log.DebugFormat("Код возврата: {0}", exitCode);
 				return;
