@@ -2,6 +2,7 @@ using System;
 using System.IO;
 using System.Linq;
 using System.Threading;
+using System.Windows.Forms;
 using System.Xml.Linq;
 using BraroLin.IxbeNia.GalroNix.Client;
 using BraroLin.IxbeNia.GalroNix.Client.ObjectModel;
@@ -113,6 +114,65 @@ namespace BraroLin.Tests.P002
             Assert.True(_driver.DoAdditionalAction("ClearData"), LastError());
             Assert.Empty(_model.GetNomenclatures(10));
             Assert.Empty(_model.GetDocuments());
+        }
+
+        /// <summary>
+        /// DownloadTable as the user answers its document choice: OK with nothing checked (a warning,
+        /// the dialog stays), then OK with the given items checked; or Cancel when check is null.
+        /// </summary>
+        private bool DownloadChoosing(int[] check, out string downloaded, out string[] items, out string[] warnings)
+        {
+            string[] shown = null;
+            using (var boxes = new BraroLin.Tests.Client007.MessageBoxes(DialogResult.OK))
+            using (var timer = new System.Windows.Forms.Timer { Interval = 50 })
+            {
+                timer.Tick += delegate
+                {
+                    Form dialog = Application.OpenForms.Cast<Form>().FirstOrDefault(f => f.GetType().Name == "SelectDocumentDialog" && f.Visible);
+                    if (dialog == null || shown != null)
+                        return;
+                    var list = (CheckedListBox)dialog.Controls.Find("DocumentListBox", true)[0];
+                    shown = list.Items.Cast<object>().Select(i => i.ToString()).ToArray();
+                    if (check == null)
+                    {
+                        ((Button)dialog.Controls.Find("AbortButton", true)[0]).PerformClick();
+                        return;
+                    }
+                    ((Button)dialog.Controls.Find("OKButton", true)[0]).PerformClick();
+                    foreach (int index in check)
+                        list.SetItemChecked(index, true);
+                    ((Button)dialog.Controls.Find("OKButton", true)[0]).PerformClick();
+                };
+                timer.Start();
+                bool result = _driver.DownloadTable(_deviceId, out downloaded);
+                items = shown;
+                warnings = boxes.Texts.ToArray();
+                return result;
+            }
+        }
+
+        [Fact]
+        public void DownloadOfSeveralDocumentsTakesTheCheckedOnesAndCancelIsAnError()
+        {
+            string deviceId = Open();
+            _driver.SetParameter("Mode", 3);
+            _driver.SetParameter("ClearTablesOnUpload", false);
+            _driver.SetParameter("ChooseDocumentOnDownload", true);
+            Assert.True(_driver.UploadTable(deviceId, Goods.Replace("true", "false"), "last"), LastError());
+            Assert.True(_driver.UploadTable(deviceId, Goods.Replace("true", "false"), "last"), LastError());
+            Nomenclature milk = _model.GetNomenclatureByBarcode("4600000000017").Single();
+            foreach (Document document in _model.GetDocuments())
+                _model.InsertEvent(document.GetRows()[0], milk, null, document.DocNum == "Документ 1" ? 1m : 2m, null, 0m);
+
+            string downloaded;
+            string[] items, warnings;
+            Assert.True(DownloadChoosing(new[] { 1 }, out downloaded, out items, out warnings), LastError());
+            Assert.Equal(new[] { "Документ 1; строк: 1; всего: 1", "Документ 2; строк: 1; всего: 2" }, items);
+            Assert.Equal(new[] { "Не выбрано ни одного документа!" }, warnings);
+            Assert.Equal(2.0, (double)XDocument.Parse(downloaded).Root.Elements("Record").Single().Attribute("Quantity"));
+
+            Assert.False(DownloadChoosing(null, out downloaded, out items, out warnings));
+            Assert.Contains("отменена", LastError());
         }
 
         [Fact]
