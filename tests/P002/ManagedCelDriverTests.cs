@@ -22,7 +22,7 @@ namespace BraroLin.Tests.P002
         private readonly string _dir = Path.Combine(Path.GetTempPath(), "p002_" + Guid.NewGuid().ToString("N"));
         private readonly AppModel _model;
         private readonly ManagedCelDriver _driver = new ManagedCelDriver();
-        private string _deviceId;
+        private string _deviceId, _host, _file;
 
         private const string Goods = "<Table FullLoad=\"true\">"
             + "<Record BarCode=\"4600000000017\" Name=\"Молоко\" Article=\"M1\" UnitOfMeasurement=\"л\" CharacteristicOfNomenclature=\"3,2%\" Price=\"50.5\" Quantity=\"2\"/>"
@@ -32,6 +32,10 @@ namespace BraroLin.Tests.P002
         public ManagedCelDriverTests()
         {
             Directory.CreateDirectory(_dir);
+            // SetMode's WriteTask saves the client's settings: the stored ones are put back at the end.
+            Settings.Instance.Reload();
+            _host = Settings.Instance.WiFiConnectionHost;
+            _file = Settings.Instance.DatabaseFile;
             Settings.Instance.DatabaseFile = Path.Combine(_dir, "GalroNix.sdf");
             DataLayer.CreateDatabase(Settings.Instance.ConnectionString);
             _model = new AppModel(Settings.Instance.ConnectionString);
@@ -50,6 +54,9 @@ namespace BraroLin.Tests.P002
             ConnectionManager.StateChanged -= ConnectionManager_StateChanged;
             _model.CloseDataConnection();
             Directory.Delete(_dir, true);
+            Settings.Instance.WiFiConnectionHost = _host;
+            Settings.Instance.DatabaseFile = _file;
+            Settings.Instance.Save();
         }
 
         private void ConnectionManager_StateChanged(object sender, StateChangedEventArgs e)
