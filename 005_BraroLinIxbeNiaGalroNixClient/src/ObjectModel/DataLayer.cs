@@ -13,8 +13,6 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
     /// </summary>
     internal class DataLayer : IDisposable
     {
-        private log4net.ILog _log = log4net.LogManager.GetLogger("DataLayer");
-
         private const string NomenclatureSelect = "select ID, Barcode, Name, Price, NomenclatureCode from Nomenclature";
         private const string CellSelect = "select ID, Name, CellBarcode from Cells";
         private const string DocumentRowSelect = "select ID, IDNOM, Total, DocNum, CreatedOnTSD, AllowSurplus from Documents";

@@ -8,14 +8,16 @@ namespace BraroLin.IxbeNia.GalroNix.Client.Properties
     /// </summary>
     internal class Resources
     {
+        private static readonly byte[] _silence = Silence();
+
         internal static byte[] GoodRead
         {
-            get { return Silence(); }
+            get { return _silence; }
         }
 
         internal static byte[] ErrorSound
         {
-            get { return Silence(); }
+            get { return _silence; }
         }
 
         private static byte[] Silence()
