@@ -56,6 +56,20 @@ namespace BraroLin.Barcode {
         bool Supported { get; }
     }
 
+    /// <summary>
+    /// A symbology of a reader whose vendor API is not in the tree: never supported, never enabled.
+    /// </summary>
+    internal class UnsupportedSymbology : ISymbology {
+        public bool Enabled {
+            get { return false; }
+            set { }
+        }
+
+        public bool Supported {
+            get { return false; }
+        }
+    }
+
     public interface IBarcodeTransformation {
         string Name { get; }
         BarcodeData TransformBarcode(BarcodeData data);

@@ -5,6 +5,7 @@ using System.Text;
 namespace BraroLin.Barcode {
     internal static class Util {
         private const uint SPI_GETOEMINFO = 258;
+        internal const uint SPI_GETPLATFORMTYPE = 257;
 
         [DllImport("coredll", CharSet = CharSet.Unicode)]
         private static extern bool SystemParametersInfo(uint uiAction, uint uiParam, StringBuilder pvParam, uint fWinIni);
@@ -40,9 +41,16 @@ namespace BraroLin.Barcode {
         /// The terminal maker's OEM string, or "" where the system gives none.
         /// </summary>
         internal static string GetOemInfo() {
+            return GetSystemParameterString(SPI_GETOEMINFO);
+        }
+
+        /// <summary>
+        /// A text system parameter (SPI_GET...), or "" where the system gives none.
+        /// </summary>
+        internal static string GetSystemParameterString(uint action) {
             StringBuilder sb = new StringBuilder(128);
             try {
-                if (SystemParametersInfo(SPI_GETOEMINFO, (uint)sb.Capacity, sb, 0)) {
+                if (SystemParametersInfo(action, (uint)sb.Capacity, sb, 0)) {
                     return sb.ToString();
                 }
             }

@@ -39,22 +39,8 @@ namespace BraroLin.Barcode.Honeywell {
         }
     }
 
-    internal class LXESymbology : ISymbology {
-        private LXE _owner;
-        private Symbology _symbology;
-
+    internal class LXESymbology : UnsupportedSymbology {
         internal LXESymbology(LXE owner, Symbology symbology) {
-            _owner = owner;
-            _symbology = symbology;
-        }
-
-        public bool Enabled {
-            get { return false; }
-            set { }
-        }
-
-        public bool Supported {
-            get { return false; }
         }
     }
 }

@@ -94,22 +94,8 @@ namespace BraroLin.Barcode.PointMobile {
         }
     }
 
-    internal class PointMobileSymbology : ISymbology {
-        private PM _owner;
-        private Symbology _symbology;
-
+    internal class PointMobileSymbology : UnsupportedSymbology {
         internal PointMobileSymbology(PM owner, Symbology symbology) {
-            _owner = owner;
-            _symbology = symbology;
-        }
-
-        public bool Enabled {
-            get { return false; }
-            set { }
-        }
-
-        public bool Supported {
-            get { return false; }
         }
     }
 }

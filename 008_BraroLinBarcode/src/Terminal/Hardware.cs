@@ -1,6 +1,5 @@
 using System;
-using System.Runtime.InteropServices;
-using System.Text;
+using BraroLin.Barcode;
 using Microsoft.Win32;
 
 namespace BraroLin.Terminal.Hardware {
@@ -36,11 +35,6 @@ namespace BraroLin.Terminal.Hardware {
     }
 
     public static class SystemInfo {
-        private const uint SPI_GETPLATFORMTYPE = 257;
-
-        [DllImport("coredll", CharSet = CharSet.Unicode)]
-        private static extern bool SystemParametersInfo(uint uiAction, uint uiParam, StringBuilder pvParam, uint fWinIni);
-
         /// <summary>
         /// Windows CE in its Windows Mobile edition (Pocket PC or Smartphone).
         /// </summary>
@@ -49,9 +43,7 @@ namespace BraroLin.Terminal.Hardware {
                 if (Environment.OSVersion.Platform != PlatformID.WinCE) {
                     return false;
                 }
-                StringBuilder sb = new StringBuilder(64);
-                SystemParametersInfo(SPI_GETPLATFORMTYPE, (uint)sb.Capacity, sb, 0);
-                string platform = sb.ToString();
+                string platform = Util.GetSystemParameterString(Util.SPI_GETPLATFORMTYPE);
                 return platform == "PocketPC" || platform == "SmartPhone";
             }
         }
