@@ -160,16 +160,8 @@ namespace BraroLin.Sertify1CWin.Driver1C
 
     public static int CeRegOpenKeyEx(IntPtr hKey, string subKey, int options, int samDesired, ref IntPtr result)
     {
-      RegistryKey root;
-      switch ((uint)(int)hKey)
-      {
-        case 0x80000000: root = Registry.ClassesRoot; break;
-        case 0x80000001: root = Registry.CurrentUser; break;
-        case 0x80000002: root = Registry.LocalMachine; break;
-        case 0x80000003: root = Registry.Users; break;
-        default: root = GetHandle<RegistryKey>(hKey); break;
-      }
-      var key = root == null ? null : root.OpenSubKey(subKey, true);
+      // The hive codes of GetHiveUint are those of RegistryHive.
+      var key = RegistryKey.OpenBaseKey((RegistryHive)(int)hKey, RegistryView.Default).OpenSubKey(subKey, true);
       if (key == null)
         return ERROR_FILE_NOT_FOUND;
       result = AddHandle(key);

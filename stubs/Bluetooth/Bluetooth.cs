@@ -22,19 +22,13 @@ namespace BraroLin.Terminal.Hardware.Bluetooth
       return new BT_ADDR(ulong.Parse(text.Replace(":", "").Replace("-", "").Trim(), NumberStyles.HexNumber));
     }
 
-    /// <summary>"C": colon-separated bytes, "N": twelve hex digits.</summary>
+    /// <summary>"C": colon-separated bytes, the only format asked.</summary>
     public string ToString(string format)
     {
       string digits = _value.ToString("X12");
-      if (format != "C") return digits;
       var parts = new string[6];
       for (int i = 0; i < 6; i++) parts[i] = digits.Substring(i * 2, 2);
       return string.Join(":", parts);
-    }
-
-    public override string ToString()
-    {
-      return ToString("C");
     }
   }
 

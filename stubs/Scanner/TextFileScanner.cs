@@ -14,23 +14,21 @@ using log4net;
 namespace BraroLin.Barcode.Scanner {
     public class TextFileScanner : ReaderBase {
         private static readonly ILog _log = LogManager.GetLogger(typeof(TextFileScanner));
-        private static TextFileScanner _instance;
 
         private readonly BarcodeProcessor _processor;
         private readonly Dictionary<Symbology, bool> _enabled = new Dictionary<Symbology, bool>();
         private Thread _thread;
         private volatile bool _running;
-        private bool _trigger = true;
 
         private TextFileScanner(BarcodeProcessor processor) {
             _processor = processor;
         }
 
+        /// <summary>
+        /// Called once: BarcodeReader keeps the reader it finds.
+        /// </summary>
         public static ReaderBase GetInstance(BarcodeProcessor processor) {
-            if (_instance == null) {
-                _instance = new TextFileScanner(processor);
-            }
-            return _instance;
+            return new TextFileScanner(processor);
         }
 
         /// <summary>
@@ -72,11 +70,6 @@ namespace BraroLin.Barcode.Scanner {
         /// again, so each line of the file counts as a pull of the trigger.
         /// </summary>
         public override void EnableTrigger(bool enable) {
-            _trigger = enable;
-        }
-
-        public override bool Supports(ReaderOptions option) {
-            return option == ReaderOptions.SerialNumber || option == ReaderOptions.Symbologies;
         }
 
         private void Watch(string fileName) {

@@ -129,11 +129,9 @@ namespace System.Data.SqlServerCe
 		public SqlCeParameter(string parameterName, SqlDbType type, int size)
 		{
 			ParameterName = parameterName;
-			SqlDbType = type;
 			Size = size;
 		}
 
-		public SqlDbType SqlDbType { get; set; }
 		public override DbType DbType { get; set; }
 		public override ParameterDirection Direction { get; set; } = ParameterDirection.Input;
 		public override bool IsNullable { get; set; }

@@ -11,9 +11,7 @@ namespace Microsoft.WindowsMobile.Forms
 {
   public enum CameraCaptureMode
   {
-    Still,
-    VideoOnly,
-    VideoWithAudio
+    Still
   }
 
   public class CameraCaptureDialog : IDisposable
@@ -27,7 +25,6 @@ namespace Microsoft.WindowsMobile.Forms
 
     public DialogResult ShowDialog()
     {
-      if (Mode != CameraCaptureMode.Still) return DialogResult.Cancel;
       Size size = Resolution.IsEmpty ? new Size(640, 480) : Resolution;
       string fileName = Path.Combine(InitialDirectory ?? Environment.CurrentDirectory, DefaultFileName ?? "Image.jpg");
       using (Bitmap bitmap = new Bitmap(size.Width, size.Height))
