@@ -67,6 +67,8 @@ namespace BraroLin.Tests.P005Screens
             // tests that connect must not reach it.
             foreach (string name in new[] { "ConnectionEstablished", "ConnectionClosed", "StateChanged" })
                 typeof(ConnectionManager).GetField(name, BindingFlags.Static | BindingFlags.NonPublic).SetValue(null, null);
+            // Nor may they find the demo mode that the licence form's "continue in demo" turned on.
+            AppModel.IsDemo = false;
             try { Directory.Delete(Dir, true); } catch (IOException) { }
         }
 
