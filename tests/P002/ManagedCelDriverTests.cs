@@ -1,13 +1,11 @@
 using System;
-using System.IO;
 using System.Linq;
-using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
-using BraroLin.IxbeNia.GalroNix.Client;
 using BraroLin.IxbeNia.GalroNix.Client.ObjectModel;
-using BraroLin.IxbeNia.GalroNix.Client.TcpAccess;
 using BraroLin.IxbeNia.GalroNix.ManagedCelDriver.ComTypes;
+using BraroLin.Tests.P001;
+using BraroLin.Tests.P005;
 using Xunit;
 
 namespace BraroLin.Tests.P002
@@ -19,10 +17,11 @@ namespace BraroLin.Tests.P002
     [Collection("P005")]
     public class ManagedCelDriverTests : IDisposable
     {
-        private readonly string _dir = Path.Combine(Path.GetTempPath(), "p002_" + Guid.NewGuid().ToString("N"));
+        private readonly LinkedClient _client = new LinkedClient();
         private readonly AppModel _model;
         private readonly ManagedCelDriver _driver = new ManagedCelDriver();
-        private string _deviceId, _host, _file;
+        private ListeningTsd _pc;
+        private string _deviceId;
 
         private const string Goods = "<Table FullLoad=\"true\">"
             + "<Record BarCode=\"4600000000017\" Name=\"Молоко\" Article=\"M1\" UnitOfMeasurement=\"л\" CharacteristicOfNomenclature=\"3,2%\" Price=\"50.5\" Quantity=\"2\"/>"
@@ -31,17 +30,7 @@ namespace BraroLin.Tests.P002
 
         public ManagedCelDriverTests()
         {
-            Directory.CreateDirectory(_dir);
-            // SetMode's WriteTask saves the client's settings: the stored ones are put back at the end.
-            Settings.Instance.Reload();
-            _host = Settings.Instance.WiFiConnectionHost;
-            _file = Settings.Instance.DatabaseFile;
-            Settings.Instance.DatabaseFile = Path.Combine(_dir, "GalroNix.sdf");
-            DataLayer.CreateDatabase(Settings.Instance.ConnectionString);
-            _model = new AppModel(Settings.Instance.ConnectionString);
-            Settings.Instance.WiFiConnectionHost = "127.0.0.1";
-            ConnectionManager.Settings = Settings.Instance;
-            ConnectionManager.StateChanged += ConnectionManager_StateChanged;
+            _model = _client.Model;
         }
 
         public void Dispose()
@@ -50,32 +39,19 @@ namespace BraroLin.Tests.P002
             _driver.SetParameter("KeepPortOpen", false);
             _driver.SetParameter("DisconnectDevice", true);
             _driver.Close(_deviceId);
-            ConnectionManager.Disconnect();
-            ConnectionManager.StateChanged -= ConnectionManager_StateChanged;
-            _model.CloseDataConnection();
-            Directory.Delete(_dir, true);
-            Settings.Instance.WiFiConnectionHost = _host;
-            Settings.Instance.DatabaseFile = _file;
-            Settings.Instance.Save();
-        }
-
-        private void ConnectionManager_StateChanged(object sender, StateChangedEventArgs e)
-        {
-            _model.ClearCache();
-            _model.CloseDataConnection();
-            _model.AutoCloseDBConnection = e.NewState != TcpAccessState.StandBy;
+            if (_pc != null)
+                _pc.Dispose();
+            _client.Dispose();
         }
 
         /// <summary>
-        /// The terminal connects to the listening port, then the host opens the driver.
+        /// The terminal connects to the listening port, then the host opens the driver on that port.
         /// </summary>
         private string Open()
         {
-            var tsd = new BraroLin.IxbeNia.GalroNix.OLE.TSD(false);
-            tsd.StartListening();
-            ConnectionManager.Connect();
-            for (int i = 0; i < 50 && (int)tsd.InitComm() != 0; i++)
-                Thread.Sleep(100);
+            _pc = new ListeningTsd();
+            _client.Connect("127.0.0.1:" + _pc.Port, _pc.Tsd);
+            _driver.SetParameter("Port", _pc.Port);
             _driver.SetParameter("KeepPortOpen", true);
             Assert.True(_driver.Open(out _deviceId), LastError());
             return _deviceId;
