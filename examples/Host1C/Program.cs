@@ -103,8 +103,9 @@ namespace Host1C
         if (set.Success)
         {
           PropertyInfo p = FindProperty(type, set.Groups[1].Value);
-          p.SetValue(driver, Convert(Value(ParseArgs(set.Groups[2].Value)[0]), p.PropertyType));
-          Console.WriteLine("{0} = {1}", p.Name, Format(p.GetValue(driver)));
+          object value = Convert(Value(ParseArgs(set.Groups[2].Value)[0]), p.PropertyType);
+          p.SetValue(driver, value);
+          Console.WriteLine("{0} = {1}", p.Name, Format(value));
           return;
         }
         Match call = Regex.Match(line, @"^(\w+)\s*(?:\((.*)\))?$");

@@ -2,10 +2,12 @@
    SetupCopyOEMInf copies an .inf into the folder named by $SETUPAPI_INF_DIR, which stands for
    %windir%\Inf, as oemN.inf, reusing an identical copy as Windows does. On failure it returns 0 with
    errno set to the Windows error code; Mono hands errno to Marshal.GetLastWin32Error. */
+#include <dirent.h>
 #include <errno.h>
 #include <stdio.h>
 #include <stdlib.h>
 #include <string.h>
+#include <unistd.h>
 
 /* Reads a whole file into a malloc'd buffer; NULL with errno set when it can't. */
 static char *read_file(const char *path, long *len)
@@ -31,9 +33,11 @@ int SetupCopyOEMInf(const char *src, const char *media, int mediaType, int style
   const char *dir = getenv("SETUPAPI_INF_DIR");
   char path[4096];
   long len, oldLen;
-  char *data, *old;
+  char *data, *old, *end;
   int n, same = 0, saved;
   FILE *f;
+  DIR *d;
+  struct dirent *e;
 
   if (!dir || !*dir)
   {
@@ -42,14 +46,28 @@ int SetupCopyOEMInf(const char *src, const char *media, int mediaType, int style
   }
   if (!(data = read_file(src, &len)))
     return 0; /* errno 2 (ENOENT) is ERROR_FILE_NOT_FOUND */
-  /* The first free oemN.inf takes the copy, unless one before it holds the same bytes. */
+  /* An oemN.inf that holds the same bytes is reported, whatever its number; else the first free one takes the copy. */
+  if ((d = opendir(dir)))
+  {
+    while (!same && (e = readdir(d)))
+    {
+      if (strncmp(e->d_name, "oem", 3) != 0 || e->d_name[3] < '0' || e->d_name[3] > '9'
+          || (strtol(e->d_name + 3, &end, 10), strcmp(end, ".inf") != 0))
+        continue;
+      snprintf(path, sizeof path, "%s/%s", dir, e->d_name);
+      if ((old = read_file(path, &oldLen)))
+      {
+        same = oldLen == len && memcmp(old, data, len) == 0;
+        free(old);
+      }
+    }
+    closedir(d);
+  }
   for (n = 0; !same; n++)
   {
     snprintf(path, sizeof path, "%s/oem%d.inf", dir, n);
-    if (!(old = read_file(path, &oldLen)))
+    if (access(path, F_OK) != 0)
       break;
-    same = oldLen == len && memcmp(old, data, len) == 0;
-    free(old);
   }
   if (required)
     *required = (int)strlen(path) + 1;

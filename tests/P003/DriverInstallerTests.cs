@@ -35,6 +35,13 @@ public class DriverInstallerTests
         Assert.Equal(File.ReadAllText(Path.Combine(dir, "a.inf")), File.ReadAllText(Path.Combine(dir, "inf", "oem0.inf")));
         Assert.Equal(File.ReadAllText(Path.Combine(dir, "b.inf")), File.ReadAllText(Path.Combine(dir, "inf", "oem1.inf")));
         Assert.Equal(2, Directory.GetFiles(Path.Combine(dir, "inf")).Length);
+
+        // An identical copy after a free number is still found; the free number takes the next new file.
+        File.Delete(Path.Combine(dir, "inf", "oem0.inf"));
+        Assert.Equal(0, Run(Path.Combine(dir, "inf"), out output, Path.Combine(dir, "b.inf")));
+        Assert.Single(Directory.GetFiles(Path.Combine(dir, "inf")));
+        Assert.Equal(0, Run(Path.Combine(dir, "inf"), out output, Path.Combine(dir, "a.inf")));
+        Assert.Equal(File.ReadAllText(Path.Combine(dir, "a.inf")), File.ReadAllText(Path.Combine(dir, "inf", "oem0.inf")));
         Directory.Delete(dir, true);
     }
 
