@@ -64,6 +64,10 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
             getCollectedQtyByItemIdCommand.Parameters.Add( "@DBNumber", SqlDbType.Int );
             getCollectedQtyByItemIdCommand.Parameters.Add( "@ItemId", SqlDbType.NVarChar );
 
+            getCollectedQtyByIdCommand = new SqlCeCommand( getCollectedQtyByIdCommandText, _connection );
+            getCollectedQtyByIdCommand.Parameters.Add( "@DBNumber", SqlDbType.Int );
+            getCollectedQtyByIdCommand.Parameters.Add( "@Id", SqlDbType.Int );
+
             addCollectedRowCommand = new SqlCeCommand( addCollectedRowCommandText, _connection );
             addCollectedRowCommand.Parameters.Add( "@DBNumber", SqlDbType.Int );
             addCollectedRowCommand.Parameters.Add( "@Barcode", SqlDbType.NVarChar );
@@ -237,6 +241,16 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
 				WHERE CollectedData.ItemId = @ItemId AND
 				      CollectedData.DBNumber = @DBNumber";
 
+        /// <summary>
+        /// ID is the primary key, so the sum here is the quantity of at most one row. When no row
+        /// matches, SUM gives NULL, which the caller turns into 0.
+        /// </summary>
+        readonly static string getCollectedQtyByIdCommandText = @"
+				SELECT SUM(CollectedData.CollectedQty)
+				FROM CollectedData
+				WHERE CollectedData.Id = @ID AND
+				      CollectedData.DBNumber = @DBNumber";
+
         readonly static string addCollectedRowCommandText = @"
 				INSERT INTO CollectedData(DBNumber, ItemId, Barcode, CollectedQty, TaskId)
 				VALUES(@DBNumber, NULL, @Barcode, @CollectedQty, @TaskId)";
@@ -324,6 +338,7 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
         SqlCeCommand getFirstDataRowIdCommand = null;
         SqlCeCommand getCollectedQtyCommand = null;
         SqlCeCommand getCollectedQtyByItemIdCommand = null;
+        SqlCeCommand getCollectedQtyByIdCommand = null;
         SqlCeCommand addCollectedRowCommand = null;
         SqlCeCommand addCollectedRowByItemIdCommand = null;
         SqlCeCommand getCollectedRowsCommand = null;
@@ -802,6 +817,17 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
                 getCollectedQtyByItemIdCommand.Parameters[ "@ItemId" ].Value = itemId;
                 getCollectedQtyByItemIdCommand.Parameters[ "@DBNumber" ].Value = _dbNumber;
                 double result = EscapeNull<double>( getCollectedQtyByItemIdCommand.ExecuteScalar(), 0 );
+                return result;
+            }
+        }
+
+        internal double GetCollectedQtyById( int id )
+        {
+            lock( _syncRoot )
+            {
+                getCollectedQtyByIdCommand.Parameters[ "@ID" ].Value = id;
+                getCollectedQtyByIdCommand.Parameters[ "@DBNumber" ].Value = _dbNumber;
+                double result = EscapeNull<double>( getCollectedQtyByIdCommand.ExecuteScalar(), 0 );
                 return result;
             }
         }
