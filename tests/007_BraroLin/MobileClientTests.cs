@@ -1,12 +1,13 @@
 using System;
 using System.Collections;
 using System.Collections.Generic;
+using System.Diagnostics;
 using System.IO;
+using System.Text;
 using System.Windows.Forms;
 using BraroLin.Sertify1CWin.Common;
 using BraroLin.Sertify1CWin.MobileClient;
 using BraroLin.Sertify1CWin.MobileClient.ObjectModel;
-using Microsoft.Win32;
 using Xunit;
 using static BraroLin.Tests.Client007.Client007;
 
@@ -100,15 +101,39 @@ namespace BraroLin.Tests.Client007
                     Assert.Equal(20.0, Get(items[2], "Amount"));
                     Assert.Equal("Итого:", Get(items[3], "Name"));
                     Assert.Equal(24.0, Get(items[3], "Amount"));
-                    form.Close();
+
+                    // Escape, as the message loop hands it to the focused grid, closes the table.
+                    Control focused = form.ActiveControl;
+                    Message escape = Message.Create(focused.Handle, 0x100 /* WM_KEYDOWN */, (IntPtr)Keys.Escape, IntPtr.Zero);
+                    Assert.True(focused.PreProcessMessage(ref escape));
+                    Assert.True(form.IsDisposed);
                 }
+            }
+        }
+
+        /// <summary>Runs 009 in a process of its own, as examples/Host1C runs it, with the script's lines.</summary>
+        static string RunHost1C(string script)
+        {
+            string dir = Path.GetDirectoryName(typeof(MobileClientTests).Assembly.Location);
+            var psi = new ProcessStartInfo("mono", "\"" + Path.Combine(dir, "Host1C.exe") + "\" GalroNix.Sertify1CWinDriver")
+            {
+                UseShellExecute = false, RedirectStandardInput = true, RedirectStandardOutput = true,
+                StandardOutputEncoding = Encoding.UTF8, WorkingDirectory = dir
+            };
+            using (Process p = Process.Start(psi))
+            {
+                p.StandardInput.Write(script);
+                p.StandardInput.Close();
+                string output = p.StandardOutput.ReadToEnd();
+                p.WaitForExit();
+                return output;
             }
         }
 
         [Fact]
         public void ExchangeScreenFollowsExchangeStateAndClearsDownloadedData()
         {
-            NewDatabase();
+            string path = NewDatabase();
             AddTask("111", "Хлеб", 10, 5);
             Settings.Initialize();
             Settings.ClearCollectedTasks = false;
@@ -124,8 +149,11 @@ namespace BraroLin.Tests.Client007
                 Call(form, "tmrCheckForCompleted_Tick", form, EventArgs.Empty);
                 Assert.StartsWith("Подождите, идёт загрузка данных из терминала в 1C", text.Text);
 
-                Registry.SetValue(Common.RegKeyName, "DownloadedDBNumbers", "0");
-                Common.ExchangeState = DataExchangeState.DownloadDone;
+                // The download itself comes from 009 in another process, as the PC does it.
+                Common.ExchangeState = DataExchangeState.Ready;
+                Common.SetValue("DatabasePath", path);
+                Common.SetValue("TerminalSN", "SN-007");
+                Assert.Contains("DownloadTable(ID, T) = True", RunHost1C("Open(ID)\nDownloadTable(ID, T)\n"));
                 using (MessageBoxes boxes = new MessageBoxes(DialogResult.Yes))
                 {
                     Call(form, "tmrCheckForCompleted_Tick", form, EventArgs.Empty);
@@ -133,7 +161,7 @@ namespace BraroLin.Tests.Client007
                 }
                 Assert.StartsWith("Загрузка данных из терминала в 1C завершена.", text.Text);
                 Assert.Equal(0, Exec("SELECT COUNT(*) FROM CollectedData"));
-                Assert.Equal("", Registry.GetValue(Common.RegKeyName, "DownloadedDBNumbers", null));
+                Assert.Equal("", Common.GetValue("DownloadedDBNumbers", null));
                 form.Close();
             }
             Assert.Equal(DataExchangeState.Unready, Common.ExchangeState);

@@ -5,7 +5,6 @@ using System.Linq;
 using BraroLin.Sertify1CWin.Common;
 using driver009::BraroLin.Sertify1CWin.Driver1C;
 using BraroLin.Sertify1CWin.MobileClient.ObjectModel;
-using Microsoft.Win32;
 using Xunit;
 using static BraroLin.Tests.Client007.Client007;
 
@@ -29,8 +28,8 @@ namespace BraroLin.Tests.Driver009
         {
             _path = NewDatabase();
             Common.OpenDBConnection().Close();
-            Registry.SetValue(Common.RegKeyName, "DatabasePath", _path);
-            Registry.SetValue(Common.RegKeyName, "TerminalSN", Serial);
+            Common.SetValue("DatabasePath", _path);
+            Common.SetValue("TerminalSN", Serial);
             Common.ExchangeState = DataExchangeState.Ready;
         }
 
@@ -123,7 +122,7 @@ namespace BraroLin.Tests.Driver009
             string xml;
             Assert.True(_driver.DownloadTable(id, out xml));
             Assert.Equal("<Table><Record BarCode=\"4600000000017\" Quantity=\"2.5\" /></Table>", string.Concat(xml.Split('\n').Select(l => l.Trim())));
-            Assert.Equal("0", Registry.GetValue(Common.RegKeyName, "DownloadedDBNumbers", null));
+            Assert.Equal("0", Common.GetValue("DownloadedDBNumbers", null));
             Assert.Equal(DataExchangeState.DownloadDone, Common.ExchangeState);
 
             // An upload after the download starts from the device's database again.

@@ -43,7 +43,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
                     string defaultPath = Path.Combine(GetDefaultDirectory(), "Sertify1CWin.sdf");
 
                     // save this path in registry
-                    Registry.SetValue(RegKeyName, "DatabasePath", defaultPath);
+                    SetValue("DatabasePath", defaultPath);
 
                     // save default path
                     _databasePath = defaultPath;
@@ -84,13 +84,31 @@ namespace BraroLin.Sertify1CWin.MobileClient
             {
                 // Registry.GetValue returns null when the key itself is absent, and the cast then
                 // throws; a missing value alone yields Unready.
-                return (DataExchangeState)Registry.GetValue(RegKeyName, "ExchangeState", DataExchangeState.Unready);
+                return (DataExchangeState)GetValue("ExchangeState", DataExchangeState.Unready);
             }
             set
             {
                 // Stored as an integer so the getter can cast it back to the enum.
-                Registry.SetValue(RegKeyName, "ExchangeState", (int)value);
+                SetValue("ExchangeState", (int)value);
             }
+        }
+
+        /// <summary>
+        /// Registry.GetValue and SetValue leave the key open, and Mono keeps the values of an open key
+        /// cached in the process, so 009's writes from the PC would never be read here. These open and
+        /// close RegKeyName's key on each call; like Registry.GetValue, GetValue gives null when the key
+        /// itself is absent.
+        /// </summary>
+        internal static object GetValue(string valueName, object defaultValue)
+        {
+            using (RegistryKey key = Registry.LocalMachine.OpenSubKey(DLM1c_common.RegPath))
+                return key == null ? null : key.GetValue(valueName, defaultValue);
+        }
+
+        internal static void SetValue(string valueName, object value)
+        {
+            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(DLM1c_common.RegPath))
+                key.SetValue(valueName, value);
         }
     }
 }

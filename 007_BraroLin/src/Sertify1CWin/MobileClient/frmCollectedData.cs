@@ -113,6 +113,17 @@ namespace BraroLin.Sertify1CWin.MobileClient
 			}
 		}
 
+		/// <summary>
+		/// Mono's DataGrid keeps Escape to itself, so neither KeyDown sees it; the form hands it on first.
+		/// </summary>
+		protected override bool ProcessCmdKey(ref Message msg, Keys keyData)
+		{
+			if (keyData != Keys.Escape)
+				return base.ProcessCmdKey(ref msg, keyData);
+			frmCollectedData_KeyDown(this, new KeyEventArgs(keyData));
+			return true;
+		}
+
 		void frmCollectedData_Closing(object sender, CancelEventArgs e)
 		{
 			try

@@ -31,7 +31,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
 
 				// Clears the downloaded-database list at the start, so the clear prompt after this
 				// exchange only considers databases downloaded during this session.
-				Registry.SetValue(Common.RegKeyName, "DownloadedDBNumbers", string.Empty);
+				Common.SetValue("DownloadedDBNumbers", string.Empty);
 			}
 			catch (Exception ex)
 			{
@@ -97,8 +97,8 @@ namespace BraroLin.Sertify1CWin.MobileClient
 					
 					// The list is read and then reset, so the clear prompt appears once per batch
 					// of downloads and not on later done states.
-					string downloadedDBs  = (string)Registry.GetValue(Common.RegKeyName, "DownloadedDBNumbers", string.Empty);
-					Registry.SetValue(Common.RegKeyName, "DownloadedDBNumbers", string.Empty);
+					string downloadedDBs  = (string)Common.GetValue("DownloadedDBNumbers", string.Empty);
+					Common.SetValue("DownloadedDBNumbers", string.Empty);
 
 					SqlCeConnection connection = Common.OpenDBConnection();
 					using (DataLayer DL = new DataLayer(connection))

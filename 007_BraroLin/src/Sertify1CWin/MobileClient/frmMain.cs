@@ -183,7 +183,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
 				// Disabled first, so the tick runs only once even if setup throws.
 				tmrInitReader.Enabled = false;
 				BarcodeReader.InitializeReader();
-				Registry.SetValue(Common.RegKeyName, "TerminalSN", BarcodeReader.CurrentReader.SerialNumber);
+				Common.SetValue("TerminalSN", BarcodeReader.CurrentReader.SerialNumber);
 
 				try
 				{
