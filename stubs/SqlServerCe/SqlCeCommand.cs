@@ -97,22 +97,24 @@ namespace System.Data.SqlServerCe
 
 		const RegexOptions Options = RegexOptions.IgnoreCase | RegexOptions.CultureInvariant;
 		static readonly Regex Top = new Regex(@"\btop\s*\(\s*(\d+)\s*\)", Options);
-		static readonly Regex Identity = new Regex(@"\b(big)?int\s+identity(\s*\(\s*\d+\s*,\s*\d+\s*\))?", Options);
+		static readonly Regex Identity = new Regex(@"\b(big)?int\s+identity(\s*\(\s*\d+\s*,\s*\d+\s*\))?([^,()]*?\bprimary\s+key\b)?", Options);
 		static readonly Regex Columns = new Regex(@"\binformation_schema\.columns\b", Options);
 
 		/// <summary>
 		/// SQL CE to SQLite: TOP(n) becomes LIMIT n; an identity column becomes SQLite's auto-numbered
 		/// "integer" key (written "INTEGER" for bigint, which the reader keeps as Int64);
 		/// information_schema.columns is read from the tables' own definitions.
+		/// The key is AUTOINCREMENT: as in SQL CE, a deleted row's value is never given again (SQLite
+		/// then keeps the table sqlite_sequence, which information_schema leaves out, as SQL CE would).
 		/// </summary>
 		internal static string Translate(string sql)
 		{
 			var top = Top.Match(sql);
 			if (top.Success)
 				sql = Top.Replace(sql, "", 1) + " limit " + top.Groups[1].Value;
-			sql = Identity.Replace(sql, m => m.Groups[1].Success ? "INTEGER" : "integer");
+			sql = Identity.Replace(sql, m => (m.Groups[1].Success ? "INTEGER" : "integer") + m.Groups[3].Value + (m.Groups[3].Success ? " autoincrement" : ""));
 			return Columns.Replace(sql, @"(select m.name as table_name, c.name as column_name
-				from sqlite_master m join pragma_table_info(m.name) c where m.type = 'table')");
+				from sqlite_master m join pragma_table_info(m.name) c where m.type = 'table' and m.name not like 'sqlite\_%' escape '\')");
 		}
 	}
 

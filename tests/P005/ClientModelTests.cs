@@ -144,6 +144,13 @@ namespace BraroLin.Tests.P005
                 Assert.Equal(new[] { "IxbeNia, Version 3.0", "", "[Events]",
                     "\"Заказ 1\"||\"4600000000017\"||05.03.2024 14:07:09||\"Стеллаж 1\"||2||||\"M1\"||61.5||\"Молоко \"\"Простоквашино\"\"\"", "" },
                     File.ReadAllLines(output, Encoding.GetEncoding(1251)));
+
+                Event scanned = model.GetEvents().Single();
+                model.DeleteEvents();
+                model.InsertEvent(null, model.GetNomenclatureByCode("12345").Single(), null, 3m, null, 0m);
+                new DataWriter(settings).Write(output, model.GetEvents());
+                Assert.Contains("||\"77777\"||", File.ReadAllText(output, Encoding.GetEncoding(1251)));
+                Assert.NotSame(scanned, model.GetEvents().Single());
             }
             finally
             {
