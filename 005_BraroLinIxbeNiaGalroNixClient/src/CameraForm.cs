@@ -143,7 +143,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
 		}
 
 		/// <summary>
-		/// Returns the image itself if it fits within size. Otherwise it returns a new 24bpp bitmap
+		/// Returns the image itself if it fits within size. Otherwise it returns a new 32bpp bitmap
 		/// that fits within size and keeps the aspect ratio. For example, 1600x1200 into 640x640
 		/// gives 640x480.
 		/// </summary>
@@ -173,7 +173,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
 			}
 
 			// Создаем битмап для уменьшенного изображения.
-			Bitmap newImage = new Bitmap(ClientSize.Width, ClientSize.Height, PixelFormat.Format24bppRgb);
+			Bitmap newImage = new Bitmap(ClientSize.Width, ClientSize.Height, PixelFormat.Format32bppRgb);
 
 			// Рисуем старое изображение в новом битмапе, изменяя размер.
 			using (Graphics graphics = Graphics.FromImage(newImage))

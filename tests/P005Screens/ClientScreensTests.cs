@@ -289,6 +289,7 @@ namespace BraroLin.Tests.P005Screens
                 _ui.Handler(form, "picCamera_Click");
                 Form camera = _ui.WaitForm("CameraForm");
                 ClientUi.WaitUntil(() => _ui.Get(camera, () => ClientUi.Control<PictureBox>(camera, "picPhoto").Image != null));
+                Assert.NotEqual(System.Drawing.Imaging.PixelFormat.Format24bppRgb, _ui.Get(camera, () => ClientUi.Control<PictureBox>(camera, "picPhoto").Image.PixelFormat));
                 _ui.Do(camera, () => ClientUi.Control<TextBox>(camera, "txtComments").Text = "Упаковка");
                 _ui.Handler(camera, "btnOK_Click");
                 ClientUi.WaitUntil(() => !_ui.Get(form, () => camera.Visible));
