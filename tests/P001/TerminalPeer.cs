@@ -5,6 +5,7 @@ using System.Data.SqlServerCe;
 using System.IO;
 using System.Net;
 using System.Net.Sockets;
+using System.Runtime.Serialization;
 using System.Threading;
 // 005 links these files too: the tests name 001's own through its alias.
 using ConnectionContext = ole::BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess.ConnectionContext;
@@ -38,9 +39,12 @@ namespace BraroLin.Tests.P001
             Serial = serial;
             DbFile = dbFile;
             _socket.Connect(new IPEndPoint(IPAddress.Loopback, port));
-            _connection = new ConnectionContext(_socket);
+            // The handlers go on before the constructor starts receiving: the PC asks at once, and a
+            // packet that came before them would be lost.
+            _connection = (ConnectionContext)FormatterServices.GetUninitializedObject(typeof(ConnectionContext));
             _connection.PacketReceived += OnPacket;
             _connection.ConnectionClosed += (sender, e) => _closed.Set();
+            typeof(ConnectionContext).GetConstructor(new[] { typeof(Socket) }).Invoke(_connection, new object[] { _socket });
         }
 
         void OnPacket(object sender, PacketReceivedEventArgs e)
