@@ -39,6 +39,8 @@ namespace BraroLin.Tests.P002
             _driver.SetParameter("KeepPortOpen", false);
             _driver.SetParameter("DisconnectDevice", true);
             _driver.Close(_deviceId);
+            // Its finalizer would stop 001's listening transports, which are singletons, under a later test.
+            GC.SuppressFinalize(_driver);
             if (_pc != null)
                 _pc.Dispose();
             _client.Dispose();
