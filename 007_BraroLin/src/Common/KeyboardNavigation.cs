@@ -59,6 +59,9 @@ namespace BraroLin.Common
 
         private void Form_KeyDown(object sender, KeyEventArgs e)
         {
+            // A form without top-level buttons has nothing to move to or click.
+            if (_buttons.Length == 0)
+                return;
             // Keys pressed together with a modifier are left to the form.
             if (e.Modifiers == 0 && e.KeyCode == Keys.Down)
             {
@@ -72,8 +75,6 @@ namespace BraroLin.Common
             }
             else if (e.Modifiers == 0 && e.KeyCode == Keys.Enter)
             {
-                // Enter with no buttons on the form throws, because the index is used without a
-                // bounds check.
                 OnButtonClick(_buttons[_currentButton]);
                 e.Handled = true;
             }
@@ -119,11 +120,12 @@ namespace BraroLin.Common
             if (bold)
                 style |= FontStyle.Bold;
             button.Font = new Font(font.Name, font.Size, style);
+            font.Dispose();
         }
 
         /// <summary>
         /// Skips disabled buttons, wrapping from the last to the first and back. If every button is
-        /// disabled, the loop never ends.
+        /// disabled, the search stops back at the current one.
         /// </summary>
         private void MoveButtonSelection(bool forward)
         {
@@ -135,7 +137,7 @@ namespace BraroLin.Common
                     i = _buttons.Length - 1;
                 else if (i > _buttons.Length - 1)
                     i = 0;
-            } while (!_buttons[i].Enabled);
+            } while (!_buttons[i].Enabled && i != _currentButton);
             SelectButton(i);
         }
     }
