@@ -5,11 +5,33 @@ namespace BraroLin.Common
 {
     /// <summary>
     /// Runs a delegate on a new thread as soon as it is constructed and raises Complete afterwards
-    /// on that worker thread, not the UI thread.
+    /// on that worker thread, not the UI thread. A handler added after the work ended is called
+    /// at once, on the thread that adds it.
     /// </summary>
     class AsyncWorker
     {
-        public event EventHandler Complete;
+        private EventHandler _complete;
+
+        public event EventHandler Complete
+        {
+            add
+            {
+                lock (this)
+                {
+                    if (!_isComplete)
+                    {
+                        _complete += value;
+                        return;
+                    }
+                }
+                value(this, EventArgs.Empty);
+            }
+            remove
+            {
+                lock (this)
+                    _complete -= value;
+            }
+        }
 
         private Thread _thread;
         private bool _isComplete;
@@ -52,8 +74,8 @@ namespace BraroLin.Common
             _worker();
             lock (this)
                 _isComplete = true;
-            if (Complete != null)
-                Complete(this, EventArgs.Empty);
+            if (_complete != null)
+                _complete(this, EventArgs.Empty);
         }
     }
 }
