@@ -111,6 +111,46 @@ namespace BraroLin.Tests.Client007
             }
         }
 
+        /// <summary>
+        /// In Edit the first of two collected rows gets a new quantity; F2 with "Yes" to the save
+        /// prompt saves it into that row, not the next one. Both collecting forms go the same way.
+        /// </summary>
+        static void EditSavedOnF2IntoEditedRow(Form form, string view, string edit, string keyDown)
+        {
+            form.Show();
+            Call(form, view, form, EventArgs.Empty);
+            Call(form, edit, form, EventArgs.Empty);
+            ((TextBox)Get(form, "txtQty")).Text = "5";
+            using (MessageBoxes boxes = new MessageBoxes(DialogResult.Yes))
+            {
+                Call(form, keyDown, form, new KeyEventArgs(Keys.F2));
+                Assert.Equal(new[] { "Сохранить изменённое количество?" }, boxes.Texts);
+            }
+            Assert.Equal(5.0, Exec("SELECT CollectedQty FROM CollectedData WHERE ID = (SELECT MIN(ID) FROM CollectedData)"));
+            Assert.Equal(2.0, Exec("SELECT CollectedQty FROM CollectedData WHERE ID = (SELECT MAX(ID) FROM CollectedData)"));
+            Set(form, "_allowClosing", true);
+            form.Close();
+        }
+
+        [Fact]
+        public void EditedQuantitySavedOnF2GoesIntoEditedRow()
+        {
+            NewDatabase();
+            AddTask("111", "Хлеб", 10, 10);
+            Settings.Initialize();
+            DataLayer dl = new DataLayer(Common.OpenDBConnection());
+            dl.GetTask("111").AddCollected(1);
+            dl.GetTask("111").AddCollected(2);
+            EditSavedOnF2IntoEditedRow(new frmCollecting(dl), "btnView_Click", "btnEdit_Click", "frmCollecting_KeyDown");
+
+            NewDatabase();
+            AddTask("555", "Чай", 100, 10, "A1");
+            dl = new DataLayer(Common.OpenDBConnection());
+            dl.GetTasks("555")[0].AddCollected(1);
+            dl.GetTasks("555")[0].AddCollected(2);
+            EditSavedOnF2IntoEditedRow(new CollectingByItemIdForm(dl), "OnViewButtonClick", "OnEditButtonClick", "OnKeyDown");
+        }
+
         /// <summary>Runs 009 in a process of its own, as examples/Host1C runs it, with the script's lines.</summary>
         static string RunHost1C(string script)
         {

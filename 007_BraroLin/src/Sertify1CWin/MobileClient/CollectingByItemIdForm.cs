@@ -197,12 +197,12 @@ namespace BraroLin.Sertify1CWin.MobileClient
 					if (e.KeyCode == Keys.F1 && e.Modifiers == Keys.None)
 					{
 						e.Handled = true;
-						SwitchToTask(SwitchMode.Back);
+						OnPrevRowButtonClick(btnPrevRow, EventArgs.Empty);
 					}
 					else if (e.KeyCode == Keys.F2 && e.Modifiers == Keys.None)
 					{
 						e.Handled = true;
-						SwitchToTask(SwitchMode.Forward);
+						OnNextRowButtonClick(btnNextRow, EventArgs.Empty);
 					}
 				}
 				else if (e.KeyCode == Keys.Enter && e.Modifiers == Keys.None)

@@ -552,12 +552,12 @@ namespace BraroLin.Sertify1CWin.MobileClient
                     if (e.KeyCode == Keys.F1 && e.Modifiers == Keys.None)
                     {
                         e.Handled = true;
-                        SwitchToTask(SwitchMode.Back);
+                        btnPrevRow_Click(btnPrevRow, EventArgs.Empty);
                     }
                     else if (e.KeyCode == Keys.F2 && e.Modifiers == Keys.None)
                     {
                         e.Handled = true;
-                        SwitchToTask(SwitchMode.Forward);
+                        btnNextRow_Click(btnNextRow, EventArgs.Empty);
                     }
                 }
             }
