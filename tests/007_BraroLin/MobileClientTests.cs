@@ -279,6 +279,21 @@ namespace BraroLin.Tests.Client007
         }
 
         [Fact]
+        public void ItemIdsWithCollectedDataTakeRowsWithoutItemCode()
+        {
+            NewDatabase();
+            AddTask("555", "Чай", 100, 2, "A1");
+            using (DataLayer dl = new DataLayer(Common.OpenDBConnection()))
+            {
+                dl.GetTasks("555")[0].AddCollected(1);
+                Task.AddCollected(dl, null, "999", 1);
+                string[] itemIds = dl.GetTasksItemIdsWithCollectedData();
+                Assert.Equal(2, itemIds.Length);
+                Assert.Contains("A1", itemIds);
+            }
+        }
+
+        [Fact]
         public void TaskOfCollectedRowHoldsTheTaskTotal()
         {
             NewDatabase();

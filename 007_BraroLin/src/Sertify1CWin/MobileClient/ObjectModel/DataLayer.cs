@@ -713,7 +713,7 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
                 using( var reader = getTasksItemIdsWithCollectedDataCommand.ExecuteReader() )
                 {
                     while( reader.Read() )
-                        ItemIds.Add( (string)reader[ "ItemId" ] );
+                        ItemIds.Add( EscapeNull<string>( reader[ "ItemId" ] ) );
                 }
                 return ItemIds.ToArray();
             }
@@ -1006,10 +1006,12 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
             command.Parameters.Add( "@ColumnName", columnName );
 
             bool columnPresent = EscapeNull<int>( command.ExecuteScalar(), 0 ) > 0;
+            command.Dispose();
             if( !columnPresent )
             {
                 command = new SqlCeCommand( string.Format( "ALTER TABLE {0} ADD {1} {2}", tableName, columnName, columnType ) ) { Connection = _connection };
                 command.ExecuteNonQuery();
+                command.Dispose();
             }
         }
     }
