@@ -128,6 +128,49 @@ namespace BraroLin.Tests.P005Screens
         }
 
         [Fact]
+        public void EditCountsADeletedRecordOutOfItsDocumentRow()
+        {
+            Nomenclature tea = Item("4600000000079", "Чай", 70m, "H1");
+            long kept = 0, deleted = 0;
+            _ui.Do(_ui.Main, () =>
+            {
+                Document order = _ui.Model.GetDocument("Заказ 8");
+                _ui.Model.InsertDocumentRow(tea, 3m, order, false);
+                kept = _ui.Model.InsertEvent(order.GetRow(tea), tea, null, 2m, null, 0m).ID;
+                deleted = _ui.Model.InsertEvent(order.GetRow(tea), tea, null, 1m, null, 0m).ID;
+            });
+            _ui.Configure(s => s.Mode = Modes.BarcodeNameTotal);
+            _ui.Handler(_ui.Main, "editButton_Click");
+            Form edit = _ui.WaitForm("EditForm");
+            Func<long, int> index = id => Array.FindIndex((EventData[])ClientUi.Field(edit, "_gridDataSource"), r => r.Current.ID == id);
+
+            _ui.Do(edit, () => ClientUi.Control<DataGrid>(edit, "dgEvents").CurrentRowIndex = index(deleted));
+            _ui.Handler(edit, "mnuContextDelete_Click");
+            _ui.AnswerMessage(DialogResult.Yes);
+            _ui.Post(edit, () =>
+            {
+                ClientUi.Control<DataGrid>(edit, "dgEvents").CurrentRowIndex = index(kept);
+                ClientUi.Control<TabControl>(edit, "tabControl1").SelectedIndex = 1;
+                ClientUi.Control<TextBox>(edit, "quantityTextBox").Text = "3";
+                ClientUi.Control<TabControl>(edit, "tabControl1").SelectedIndex = 0;
+            });
+            bool refused = _ui.Get(edit, () => Application.OpenForms.Cast<Form>().Any(f => f.GetType().Name == "MessageBoxForm"));
+            if (refused) _ui.AnswerMessage(DialogResult.OK);
+            _ui.Handler(edit, "OKButton_Click");
+            ClientUi.WaitUntil(() => !_ui.Get(_ui.Main, () => edit.Visible));
+
+            Event[] left = _ui.Get(_ui.Main, () =>
+            {
+                _ui.Model.ClearCache();
+                Event[] events = _ui.Model.GetEvents().Where(e => e.Nomenclature.Barcode == tea.Barcode).ToArray();
+                foreach (Event evt in events) _ui.Model.DeleteEvent(evt);
+                return events;
+            });
+            Assert.False(refused);
+            Assert.Equal(new[] { kept + ":3" }, left.Select(e => e.ID + ":" + e.Quantity.ToString("0")).ToArray());
+        }
+
+        [Fact]
         public void EditOpensInTheDocumentModeBesideRecordsOutsideAnyDocumentAndCloses()
         {
             Nomenclature milk = Item("4600000000017", "Молоко", 50m, "M1");

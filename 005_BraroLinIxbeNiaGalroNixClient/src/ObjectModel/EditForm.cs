@@ -732,8 +732,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                         tmp.AddRange(deletedRows);
                         // Each row in data or deletedRows counts here. It subtracts
                         // Original.Quantity when its Original points at this document row, and
-                        // adds Current.Quantity when its Current does. Rows without Current are
-                        // skipped.
+                        // adds Current.Quantity when its Current does and the row is not deleted.
+                        // Rows without Current are skipped.
                         foreach (EventData ev in tmp)
                         {
                             if (ev.Current == null)
@@ -744,7 +744,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                                 collected -= ev.Original.Quantity;
 
                             // Те кто изменялся - надо прибавить количество
-                            if (ev.Current.DocumentRow == currentRow.Current.DocumentRow)
+                            if (ev.Current.DocumentRow == currentRow.Current.DocumentRow && !deletedRows.Contains(ev))
                                 collected += ev.Current.Quantity;
                         }
                         // AllowSurplus lifts the upper limit for every row. CreatedOnTSD lifts it
