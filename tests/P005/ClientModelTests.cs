@@ -81,6 +81,18 @@ namespace BraroLin.Tests.P005
         }
 
         [Fact]
+        public void ACommittedEventKeepsItsChangedTimeStamp()
+        {
+            AppModel model = NewModel();
+            model.InsertNomenclature("4600000000017", "Молоко", 50m, "M1");
+            Event evt = model.InsertEvent(null, model.GetNomenclatureByBarcode("4600000000017").Single(), null, 1m, null, 0m);
+            evt.TimeStamp = new DateTime(2024, 3, 5, 14, 7, 9);
+            evt.CommitChanges();
+            model.ClearCache();
+            Assert.Equal(new DateTime(2024, 3, 5, 14, 7, 9), model.GetEvents().Single().TimeStamp);
+        }
+
+        [Fact]
         public void DemoModeRefusesTheFirstEventOfANewItemPastTheLimit()
         {
             AppModel model = NewModel();

@@ -939,11 +939,11 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             return true;
         }
 
-        internal void UpdateEvent(long ID, DocumentRow documentRow, Nomenclature article, Cell cell, decimal quantity, string SerialNumber, decimal price)
+        internal void UpdateEvent(long ID, DocumentRow documentRow, Nomenclature article, Cell cell, decimal quantity, string SerialNumber, decimal price, DateTime timestamp)
         {
             using (DataLayerAgent DL = GetDataLayer())
             {
-                DL.DataLayer.UpdateEvent(ID, documentRow, article, cell, quantity, SerialNumber, price);
+                DL.DataLayer.UpdateEvent(ID, documentRow, article, cell, quantity, SerialNumber, price, timestamp);
             }
         }
 

@@ -360,12 +360,12 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
         }
 
         /// <summary>
-        /// The time stamp of the event stays as it was recorded.
+        /// The time stamp is written as the event holds it: as recorded, unless it was changed.
         /// </summary>
-        public void UpdateEvent(long id, DocumentRow row, Nomenclature article, Cell cell, decimal quantity, string serialNumber, decimal price)
+        public void UpdateEvent(long id, DocumentRow row, Nomenclature article, Cell cell, decimal quantity, string serialNumber, decimal price, DateTime timestamp)
         {
-            Execute("update Events set IDDOC = @IDDOC, IDNOM = @IDNOM, IDCELL = @IDCELL, Quantity = @Quantity, Serial = @Serial, Price = @Price where ID = @ID",
-                "@IDDOC", row != null ? (object)row.ID : null, "@IDNOM", article != null ? (object)article.ID : null,
+            Execute("update Events set IDDOC = @IDDOC, IDNOM = @IDNOM, TimeStamp = @TimeStamp, IDCELL = @IDCELL, Quantity = @Quantity, Serial = @Serial, Price = @Price where ID = @ID",
+                "@IDDOC", row != null ? (object)row.ID : null, "@IDNOM", article != null ? (object)article.ID : null, "@TimeStamp", timestamp,
                 "@IDCELL", cell != null ? (object)cell.ID : null, "@Quantity", quantity, "@Serial", serialNumber, "@Price", price, "@ID", id);
         }
 

@@ -185,7 +185,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
         {
             // Links are read through the properties, so objects not yet loaded are fetched from
             // the model first.
-            this.mobjModel.UpdateEvent(this.mlngID, this.DocumentRow, this.Nomenclature, this.Cell, this._quantity, this.mstrSerialNumber, this._price);
+            this.mobjModel.UpdateEvent(this.mlngID, this.DocumentRow, this.Nomenclature, this.Cell, this._quantity, this.mstrSerialNumber, this._price, this.mdtTimeStamp);
             this.Dirty = false;
         }
 
