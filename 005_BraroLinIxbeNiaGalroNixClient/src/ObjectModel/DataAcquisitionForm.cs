@@ -893,6 +893,10 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                 return false;
             }
 
+            // Without a quantity field each record counts as one unit, in the document checks
+            // below as well.
+            if (!settings.FieldSet.Contains(AvailableFields.Quantity)) quantity = 1m;
+
             if (settings.DisplayDocument)
             {
                 if (SelectedDocumentRow == null)
@@ -966,10 +970,6 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                                 TranslationTools.Translate("Неуникальный серийный номер"), MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
                 return false;
             }
-
-            // Without a quantity field each record counts as one unit. This assignment comes after
-            // the document checks above.
-            if (!settings.FieldSet.Contains(AvailableFields.Quantity)) quantity = 1m;
 
             // In part-number mode every record is written against the article, never against the
             // scanned goods. Whenever PartNomenclature is set, it wins.
