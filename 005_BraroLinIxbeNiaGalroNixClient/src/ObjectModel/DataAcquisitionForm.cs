@@ -475,7 +475,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
 
         private void DataAcquisitionForm_Closing(object sender, System.ComponentModel.CancelEventArgs e)
         {
-            BarcodeReader.CurrentReader.GoodReadSound = _oldSound;
+            // Nothing to restore when Load closed the form before muting the reader.
+            if (_oldSound.HasValue) BarcodeReader.CurrentReader.GoodReadSound = _oldSound.Value;
         }
 
         /// <summary>
@@ -1263,7 +1264,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
         /// </summary>
         private string mstrLastBarcode;
 
-        private GoodReadSoundMode _oldSound;
+        private GoodReadSoundMode? _oldSound;
 
         private System.ComponentModel.IContainer components = null;
 
