@@ -362,10 +362,12 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
         /// <summary>
         /// Allows digits, backspace and a single leading minus, so negative quantities can cancel
         /// earlier input. '.' is turned into the decimal comma. '#' adds a comma only when that
-        /// setting is on and no comma is present yet, and is otherwise swallowed.
+        /// setting is on and no comma is present yet, and is otherwise swallowed. Keys pressed in
+        /// the read-only name box, which shares this handler, leave the quantity alone.
         /// </summary>
         private void quantityTextBox_KeyPress(object sender, KeyPressEventArgs e)
         {
+            if (sender != quantityTextBox) return;
             if (e.KeyChar == '\b') return;
             if (e.KeyChar == '-' && this.quantityTextBox.SelectionStart == 0 && this.quantityTextBox.Text.IndexOf('-') < 0)
             {
