@@ -72,9 +72,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                 if (Current != null)
                     return Current.DocumentRow != null ? Current.DocumentRow.Total : (decimal?)null;
 
-                // Reached with Current null, so this needs DocumentRow, which only the row and
-                // event constructors set.
-                return DocumentRow.Total;
+                // Reached with Current null. One built from a bare item has no row, so no total.
+                return DocumentRow != null ? DocumentRow.Total : (decimal?)null;
             }
             set { _documentRowTotal = value; }
         }
@@ -112,9 +111,10 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
         {
             get
             {
-                // DocumentRow must be set when no event is attached.
+                // With no event attached the number comes from DocumentRow, which a bare item
+                // lacks.
                 if (Current == null)
-                    return DocumentRow.Document != null ? DocumentRow.Document.DocNum ?? string.Empty : string.Empty;
+                    return DocumentRow != null && DocumentRow.Document != null ? DocumentRow.Document.DocNum ?? string.Empty : string.Empty;
                 return Current.DocumentRow != null && Current.DocumentRow.Document != null ? Current.DocumentRow.Document.DocNum ?? string.Empty : string.Empty;
             }
         }
