@@ -253,9 +253,9 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
         {
             mobjNomenclatureCache.KeepAlive(nomenclature.ID);
         }
-        internal void CacheKeepAlive(Cell cell)
+        internal void CacheKeepAlive(Cell cell, bool keepAlive)
         {
-            mobjCellCache.KeepAlive(cell.ID);
+            mobjCellCache.KeepAlive(cell.ID, keepAlive);
         }
 
         /// <summary>

@@ -23,13 +23,13 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel {
 
         /// <summary>
         /// Setting this also calls CacheKeepAlive on the owning model, so the modified cell stays
-        /// in the application's cache; only code inside Cell can set it.
+        /// in the application's cache until the flag is cleared; only code inside Cell can set it.
         /// </summary>
         public bool Dirty {
             get { return mbolDirty; }
             private set {
-                mbolDirty = true;
-                mobjModel.CacheKeepAlive(this);
+                mbolDirty = value;
+                mobjModel.CacheKeepAlive(this, value);
             }
         }
 
