@@ -155,8 +155,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             finally
             {
                 // Guarded separately, so a failure while refreshing or clearing the cache is only
-                // logged. The button and cursor are still restored, and no exception escapes the
-                // finally block.
+                // logged. Import, always allowed, and the cursor are still restored, and no
+                // exception escapes the finally block.
                 try
                 {
                     RefreshInfo();
@@ -167,7 +167,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                 {
                     _log.Error("Ошибка экспорта.", ex2);
                 }
-                btnExportData.Enabled = true;
+                btnImportData.Enabled = true;
                 Cursor.Current = Cursors.Default;
             }
         }
