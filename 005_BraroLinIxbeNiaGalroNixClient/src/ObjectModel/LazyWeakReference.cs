@@ -32,9 +32,10 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             {
                 if (this.strongReference != null) return this.strongReference;
 
-                // IsAlive and Target are read separately; the target could be collected in
-                // between, giving null.
-                if (this.weakReference != null && this.weakReference.IsAlive) return (T)this.weakReference.Target;
+                // Target is read once, so a target collected meanwhile is reloaded below rather
+                // than returned as null.
+                T target = this.weakReference != null ? (T)this.weakReference.Target : null;
+                if (target != null) return target;
 
                 if (this.createDelegate != null)
                 {
