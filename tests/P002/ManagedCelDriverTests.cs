@@ -101,6 +101,18 @@ namespace BraroLin.Tests.P002
             Assert.Empty(_model.GetDocuments());
         }
 
+        [Fact]
+        public void UploadOfGoodsListedTwiceThatTheTerminalHasSucceeds()
+        {
+            string deviceId = Open();
+            _driver.SetParameter("ClearTablesOnUpload", false);
+            Assert.True(_driver.UploadTable(deviceId, Goods, "last"), LastError());
+            const string twice = "<Table><Record BarCode=\"4600000000017\" Name=\"Молоко\" Article=\"M1\" Price=\"50.5\" Quantity=\"2\"/>"
+                + "<Record BarCode=\"4600000000017\" Name=\"Молоко\" Article=\"M1\" Price=\"50.5\" Quantity=\"3\"/></Table>";
+            Assert.True(_driver.UploadTable(deviceId, twice, "last"), LastError());
+            Assert.Single(_model.GetNomenclatureByBarcode("4600000000017"));
+        }
+
         /// <summary>
         /// DownloadTable as the user answers its document choice: OK with nothing checked (a warning,
         /// the dialog stays), then OK with the given items checked; or Cancel when check is null.

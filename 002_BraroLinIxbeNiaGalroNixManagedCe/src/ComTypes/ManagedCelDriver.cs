@@ -311,12 +311,11 @@ namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.ComTypes {
 
             //Загружаем существующую в ТСД номенклатуру
             Dictionary<BarcodeArticlePair, bool> existingInTsd = new Dictionary<BarcodeArticlePair, bool>();
-            // Records already present by barcode and article are skipped below. Add throws on a
-            // duplicate pair, so an input table listing the same barcode and article twice fails
-            // the whole package if that pair already exists on the terminal.
+            // Records already present by barcode and article are skipped below. A pair the input
+            // table lists twice is simply set again.
             foreach (XmlRecord record in table.Records) {
                 if (_ole.GetNomenclatureID(record.Barcode, record.Article) >= 0) {
-                    existingInTsd.Add(new BarcodeArticlePair(record), true);
+                    existingInTsd[new BarcodeArticlePair(record)] = true;
                 }
             }
 

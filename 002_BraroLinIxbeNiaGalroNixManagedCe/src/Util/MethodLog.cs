@@ -85,10 +85,11 @@ namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.Util
                 formatBuilder.Append("<<< ");
                 formatBuilder.Append(method.Name);
                 formatBuilder.Append("()");
-                if (mi.ReturnType != null)
+                if (mi.ReturnType != typeof(void))
                 {
+                    formatBuilder.Append(" = ");
                     if (mi.ReturnType == typeof(string)) formatBuilder.Append('"');
-                    formatBuilder.Append(" = {0}");
+                    formatBuilder.Append("{0}");
                     if (mi.ReturnType == typeof(string)) formatBuilder.Append('"');
                 }
                 format = formatBuilder.ToString();
