@@ -42,4 +42,31 @@ public class AdbManagerTests
         Assert.Contains("No such file or directory", e.Message);
         Directory.Delete(devices, true);
     }
+
+    [Fact]
+    public void ListsFilesWithCyrillicNamesWhateverTheConsoleEncoding()
+    {
+        string devices = Path.Combine(Path.GetTempPath(), "p004-" + Guid.NewGuid().ToString("N"));
+        Directory.CreateDirectory(Path.Combine(devices, "SN1", "sdcard", "Склад"));
+        File.WriteAllText(Path.Combine(devices, "SN1", "sdcard", "Склад", "Остатки.csv"), "data");
+        Environment.SetEnvironmentVariable("ADB_DEVICES_DIR", devices);
+        AdbManager adb = AdbManager.Instance;
+        adb.AdbDirectory = Path.GetFullPath(Path.Combine(Path.GetDirectoryName(typeof(AdbManager).Assembly.Location), "../Android/Adb"));
+        // adb writes UTF-8; Mono's console encoding is the locale's (ASCII where LANG is unset).
+        Encoding console = Console.OutputEncoding;
+        Console.OutputEncoding = Encoding.ASCII;
+        try
+        {
+            DeviceToken device = Assert.Single(adb.GetConnectedDevices());
+            Assert.Equal(new[] { "/sdcard/Склад" }, adb.GetDirectories(device, "/sdcard"));
+            Assert.Equal(new[] { "/sdcard/Склад/Остатки.csv" }, adb.GetFiles(device, "/sdcard/Склад"));
+            Exception e = Assert.Throws<Exception>(() => adb.FileDelete(device, "/sdcard/Склад/Нет.csv"));
+            Assert.Contains("/sdcard/Склад/Нет.csv", e.Message);
+        }
+        finally
+        {
+            Console.OutputEncoding = console;
+            Directory.Delete(devices, true);
+        }
+    }
 }

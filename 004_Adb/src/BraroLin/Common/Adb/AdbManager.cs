@@ -789,7 +789,7 @@ namespace BraroLin.Common.Adb
 			// little to stderr, which is read after stdout.
 			if (Path.DirectorySeparatorChar == '/')
 			{
-				System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo(executable, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true };
+				System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo(executable, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, StandardOutputEncoding = Encoding.UTF8, StandardErrorEncoding = Encoding.UTF8 };
 				using (System.Diagnostics.Process up = System.Diagnostics.Process.Start(psi))
 				{
 					output = up.StandardOutput.ReadToEnd().Trim(new char[] { '\r', '\n' });
@@ -828,12 +828,12 @@ namespace BraroLin.Common.Adb
 					if (p.WaitForExit((uint)1000))
 						break;
 				}
-				// Вывод cmd.exe в кодировке OEM
-				Encoding oemEncoding = Encoding.GetEncoding(System.Globalization.CultureInfo.CurrentCulture.TextInfo.OEMCodePage);
+				// Вывод adb.exe в кодировке UTF-8 (cmd.exe переносит его в файлы без перекодирования)
+				Encoding adbEncoding = Encoding.UTF8;
 				// Only CR and LF are trimmed, so spaces and tabs stay and callers compare against
 				// exact text.
-				output = File.ReadAllText(outFileName, oemEncoding).Trim(new char[] { '\r', '\n' });
-				errorOutput = File.ReadAllText(errFileName, oemEncoding).Trim(new char[] { '\r', '\n' });
+				output = File.ReadAllText(outFileName, adbEncoding).Trim(new char[] { '\r', '\n' });
+				errorOutput = File.ReadAllText(errFileName, adbEncoding).Trim(new char[] { '\r', '\n' });
 				// Удаление временных файлов потоков
 				this.DeleteTempFile(outFileName);
 				this.DeleteTempFile(errFileName);
