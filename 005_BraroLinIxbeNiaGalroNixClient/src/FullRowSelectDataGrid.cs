@@ -202,10 +202,11 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                             e.Type == HitTestType.Cell && cellDoubleClick != null)
                         {
                             this.OnCellDoubleClick(new DoubeClickEventArgs(mea.X, mea.Y, e));
-                            // The double-tapped row becomes the selected row without raising
-                            // SelectedRowIndexPropertyChanged here. With FixSelection the cell
-                            // branch below is skipped, so the repaint is requested here.
+                            // The double-tapped row becomes the selected and current row without
+                            // raising SelectedRowIndexPropertyChanged here. With FixSelection the
+                            // cell branch below is skipped, so the repaint is requested here.
                             _selectedRowIndex = e.Row;
+                            CurrentRowIndex = _selectedRowIndex;
                             if (fixSelection)
                                 Invalidate();
                         }
@@ -408,10 +409,10 @@ namespace BraroLin.IxbeNia.GalroNix.Client
         private void ScrollToSelection()
         {
             // Reads the grid's non-public vertical scroll bar field by name and sets its value to
-            // the selected row index. Nothing scrolls when the bar is hidden or the index is above
-            // its Maximum.
+            // the selected row index. Nothing scrolls when the bar is hidden, nothing is selected
+            // or the index is above its Maximum.
             VScrollBar sb = (VScrollBar)GetDataGridField(this, "m_sbVert");
-            if (sb != null && sb.Visible && _selectedRowIndex <= sb.Maximum)
+            if (sb != null && sb.Visible && _selectedRowIndex >= 0 && _selectedRowIndex <= sb.Maximum)
                 sb.Value = _selectedRowIndex;
         }
 
@@ -954,12 +955,11 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                                 if (dataSourceCommonSettings == null || (dataSourceCommonSettings != null && !dataSourceCommonSettings.IgnoreHeaderWidthAsMin))
                                     styleWithFixedWidth.Width = s;
                         }
-                        tmpWidth -= styleWithFixedWidth.Width;
-
                         // The minimum width from the column setting is applied last and wins over
                         // IgnoreHeaderWidthAsMin.
                         if(ds != null && styleWithFixedWidth.Width < ds.MinimumWidth)
                             styleWithFixedWidth.Width = ds.MinimumWidth;
+                        tmpWidth -= styleWithFixedWidth.Width;
                     }
                 }
 
@@ -1098,8 +1098,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client
         }
 
         /// <summary>
-        /// Counts visible columns and Color columns for the width split. Only a DataTable or a
-        /// generic list with one type argument is accepted; any other source throws.
+        /// Counts visible columns and visible Color columns for the width split. Only a DataTable
+        /// or a generic list with one type argument is accepted; any other source throws.
         /// </summary>
         private static void GetGridProps<T>(T tbl, ColumnSetting[] dataSourceColumnSettings, DataSourceSetting dataSourceCommonSettings, ref int visibleColumnCount, ref int extendedColumnCount)
         {
@@ -1139,11 +1139,11 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                     if ((col.ColumnMapping != MappingType.Hidden) && (columnSetting == null || !columnSetting.IsHidden) && (columnSetting != null || !common_HideColumnsWoSettings))
                     {
                         visibleColumnCount++;
-                    }
-                    
-                    if (typeof(Color) == col.DataType)
-                    {
-                        extendedColumnCount++;
+
+                        if (typeof(Color) == col.DataType)
+                        {
+                            extendedColumnCount++;
+                        }
                     }
                 }
                 
@@ -1172,7 +1172,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                     else if(!common_HideColumnsWoSettings)
                         visibleColumnCount++;
                     
-                    if (typeof(Color) == prop.PropertyType)
+                    // Like visibleColumnCount, only a shown Color column counts.
+                    if (typeof(Color) == prop.PropertyType && (columnSetting != null ? !columnSetting.IsHidden : !common_HideColumnsWoSettings))
                     {
                         extendedColumnCount++;
                     }

@@ -5,6 +5,7 @@ using System.Linq;
 using System.Text;
 using System.Windows.Forms;
 using BraroLin.Barcode;
+using BraroLin.IxbeNia.GalroNix.Client;
 using BraroLin.IxbeNia.GalroNix.Client.ObjectModel;
 using Microsoft.Win32;
 using Xunit;
@@ -315,6 +316,84 @@ namespace BraroLin.Tests.P005Screens
 
             string label = "! UF LABEL.FMT\r\nСыр Российский\r\n4600000000048\r\n05.03.2026\r\n";
             Assert.Equal(label + label, File.ReadAllText(Path.Combine(_ui.PrinterDir, "COM8_1.prn"), Encoding.GetEncoding(1251)));
+        }
+
+        /// <summary>
+        /// A grid on a form of its own, shown on the program's UI thread.
+        /// </summary>
+        private FullRowSelectDataGrid Grid(object source)
+        {
+            return _ui.Get(_ui.Main, () =>
+            {
+                Form form = new Form { Size = new System.Drawing.Size(240, 120) };
+                FullRowSelectDataGrid grid = new FullRowSelectDataGrid { Dock = DockStyle.Fill };
+                form.Controls.Add(grid);
+                form.Show();
+                grid.DataSource = source;
+                return grid;
+            });
+        }
+
+        [Fact]
+        public void TheGridClearsItsSelectionWhileItsRowsScroll()
+        {
+            FullRowSelectDataGrid grid = Grid(Enumerable.Range(0, 50).Select(i => "A" + i).ToList());
+            try
+            {
+                _ui.Do(_ui.Main, () => grid.SelectedRowIndex = 30);
+                _ui.Do(_ui.Main, () => grid.SelectedRowIndex = -1);
+                Assert.Null(_ui.Get(_ui.Main, () => grid.SelectedItem));
+            }
+            finally
+            {
+                _ui.Do(_ui.Main, () => grid.FindForm().Close());
+            }
+        }
+
+        [Fact]
+        public void ADoubleTapOnAnotherRowOfAFixedGridSelectsItsItem()
+        {
+            FullRowSelectDataGrid grid = Grid(new[] { "A0", "A1", "A2" }.ToList());
+            try
+            {
+                _ui.Do(_ui.Main, () =>
+                {
+                    grid.FixSelection = true;
+                    grid.CellDoubleClick += (s, e) => { };
+                    grid.SelectedRowIndex = 0;
+                    System.Drawing.Rectangle cell = grid.GetCellBounds(2, 0);
+                    MouseEventArgs tap = new MouseEventArgs(MouseButtons.Left, 1, cell.X + 2, cell.Y + 2, 0);
+                    System.Reflection.MethodInfo down = typeof(FullRowSelectDataGrid).GetMethod("OnMouseDown", System.Reflection.BindingFlags.Instance | System.Reflection.BindingFlags.NonPublic);
+                    down.Invoke(grid, new object[] { tap });
+                    down.Invoke(grid, new object[] { tap });
+                });
+                Assert.Equal(2, _ui.Get(_ui.Main, () => grid.SelectedRowIndex));
+                Assert.Equal("A2", _ui.Get(_ui.Main, () => grid.SelectedItem));
+            }
+            finally
+            {
+                _ui.Do(_ui.Main, () => grid.FindForm().Close());
+            }
+        }
+
+        [Fact]
+        public void AHiddenColorColumnTakesNoShareOfTheGridWidth()
+        {
+            System.Data.DataTable table = new System.Data.DataTable("Rows");
+            table.Columns.Add("Name");
+            table.Columns.Add("Code");
+            table.Columns.Add("Mark", typeof(System.Drawing.Color)).ColumnMapping = System.Data.MappingType.Hidden;
+            FullRowSelectDataGrid grid = Grid(null);
+            try
+            {
+                DataGridTableStyle style = _ui.Get(_ui.Main, () => FullRowSelectDataGrid.GetDataGridStyle(table, grid));
+                Assert.Equal(2, style.GridColumnStyles.Count);
+                Assert.InRange(style.GridColumnStyles.Cast<DataGridColumnStyle>().Sum(c => c.Width), 1, _ui.Get(_ui.Main, () => grid.Width));
+            }
+            finally
+            {
+                _ui.Do(_ui.Main, () => grid.FindForm().Close());
+            }
         }
 
         [Fact]
