@@ -115,18 +115,23 @@ namespace BraroLin.IxbeNia.GalroNix.Client
 				}
 
 				// Уменьшаем размер фотографии до максимально возможного значения.
-				Bitmap bitmap = new Bitmap(_imageFileName);
+				// The bitmap is read from the file's bytes, so it does not hold the file, which is
+				// rewritten below and deleted on closing.
+				Bitmap bitmap = new Bitmap(new MemoryStream(File.ReadAllBytes(_imageFileName)));
 				// ShrinkImage returns the same instance when the photo already fits. The file is
 				// rewritten only when a smaller copy was made.
 				Bitmap shrinkedBitmap = ShrinkImage(bitmap, Settings.Instance.PhotoSize);
 				if (shrinkedBitmap != bitmap)
 				{
 					shrinkedBitmap.Save(_imageFileName, ImageFormat.Jpeg);
+					shrinkedBitmap.Dispose();
 				}
 				shrinkedBitmap = null;
 
 				// Выводим изображение в соответствии с размером элемента управления.
 				shrinkedBitmap = ShrinkImage(bitmap, picPhoto.Size);
+				if (shrinkedBitmap != bitmap)
+					bitmap.Dispose();
 				bitmap = null;
 				picPhoto.Image = shrinkedBitmap;
 
@@ -341,7 +346,10 @@ namespace BraroLin.IxbeNia.GalroNix.Client
 			_barcodeConsumer.Owner = null;
 
 			// Очищаем картинку фотографии.
+			Image image = picPhoto.Image;
 			picPhoto.Image = null;
+			if (image != null)
+				image.Dispose();
 
 			// Удаляем временный файл с фотографией.
 			if (!string.IsNullOrEmpty(_imageFileName) && File.Exists(_imageFileName))
