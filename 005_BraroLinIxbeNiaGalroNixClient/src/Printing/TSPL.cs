@@ -47,7 +47,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client.Printing
                     break;
             } while (0 == response.Length);
 
-            if (null != deadLine && DateTime.Now > deadLine)
+            // Only a pass that ended without any reply is a timeout.
+            if (0 == response.Length)
                 throw new TimeoutException();
             return response;
         }
