@@ -868,24 +868,24 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             if (!LoadSettingsFromConfig(loadedData, Consts.ConfigFileName))
             {
                 // Fallback order: the current config file; if it is absent or fails to load, the
-                // two older config files, then the two older registry keys, then the current
-                // registry key. The first source that reports success stops the chain. Values read
-                // from a source that then failed stay in loadedData.
-                if (!LoadSettingsFromConfig(loadedData, Consts.Obsolete2ConfigFileName) &&
+                // current registry key that Save writes, then the two older config files, then the
+                // two older registry keys. The first source that reports success stops the chain.
+                // Values read from a source that then failed stay in loadedData.
+                if (!LoadSettingsFromRegistry(loadedData, Consts.RegKey) &&
+                    !LoadSettingsFromConfig(loadedData, Consts.Obsolete2ConfigFileName) &&
                     !LoadSettingsFromConfig(loadedData, Consts.ObsoleteConfigFileName) &&
-                    !LoadSettingsFromRegistry(loadedData, Consts.ObsoleteRegKey) &&
-                    !LoadSettingsFromRegistry(loadedData, Consts.Obsolete2RegKey))
+                    !LoadSettingsFromRegistry(loadedData, Consts.ObsoleteRegKey))
                 {
-                    LoadSettingsFromRegistry(loadedData, Consts.RegKey);
+                    LoadSettingsFromRegistry(loadedData, Consts.Obsolete2RegKey);
                 }
             }
             else
             {
                 // Если настройки загружены из config, удаляем устаревшие config файлы.
-                File.Delete(Consts.Obsolete2ConfigFileName);
+                File.Delete(Path.Combine(ConfigDir, Consts.Obsolete2ConfigFileName));
                 // This runs only after the current config loaded. File.Delete does nothing when
                 // the file is absent.
-                File.Delete(Consts.ObsoleteConfigFileName);
+                File.Delete(Path.Combine(ConfigDir, Consts.ObsoleteConfigFileName));
             }
 
             // The stored values are boxed ints and are unboxed to int before converting to the
@@ -907,9 +907,10 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             AllowPriceEdit = (bool)loadedData["AllowPriceEdit"];
             ActivatePriceFieldAfterScanning = (bool)loadedData["ActivatePriceFieldAfterScanning"];
             AutoSelectDocument = (bool)loadedData["AutoSelectDocument"];
-            // Gs1Mode is stored by name and parsed ignoring case. An unknown name throws, and
-            // during construction that is only logged.
-            Gs1Mode = (Gs1Mode)Enum.Parse(typeof(Gs1Mode), (string)loadedData["Gs1Mode"], true);
+            // Gs1Mode is stored by name and parsed ignoring case. An unknown name keeps the
+            // default, like a missing one.
+            if (!Enum.TryParse((string)loadedData["Gs1Mode"], true, out gs1Mode))
+                Gs1Mode = Consts.DefaultGs1Mode;
             TranslateUnits = (bool)loadedData["TranslateUnits"];
 
             DatabaseFile = (string)loadedData["DatabaseFile"];
@@ -1007,9 +1008,11 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             foreach (var item in qry)
             {
                 var value = (Symbology)Enum.Parse(typeof(Symbology), item.Key.Replace(Consts.BarcodeTypePrefix, ""), false);
-                // UserSymbologyState is only added to here. A type whose entry is now empty keeps
-                // any value set by an earlier Reload.
-                UserSymbologyState[value] = Boolean.Parse(item.Value.ToString());
+                // UserSymbologyState is only added to here. A type whose entry is now empty, or
+                // not True or False, keeps any value set by an earlier Reload.
+                bool state;
+                if (Boolean.TryParse(item.Value.ToString(), out state))
+                    UserSymbologyState[value] = state;
             }
 
             // Язык, заданный через реестр.
