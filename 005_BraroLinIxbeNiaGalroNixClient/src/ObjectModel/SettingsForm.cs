@@ -990,6 +990,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
 
       if (e.KeyCode == Keys.Escape)
       {
+        // Escape leaves the form as Cancel does, so values that a stopped OK wrote are thrown away.
+        Settings.Instance.Reload();
         Close();
       }
     }
