@@ -62,15 +62,15 @@ namespace BraroLin.Sertify1CWin.Driver1C
 					WHERE CollectedData.DBNumber = @DBNumber", mcn);
       cmdGetCollectedData.Parameters.Add("@DBNumber", System.Data.SqlDbType.Int);
 
-      // The join keeps only barcodes that also exist in Tasks for the same database number; if a
-      // barcode has several task lines, its collected rows are summed once per line, e.g. two
-      // lines and 3 scanned gives 6.
+      // Only barcodes that also exist in Tasks for the same database number are kept; each
+      // collected row is summed once, however many task lines share its barcode.
       cmdGetCollectedDataGroupedByBarcode = new SqlCeCommand(
   @"	SELECT CollectedData.Barcode AS Barcode, SUM(CollectedData.CollectedQty) AS Qty
-					FROM CollectedData INNER JOIN Tasks
-						ON Tasks.Barcode = CollectedData.Barcode
-							AND Tasks.DBNumber = CollectedData.DBNumber
-					WHERE Tasks.DBNumber = @DBNumber
+					FROM CollectedData
+					WHERE CollectedData.DBNumber = @DBNumber
+						AND EXISTS (SELECT * FROM Tasks
+							WHERE Tasks.Barcode = CollectedData.Barcode
+								AND Tasks.DBNumber = CollectedData.DBNumber)
 					GROUP BY CollectedData.Barcode", mcn);
       cmdGetCollectedDataGroupedByBarcode.Parameters.Add("@DBNumber", System.Data.SqlDbType.Int);
 
