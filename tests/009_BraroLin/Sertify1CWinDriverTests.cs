@@ -115,6 +115,16 @@ namespace BraroLin.Tests.Driver009
         }
 
         [Fact]
+        public void LastPackageFailsWhenTheDatabasePathIsGone()
+        {
+            string id = Open();
+            Assert.True(_driver.UploadTable(id, Table(true, "4600000000017"), "first"));
+            Common.SetValue("DatabasePath", "");
+            Assert.False(_driver.UploadTable(id, Table(true, "4600000000024"), "last"));
+            Assert.NotEqual(DataExchangeState.UploadDone, Common.ExchangeState);
+        }
+
+        [Fact]
         public void DownloadReturnsCollectedRowsAsXml()
         {
             Collect("4600000000017", 2.5);
@@ -176,6 +186,15 @@ namespace BraroLin.Tests.Driver009
             Assert.False(_driver.UploadTable(Open(), Table(true, "4600000000017", "4600000000017"), "last"));
             Assert.Equal(DuplicateBarcode, LastError());
             Assert.NotNull(GetTask("OLD"));
+        }
+
+        [Fact]
+        public void UploadAfterAFailedOneStartsAnew()
+        {
+            string id = Open();
+            Assert.False(_driver.UploadTable(id, Table(true, "4600000000017", "4600000000017"), "last"));
+            Assert.True(_driver.UploadTable(id, Table(true, "4600000000017"), "last"));
+            Assert.NotNull(GetTask("4600000000017"));
         }
     }
 }

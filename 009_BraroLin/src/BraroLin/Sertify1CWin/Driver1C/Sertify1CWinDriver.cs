@@ -710,6 +710,20 @@ namespace BraroLin.Sertify1CWin.Driver1C
                 HandleError(MethodInfo.GetCurrentMethod(), x);
             }
 
+            // A failed package ends the upload: the local copy is dropped and the terminal is
+            // ready again, so the next upload reads the database anew.
+            if (!result)
+            {
+                if (mDL != null)
+                {
+                    mDL.Close();
+                    mDL = null;
+                    File.Delete(strDBPath);
+                }
+                if (ExchangeState == DataExchangeState.UploadInProgress)
+                    ExchangeState = DataExchangeState.Ready;
+            }
+
             LocalLog.LogLeave(_log, MethodInfo.GetCurrentMethod(), result, deviceId, "...", packageStatus);
             return result;
         }
@@ -762,9 +776,10 @@ namespace BraroLin.Sertify1CWin.Driver1C
 
             if (uploadDatabase)
             {
-                // WriteAll closes mDL. The result of WriteAll is ignored, so UploadDone is set even
-                // if the write-back failed.
-                WriteAll();
+                // WriteAll closes mDL. A failed write-back fails the upload, and UploadDone is set
+                // only once the database is back on the terminal.
+                if (!WriteAll())
+                    return false;
                 ExchangeState = DataExchangeState.UploadDone;
             }
 
@@ -784,15 +799,18 @@ namespace BraroLin.Sertify1CWin.Driver1C
 
             ExchangeState = DataExchangeState.DeleteInProgress;
 
-            // On failure the state stays at DeleteInProgress, and the ready check will block later
+            // On failure the terminal is ready again, so the ready check does not block later
             // operations.
             if (!DownloadDatabaseFromDevice(deviceId))
+            {
+                ExchangeState = DataExchangeState.Ready;
                 return false;
+            }
 
             // Only task database 0 is cleared.
             mDL.ClearTasks(0);
             result = WriteAll();
-            ExchangeState = DataExchangeState.DeleteDone;
+            ExchangeState = result ? DataExchangeState.DeleteDone : DataExchangeState.Ready;
             LocalLog.LogLeave(_log, MethodInfo.GetCurrentMethod(), result, deviceId);
 
             return result;
@@ -840,6 +858,7 @@ namespace BraroLin.Sertify1CWin.Driver1C
                     }
                     mDL.Close();
                     mDL = null;
+                    File.Delete(strDBPath);
 
                     // With no collected rows, the call fails with DatabaseNoData even though the
                     // read itself worked.
@@ -925,6 +944,13 @@ namespace BraroLin.Sertify1CWin.Driver1C
         /// <returns>True - в случае успешного чтения.</returns>
         private bool ReadAll()
         {
+            // A data layer left open by an earlier failed operation is closed before a new copy is read.
+            if (mDL != null)
+            {
+                mDL.Close();
+                mDL = null;
+            }
+
             // Получение пути к файлу БД
             string strMobileDBPath = GetMobileDatabasePath();
 
@@ -957,6 +983,7 @@ namespace BraroLin.Sertify1CWin.Driver1C
             // can send the same file back.
             strDBPath = Path.GetTempFileName();
 
+            bool readFailed = false;
             using (FileStream fs = File.Open(strDBPath, FileMode.Create, FileAccess.ReadWrite, FileShare.None))
             {
                 int bytesRead = 0;
@@ -968,6 +995,7 @@ namespace BraroLin.Sertify1CWin.Driver1C
                     if (!RAPI.CeReadFile(hDst, buffer, buffer.Length,
                                            ref bytesRead, IntPtr.Zero))
                     {
+                        readFailed = true;
                         break;
                     }
 
@@ -976,6 +1004,14 @@ namespace BraroLin.Sertify1CWin.Driver1C
             }
 
             RAPI.CeCloseHandle(hDst);
+
+            // A failed read leaves a truncated copy, which is dropped rather than used.
+            if (readFailed)
+            {
+                File.Delete(strDBPath);
+                HandleError(ErrorCode.UnexpectedError, TranslationTools.Translate("Не удаётся прочитать базу данных на устройстве."));
+                return false;
+            }
 
             var connectionString = "Data Source='" + strDBPath + "'";
             cnDB = OpenSqlCeConnection(connectionString);
@@ -1034,6 +1070,7 @@ namespace BraroLin.Sertify1CWin.Driver1C
                 return false;
             }
 
+            bool written = true;
             using (FileStream fs = File.Open(strDBPath, FileMode.Open, FileAccess.Read, FileShare.None))
             {
                 byte[] buffer = new byte[1 << 18];
@@ -1042,11 +1079,11 @@ namespace BraroLin.Sertify1CWin.Driver1C
                 do
                 {
                     // A final zero-length read still issues one CeWriteFile of 0 bytes before the
-                    // loop exits. The CeWriteFile results are not checked.
+                    // loop exits. A failed or short write stops the copy.
                     bytesRead = fs.Read(buffer, 0, buffer.Length);
                     int bytesCopied = 0;
-                    RAPI.CeWriteFile(hDst, buffer, bytesRead, ref bytesCopied, IntPtr.Zero);
-                } while (bytesRead > 0);
+                    written = RAPI.CeWriteFile(hDst, buffer, bytesRead, ref bytesCopied, IntPtr.Zero) && bytesCopied == bytesRead;
+                } while (written && bytesRead > 0);
             }
 
             RAPI.CeCloseHandle(hDst);
@@ -1054,8 +1091,11 @@ namespace BraroLin.Sertify1CWin.Driver1C
             // The local copy is deleted here, so strDBPath is no longer valid after WriteAll.
             File.Delete(strDBPath); // delete local temp file
 
-            RAPI.CeDeleteFile(strMobileDBPath);
-            RAPI.CeMoveFile(tempfile, strMobileDBPath);
+            if (!written || !RAPI.CeDeleteFile(strMobileDBPath) || !RAPI.CeMoveFile(tempfile, strMobileDBPath))
+            {
+                HandleError(ErrorCode.UnexpectedError, TranslationTools.Translate("Не удаётся записать базу данных на устройство."));
+                return false;
+            }
 
             return true;
         }
