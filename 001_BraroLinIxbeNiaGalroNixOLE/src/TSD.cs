@@ -844,9 +844,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 			documentsAdapter.InsertCommand.Parameters.Add(CreateParameter("@AllowSurplus", DbType.Boolean, 0, "AllowSurplus"));
 			documentsAdapter.InsertCommand.Parameters.Add(CreateParameter("@RowNumber", DbType.String, 200, "RowNumber"));
 			documentsAdapter.InsertCommand.Parameters.Add(CreateParameter("@Price", DbType.Decimal, 0, "Price"));
-			// The UPDATE text does not use @AllowSurplus, so changes to AllowSurplus on existing
-			// document rows are not saved.
-			documentsAdapter.UpdateCommand = CreateCommand("update Documents set IDNOM = @IDNOM, Total = @Total, DocNum = @DocNum, RowNumber = @RowNumber, Price = @Price where ID = @ID", _connection);
+			documentsAdapter.UpdateCommand = CreateCommand("update Documents set IDNOM = @IDNOM, Total = @Total, DocNum = @DocNum, AllowSurplus = @AllowSurplus, RowNumber = @RowNumber, Price = @Price where ID = @ID", _connection);
 			documentsAdapter.UpdateCommand.Parameters.Add(CreateParameter("@ID", DbType.Int64, 0, "ID"));
 			documentsAdapter.UpdateCommand.Parameters.Add(CreateParameter("@IDNOM", DbType.Int64, 0, "IDNOM"));
 			documentsAdapter.UpdateCommand.Parameters.Add(CreateParameter("@Total", DbType.Decimal, 0, "Total"));
@@ -920,14 +918,14 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 
 			var documentHeadsAdapter = CreateDataAdapter();
 			documentHeadsAdapter.SelectCommand = CreateCommand("select DocNum, AllowNewRows, AllowSurplus from DocumentHeads", _connection);
-			// A null AllowNewRows is stored as 0. The update command writes only AllowNewRows,
-			// keyed by DocNum, so changing DocNum or AllowSurplus on an existing head has no
+			// A null AllowNewRows is stored as 0. The update command writes AllowNewRows and
+			// AllowSurplus, keyed by DocNum, so changing DocNum on an existing head has no
 			// effect on the database.
 			documentHeadsAdapter.InsertCommand = CreateCommand("insert into DocumentHeads(DocNum, AllowNewRows, AllowSurplus) values(@DocNum, coalesce(@AllowNewRows, 0), @AllowSurplus)", _connection);
 			documentHeadsAdapter.InsertCommand.Parameters.Add(CreateParameter("@DocNum", DbType.String, 200, "DocNum"));
 			documentHeadsAdapter.InsertCommand.Parameters.Add(CreateParameter("@AllowNewRows", DbType.Boolean, 0, "AllowNewRows"));
 			documentHeadsAdapter.InsertCommand.Parameters.Add(CreateParameter("@AllowSurplus", DbType.Boolean, 0, "AllowSurplus"));
-			documentHeadsAdapter.UpdateCommand = CreateCommand("update DocumentHeads set AllowNewRows = coalesce(@AllowNewRows, 0) where DocNum = @DocNum", _connection);
+			documentHeadsAdapter.UpdateCommand = CreateCommand("update DocumentHeads set AllowNewRows = coalesce(@AllowNewRows, 0), AllowSurplus = @AllowSurplus where DocNum = @DocNum", _connection);
 			documentHeadsAdapter.UpdateCommand.Parameters.Add(CreateParameter("@DocNum", DbType.String, 200, "DocNum"));
 			documentHeadsAdapter.UpdateCommand.Parameters.Add(CreateParameter("@AllowNewRows", DbType.Boolean, 0, "AllowNewRows"));
 			documentHeadsAdapter.UpdateCommand.Parameters.Add(CreateParameter("@AllowSurplus", DbType.Boolean, 0, "AllowSurplus"));
@@ -992,6 +990,11 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 			_documentHeadsTable.Columns["DocNum"].MaxLength = 200;
 			_cellsTable.Columns["Name"].MaxLength = 20;
 			_cellsTable.Columns["CellBarcode"].MaxLength = 200;
+
+			// A table chosen before stays chosen, now in the new DataSet; a record must be chosen again.
+			if (_currentTable != null)
+				_currentTable = _dataset.Tables[_currentTable.TableName];
+			_currentRow = null;
 		}
 
 		/// <summary>
@@ -1569,6 +1572,9 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 						table.Clear();
 						adapter.Fill(table);
 						transaction.Commit();
+						// The rows were read anew: a record of this table must be chosen again.
+						if (table == _currentTable)
+							_currentRow = null;
 					}
 					catch
 					{

@@ -25,7 +25,7 @@ namespace BraroLin.Tests.P001
     {
         public string Serial, Model = "Peer CE", Date = "14.12.2026 01:02:03", TagText = "Терминал 1", Task;
         public bool IsDemo, Partial;
-        public int DemoLimit = int.MaxValue, Memory = 2048;
+        public int DemoLimit = int.MaxValue, Memory = 2048, Version = 30109;
         public readonly string DbFile;
         readonly Socket _socket = new Socket(AddressFamily.InterNetwork, SocketType.Stream, ProtocolType.Tcp);
         readonly ConnectionContext _connection;
@@ -53,7 +53,7 @@ namespace BraroLin.Tests.P001
             var reply = new List<object>();
             switch (p.Code)
             {
-                case 0x09: reply.AddRange(new object[] { Serial, 30109, 1, IsDemo, DemoLimit }); break;
+                case 0x09: reply.AddRange(new object[] { Serial, Version, 1, IsDemo, DemoLimit }); break;
                 case 0x07: reply.Add(Model); break;
                 case 0x08: reply.Add(Memory); break;
                 case 0x0A: reply.Add(Date); break;
@@ -71,6 +71,9 @@ namespace BraroLin.Tests.P001
                 case 0x34: Partial = p.GetBool(0); _written = new MemoryStream(); break;
                 case 0x36: _written.Position = p.GetInt32(1); _written.Write(p.Fields[0], 0, p.Fields[0].Length); break;
                 case 0x37: File.WriteAllBytes(DbFile, _written.ToArray()); break;
+                // A client before chunked transfer (3.1.9) sends and takes the whole file in one packet.
+                case 0x30: reply.Add(File.ReadAllBytes(DbFile)); break;
+                case 0x31: File.WriteAllBytes(DbFile, p.Fields[0]); break;
             }
             reply.Add((byte)ErrorCode.SUCCESS);
             _connection.SendPacket(new Packet((byte)(p.Code | TcpTerminalAccessProtocol.Consts.Reply), reply.ToArray()));
@@ -82,6 +85,12 @@ namespace BraroLin.Tests.P001
         public void Notify(string document, string barcode, string code, string cell, double quantity, string serial)
         {
             _connection.SendPacket(new Packet(TcpTerminalAccessProtocol.Consts.EventNotify, document, barcode, code, cell, quantity, serial));
+        }
+
+        /// <summary>Sends a packet without waiting for the PC's ACK, as the client sends its answers.</summary>
+        public void Send(Packet packet)
+        {
+            _connection.SendPacket(packet, false);
         }
 
         /// <summary>Closes the link and waits until the PC has closed its end too.</summary>

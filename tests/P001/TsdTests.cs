@@ -12,6 +12,7 @@ using BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess;
 using Microsoft.Win32;
 using Xunit;
 using ErrorCode = ole::BraroLin.IxbeNia.GalroNix.OLE.ErrorCode;
+using Packet = ole::BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess.Packet;
 
 namespace BraroLin.Tests.P001
 {
@@ -99,11 +100,11 @@ namespace BraroLin.Tests.P001
             _tsd.TerminalDisconnected -= handler;
         }
 
-        TerminalPeer ConnectPeer(string serial, int nomenclatureCount, bool isDemo = false, int demoLimit = int.MaxValue)
+        TerminalPeer ConnectPeer(string serial, int nomenclatureCount, bool isDemo = false, int demoLimit = int.MaxValue, int version = 30109)
         {
             TerminalPeer peer = null;
             string db = TerminalPeer.CreateDatabase(Path.Combine(_host.Dir, serial + ".sdf"), nomenclatureCount);
-            WaitAndConnect(() => peer = new TerminalPeer(_host.Port, serial, db) { IsDemo = isDemo, DemoLimit = demoLimit });
+            WaitAndConnect(() => peer = new TerminalPeer(_host.Port, serial, db) { IsDemo = isDemo, DemoLimit = demoLimit, Version = version });
             Assert.Equal(serial, _tsd.SerialNumber);
             return peer;
         }
@@ -178,6 +179,74 @@ namespace BraroLin.Tests.P001
                 Assert.Equal(200, ((string)TerminalPeer.Query(peer.DbFile, "select Name from Nomenclature where ID = 4")).Length);
                 // The tables are read again after the write, with the IDs the database gave.
                 Assert.Equal(4, _tsd.GetNomenclatureID("4600000000099", null));
+            }
+        }
+
+        [Theory]
+        [InlineData("Documents")]
+        [InlineData("DocumentHeads")]
+        public void AllowSurplusChangedOnAnExistingRowIsWritten(string table)
+        {
+            using (TerminalPeer peer = ConnectPeer("TCP-AS-" + table, 1))
+            {
+                Assert.Equal(ErrorCode.OK, _tsd.ReadAll());
+                _tsd.SetCurrentTable("DocumentHeads");
+                _tsd.AddRecord();
+                _tsd.SetField("DocNum", "Д-1");
+                _tsd.SetField("AllowSurplus", false);
+                Assert.Equal(ErrorCode.OK, _tsd.WriteAll());
+                _tsd.SetCurrentTable(table);
+                _tsd.MoveToRecord(1);
+                Assert.Equal(ErrorCode.OK, _tsd.SetField("AllowSurplus", true));
+                Assert.Equal(ErrorCode.OK, _tsd.WriteAll());
+                Assert.Equal(true, TerminalPeer.Query(peer.DbFile, "select AllowSurplus from " + table));
+            }
+        }
+
+        [Fact]
+        public void ATableChosenBeforeReadAllIsTheOneEditedAfterIt()
+        {
+            using (TerminalPeer peer = ConnectPeer("TCP-CUR", 2))
+            {
+                Assert.Equal(ErrorCode.OK, _tsd.ReadAll());
+                _tsd.SetCurrentTable("Nomenclature");
+                Assert.Equal(ErrorCode.OK, _tsd.ReadAll());
+                _tsd.AddRecord();
+                _tsd.SetField("Name", "новый");
+                Assert.Equal(ErrorCode.OK, _tsd.WriteAll());
+                Assert.Equal(3, Convert.ToInt32(TerminalPeer.Query(peer.DbFile, "select count(*) from Nomenclature")));
+                // A flushed table is read anew: the record chosen before it is gone, and an edit says so.
+                _tsd.MoveToRecord(1);
+                Assert.Equal(ErrorCode.OK, _tsd.FlushTable("Nomenclature"));
+                Assert.Equal(ErrorCode.MethodParamError, _tsd.SetField("Name", "потерянное"));
+            }
+        }
+
+        [Fact]
+        public void WriteAllToAClientBeforeChunkedTransferSendsTheWholeFile()
+        {
+            using (TerminalPeer peer = ConnectPeer("TCP-OLD", 2, version: 30105))
+            {
+                Assert.Equal(ErrorCode.OK, _tsd.ReadAll());
+                _tsd.SetCurrentTable("Nomenclature");
+                _tsd.AddRecord();
+                _tsd.SetField("Name", "новый");
+                Assert.Equal(ErrorCode.OK, _tsd.WriteAll());
+                Assert.Equal(3, Convert.ToInt32(TerminalPeer.Query(peer.DbFile, "select count(*) from Nomenclature")));
+            }
+        }
+
+        [Fact]
+        public void AnAckThatComesBeforeTheSenderWaitsIsNotLost()
+        {
+            using (TerminalPeer peer = ConnectPeer("TCP-ACK", 0))
+            {
+                var packet = new Packet(0x32);
+                var acked = new ManualResetEventSlim();
+                packet.ACK += (sender, e) => acked.Set();
+                peer.Send(packet);
+                Assert.True(acked.Wait(10000));
+                Assert.True(packet.WaitForACK(1000));
             }
         }
 

@@ -31,7 +31,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
         /// </summary>
         public List<byte[]> Fields { get; private set; }
         private static readonly System.Text.Encoding _encoding = System.Text.Encoding.UTF8;
-        private ManualResetEvent _eventACK;
+        private ManualResetEvent _eventACK = new ManualResetEvent(false);
 
         /// <summary>
         /// Возникает, когда получен ACK для отправленного пакета

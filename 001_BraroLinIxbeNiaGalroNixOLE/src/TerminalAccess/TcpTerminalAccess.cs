@@ -248,7 +248,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 				throw new Exception("Эта версия OLE-компоненты " + TranslationTools.Translate("несовместима с мобильным клиентом версии 3.1.4 (и более ранними)."));
 			}
 
-			if (_activeConnectionVersion == ProtocolVersion.Unknown) // CS V3.1.4 and earlier
+			if (_activeConnectionVersion < ProtocolVersion.NewChunkedTransfer) // CS before V3.1.9
 				Query((int)TcpTerminalAccessProtocol.Consts.WriteDB, bytes);
 			else if (_activeConnectionVersion >= ProtocolVersion.NewChunkedTransfer) // V3.1.9 and later
 			{
