@@ -1768,6 +1768,16 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 		{
 			foreach (ITerminalAccess protocol in _allAccessProtocols)
 			{
+				// The protocols outlive this instance: its own handlers come off them here.
+				var connectionNotify = protocol as ITerminalConnectionNotify;
+				if (connectionNotify != null)
+				{
+					connectionNotify.TerminalConnected -= TcpTerminalAccess_TerminalConnected;
+					connectionNotify.TerminalDisconnected -= TcpTerminalAccess_TerminalDisconnected;
+				}
+				var onlineNotify = protocol as IOnlineNotify;
+				if (onlineNotify != null)
+					onlineNotify.EventNotify -= TcpTerminalAccess_EventNotify;
 				try
 				{
 					protocol.StopListening();
@@ -1863,7 +1873,8 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 		/// <summary>
 		/// Rebuilds the protocol list. Static handlers are removed before being added, so each
 		/// static handler stays attached once per protocol. Instance handlers are added without
-		/// removal, so calling this twice on one instance fires its events twice. Protocols whose
+		/// removal, so calling this twice on one instance without StopListening between fires its
+		/// events twice; StopListening removes them. Protocols whose
 		/// StartListening throws are detached, stopped and dropped from the list.
 		/// </summary>
 		public void StartListening()

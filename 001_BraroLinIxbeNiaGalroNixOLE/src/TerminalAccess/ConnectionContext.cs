@@ -162,7 +162,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
         private void SendBytes(byte[] data)
         {
             lock (_socket)
-                _socket.Send(data);
+                _bytesSent += _socket.Send(data);
         }
 
         /// <summary>

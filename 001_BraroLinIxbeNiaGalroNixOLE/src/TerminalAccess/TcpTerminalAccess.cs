@@ -339,6 +339,10 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 				try
 				{
 					Query((int)TcpTerminalAccessProtocol.Consts.CloseComm);
+				}
+				catch { }
+				try
+				{
 					_activeConnection.Close();
 				}
 				catch { }

@@ -76,6 +76,9 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess.AndroidMassStorage
         /// </summary>
         public virtual void StopListening()
         {
+            // A tick that is finishing recreates its timer under the same lock, so no timer is
+            // left running after this.
+            lock (_findDeviceSync)
             if (_findDeviceTimer != null)
             {
                 // Disposing does not wait for a callback that is already running. A tick in
@@ -530,6 +533,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess.AndroidMassStorage
             }
             finally
             {
+                lock (_findDeviceSync)
                 if (_findDeviceTimer != null)
                 {
                     // Настраиваем новый интервал с учетом времени, в течение которого выполнялась проверка.
