@@ -33,7 +33,7 @@ namespace BraroLin.Logging.Circular
 
         private string mstrAppPath ;
 
-        private System.Threading.Mutex mtxLock;
+        private System.Threading.Semaphore mtxLock;
         private bool _lockAquired;
         private string OldFullFileName;
         private bool mbolHeaderWritten;
@@ -99,13 +99,14 @@ namespace BraroLin.Logging.Circular
 
                     String strEventName = FileNameToEventName(mstrFullFileName);
                     // Create security descriptor that grants permissions to everyone
-                    MutexSecurity ms = new MutexSecurity();
+                    SemaphoreSecurity ms = new SemaphoreSecurity();
                     SecurityIdentifier sid = new SecurityIdentifier(WellKnownSidType.WorldSid, null);
-                    MutexAccessRule rule = new MutexAccessRule(sid, MutexRights.FullControl, AccessControlType.Allow);
+                    SemaphoreAccessRule rule = new SemaphoreAccessRule(sid, SemaphoreRights.FullControl, AccessControlType.Allow);
                     ms.AddAccessRule(rule);
 
                     bool createdNew;
-                    mtxLock = new System.Threading.Mutex(false, strEventName, out createdNew, ms);
+                    // A semaphore, not a mutex: the thread that closes the file may not be the one that opened it.
+                    mtxLock = new System.Threading.Semaphore(1, 1, strEventName, out createdNew, ms);
                 }
             }
         }
@@ -302,7 +303,7 @@ namespace BraroLin.Logging.Circular
         {
             try
             {
-                if ((this.mtxLock != null) && (!this.mtxLock.WaitOne(this.mintLockWaitTimeout, false)))
+                if (!_lockAquired && (this.mtxLock != null) && (!this.mtxLock.WaitOne(this.mintLockWaitTimeout, false)))
                 {
                     throw new Exception(String.Format("Файл '{0}' заблокирован другим потоком.", this.mstrFileName));
                 }
@@ -318,7 +319,7 @@ namespace BraroLin.Logging.Circular
             if ((this.mtxLock != null) && _lockAquired)
             {
                 _lockAquired = false;
-                mtxLock.ReleaseMutex();
+                mtxLock.Release();
             }
         }
 

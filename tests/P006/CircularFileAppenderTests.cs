@@ -1,6 +1,7 @@
 using System;
 using System.IO;
 using System.Text;
+using System.Threading;
 using BraroLin.Logging.Circular;
 using log4net;
 using log4net.Config;
@@ -41,5 +42,40 @@ public class CircularFileAppenderTests
         Assert.Contains("line 20", Encoding.UTF8.GetString(content, (int)offset, content.Length - (int)offset));
         repository.Shutdown();
         Directory.Delete(dir, true);
+    }
+
+    [Fact]
+    public void WithoutFlushImmediatelyClosingOnAnotherThreadFreesTheFile()
+    {
+        string dir = Path.Combine(Path.GetTempPath(), "p006-" + Guid.NewGuid().ToString("N"));
+        string file = Path.Combine(dir, "Log.txt");
+        ILog log = Log(new CircularFileAppender { File = file, FlushImmediately = false, Layout = new PatternLayout("%message%newline") { Footer = "FOOTER\r\n" } });
+        var logged = new ManualResetEvent(false);
+        var done = new ManualResetEvent(false);
+        var thread = new Thread(() => { log.Info("line 00"); logged.Set(); done.WaitOne(); });
+        thread.Start();
+        logged.WaitOne();
+        try
+        {
+            log.Logger.Repository.Shutdown();   // on this thread, while the logging thread still runs
+
+            // The lock is free: the next writer of the file gets it at once.
+            Log(new CircularFileAppender { File = file, LockWaitTimeout = 100, Layout = new PatternLayout("%message%newline") }).Info("line 01");
+            Assert.EndsWith("line 00\r\nFOOTER\r\nline 01\r\n", Encoding.UTF8.GetString(File.ReadAllBytes(file)));
+        }
+        finally
+        {
+            done.Set();
+            thread.Join();
+        }
+        Directory.Delete(dir, true);
+    }
+
+    private static ILog Log(CircularFileAppender appender)
+    {
+        appender.ActivateOptions();
+        var repository = LogManager.CreateRepository(Guid.NewGuid().ToString());
+        BasicConfigurator.Configure(repository, appender);
+        return LogManager.GetLogger(repository.Name, "test");
     }
 }
