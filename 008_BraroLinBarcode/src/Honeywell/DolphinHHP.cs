@@ -144,16 +144,18 @@ namespace BraroLin.Barcode.Honeywell {
                     // Invoke the static factory method of the adapter type.
                     object iface = mi.Invoke(null, new object[] { BarcodeReader.BarcodeProcessor });
                     // Get the instance.
-                    mobjAdapter = (ReaderBase)iface;
-                    // Test if supported.
-                    mobjAdapter.TestIfTerminalIsSupported();
+                    ReaderBase adapterInstance = (ReaderBase)iface;
+                    // Test if supported; only a supported adapter is kept.
+                    if (adapterInstance.TestIfTerminalIsSupported()) {
+                        mobjAdapter = adapterInstance;
+                    }
                 }
                 catch {
                 }
             }
             // Every failure in the block above ends here: a missing DLL, an unknown type, a failed
-            // factory call, or an exception from TestIfTerminalIsSupported. Each one leaves the
-            // adapter null and surfaces as this single exception type.
+            // factory call, or a false result or an exception from TestIfTerminalIsSupported. Each one
+            // leaves the adapter null and surfaces as this single exception type.
             if (mobjAdapter == null) {
                 throw new FileNotFoundException("HoneywellAdapter.dll not found.");
             }
