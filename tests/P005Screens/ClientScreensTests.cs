@@ -410,12 +410,15 @@ namespace BraroLin.Tests.P005Screens
                 ClientUi.WaitUntil(() => _ui.Get(form, () => ClientUi.Field(form, "SelectedNomenclature")) == curd);
                 _ui.Handler(form, "picCamera_Click");
                 Form camera = _ui.WaitForm("CameraForm");
-                ClientUi.WaitUntil(() => _ui.Get(camera, () => ClientUi.Control<PictureBox>(camera, "picPhoto").Image != null));
-                Assert.NotEqual(System.Drawing.Imaging.PixelFormat.Format24bppRgb, _ui.Get(camera, () => ClientUi.Control<PictureBox>(camera, "picPhoto").Image.PixelFormat));
+                System.Drawing.Image photo = null;
+                ClientUi.WaitUntil(() => (photo = _ui.Get(camera, () => ClientUi.Control<PictureBox>(camera, "picPhoto").Image)) != null);
+                Assert.NotEqual(System.Drawing.Imaging.PixelFormat.Format24bppRgb, _ui.Get(camera, () => photo.PixelFormat));
                 _ui.Do(camera, () => ClientUi.Control<TextBox>(camera, "txtComments").Text = "Упаковка");
                 _ui.Handler(camera, "btnOK_Click");
                 ClientUi.WaitUntil(() => !_ui.Get(form, () => camera.Visible));
                 Close(form);
+                // The shown photo is freed with the form: a freed bitmap no longer has a size.
+                Assert.Throws<ArgumentException>(() => photo.Width);
             }
             finally
             {
@@ -435,35 +438,6 @@ namespace BraroLin.Tests.P005Screens
                     Assert.Equal("T1", reader.GetString(1));
                     Assert.True(((byte[])reader.GetValue(2)).Length > 1000);
                 }
-            }
-        }
-
-        [Fact]
-        public void TheCameraFormFreesTheShownPhotoWhenItCloses()
-        {
-            Nomenclature curd = Item("4600000000062", "Творог", 90m, "T1");
-            using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"System\State\Hardware"))
-                key.SetValue("Camera", 1);
-            try
-            {
-                _ui.Configure(s => s.PhotoSize = new System.Drawing.Size(640, 480));
-                Form form = OpenDataAcquisition(Modes.BarcodeNameQuantityPrice);
-                _ui.Scan(curd.Barcode);
-                ClientUi.WaitUntil(() => _ui.Get(form, () => ClientUi.Field(form, "SelectedNomenclature")) == curd);
-                _ui.Handler(form, "picCamera_Click");
-                Form camera = _ui.WaitForm("CameraForm");
-                System.Drawing.Image photo = null;
-                ClientUi.WaitUntil(() => (photo = _ui.Get(camera, () => ClientUi.Control<PictureBox>(camera, "picPhoto").Image)) != null);
-                _ui.Handler(camera, "btnCancel_Click");
-                ClientUi.WaitUntil(() => !_ui.Get(form, () => camera.Visible));
-                Close(form);
-                // A freed bitmap no longer has a size.
-                Assert.Throws<ArgumentException>(() => photo.Width);
-            }
-            finally
-            {
-                using (RegistryKey key = Registry.LocalMachine.CreateSubKey(@"System\State\Hardware"))
-                    key.DeleteValue("Camera", false);
             }
         }
     }
