@@ -301,15 +301,9 @@ namespace BraroLin.Logging.Circular
 
         private void AcquireLock()
         {
-            try
+            if (!_lockAquired && (this.mtxLock != null) && (!this.mtxLock.WaitOne(this.mintLockWaitTimeout, false)))
             {
-                if (!_lockAquired && (this.mtxLock != null) && (!this.mtxLock.WaitOne(this.mintLockWaitTimeout, false)))
-                {
-                    throw new Exception(String.Format("Файл '{0}' заблокирован другим потоком.", this.mstrFileName));
-                }
-            }
-            catch (System.Threading.AbandonedMutexException)
-            {
+                throw new Exception(String.Format("Файл '{0}' заблокирован другим потоком.", this.mstrFileName));
             }
             _lockAquired = true;
         }

@@ -244,14 +244,11 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
         {
             if (this.ACK != null)
                 this.ACK(this, EventArgs.Empty);
-            if (_eventACK != null)
-                _eventACK.Set();
+            _eventACK.Set();
         }
 
         public bool WaitForACK(int timeout)
         {
-            if (_eventACK == null)
-                _eventACK = new ManualResetEvent(false);
             return _eventACK.WaitOne(timeout, false);
         }
     }
