@@ -2052,7 +2052,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 
 		public string GetOleVersion()
 		{
-			return "4.6.28.1064";
+			return VersionConsts.VersionString;
 		}
 
 		[SQLiteFunction(Name = "ToUpper", Arguments = 1, FuncType = FunctionType.Scalar)]
