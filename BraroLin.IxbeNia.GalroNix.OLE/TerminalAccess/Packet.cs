@@ -109,7 +109,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
                         if (i > 0)
                             bw.Write(Consts.DLM);
                         byte[] data = this.Fields[i];
-                        bw.Write((int)(data != null ? data.Length : 0));
+                        bw.Write(data != null ? data.Length : 0);
                         if (data != null && data.Length != 0)
                             bw.Write(data, 0, data.Length);
                     }

@@ -95,13 +95,13 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 			{
 				if (!Connected)
 					throw new TSDException(ErrorCode.NotInitialized);
-				return Query((int)TcpTerminalAccessProtocol.Consts.ReadText).GetString(0);
+				return Query(TcpTerminalAccessProtocol.Consts.ReadText).GetString(0);
 			}
 			set
 			{
 				if (!Connected)
 					throw new TSDException(ErrorCode.NotInitialized);
-				Query((int)TcpTerminalAccessProtocol.Consts.WriteText, value);
+				Query(TcpTerminalAccessProtocol.Consts.WriteText, value);
 			}
 		}
 
@@ -111,13 +111,13 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 			{
 				if (!Connected)
 					throw new TSDException(ErrorCode.NotInitialized);
-				return Query((int)TcpTerminalAccessProtocol.Consts.GetDate).GetString(0); ;
+				return Query(TcpTerminalAccessProtocol.Consts.GetDate).GetString(0);
 			}
 			set
 			{
 				if (!Connected)
 					throw new TSDException(ErrorCode.NotInitialized);
-				Query((int)TcpTerminalAccessProtocol.Consts.SetDate, value);
+				Query(TcpTerminalAccessProtocol.Consts.SetDate, value);
 			}
 		}
 
@@ -137,7 +137,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 			{
 				if (!Connected)
 					throw new TSDException(ErrorCode.NotInitialized);
-				return Query((int)TcpTerminalAccessProtocol.Consts.AvailableMemory).GetInt32(0);
+				return Query(TcpTerminalAccessProtocol.Consts.AvailableMemory).GetInt32(0);
 			}
 		}
 
@@ -225,7 +225,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 				throw new TSDException(ErrorCode.NotInitialized);
 
 			// Null flags are sent as DoNotChange, and a null behaviour is sent as an empty string.
-			Query((int)TcpTerminalAccessProtocol.Consts.WriteTask, TaskName, BoolToByte(allowSurplus),
+			Query(TcpTerminalAccessProtocol.Consts.WriteTask, TaskName, BoolToByte(allowSurplus),
 				barcodeNotFoundBehavior ?? string.Empty, BoolToByte(allowPriceEdit), BoolToByte(autoSelectDocument), BoolToByte(autoCommitRecord),
 					BoolToByte(activatePriceFieldAfterScanning));
 		}
@@ -241,7 +241,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 			{
 				// Clients at 3.1.4 and earlier never answer this packet, so a timeout is reported
 				// as an incompatible client.
-				Query((int)TcpTerminalAccessProtocol.Consts.BeforeWriteDB, partialDatabase, bytes.Length);
+				Query(TcpTerminalAccessProtocol.Consts.BeforeWriteDB, partialDatabase, bytes.Length);
 			}
 			catch(TimeoutException)
 			{
@@ -249,7 +249,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 			}
 
 			if (_activeConnectionVersion < ProtocolVersion.NewChunkedTransfer) // CS before V3.1.9
-				Query((int)TcpTerminalAccessProtocol.Consts.WriteDB, bytes);
+				Query(TcpTerminalAccessProtocol.Consts.WriteDB, bytes);
 			else if (_activeConnectionVersion >= ProtocolVersion.NewChunkedTransfer) // V3.1.9 and later
 			{
 				int chunkSize = (DatabaseDriver == DatabaseDriverType.Sqlite)
@@ -267,11 +267,11 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 
 					byte[] chunkBytes = new byte[chunkLength];
 					Array.Copy(bytes, offset, chunkBytes, 0, chunkLength);
-					Query((int)TcpTerminalAccessProtocol.Consts.WriteDBChunk, chunkBytes, offset);
+					Query(TcpTerminalAccessProtocol.Consts.WriteDBChunk, chunkBytes, offset);
 					offset += chunkSize;
 				}
 
-				Query((int)TcpTerminalAccessProtocol.Consts.FinishWriteDB);
+				Query(TcpTerminalAccessProtocol.Consts.FinishWriteDB);
 			}
 		}
 
@@ -282,7 +282,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 
 			try
 			{
-				Query((int)TcpTerminalAccessProtocol.Consts.BeforeReadDB, partialDatabase);
+				Query(TcpTerminalAccessProtocol.Consts.BeforeReadDB, partialDatabase);
 			}
 			catch (TimeoutException)
 			{
@@ -300,7 +300,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 				// nothing.
 				do
 				{
-					byte[] chunkBytes = Query((int)TcpTerminalAccessProtocol.Consts.ReadDBChunk, offset).Fields[0];
+					byte[] chunkBytes = Query(TcpTerminalAccessProtocol.Consts.ReadDBChunk, offset).Fields[0];
 					lastChunkSize = chunkBytes.Length;
 					offset += lastChunkSize;
 					chunks.Add(chunkBytes);
@@ -315,7 +315,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 				}
 			}
 			else
-				bytes = Query((int)TcpTerminalAccessProtocol.Consts.ReadDB).Fields[0];
+				bytes = Query(TcpTerminalAccessProtocol.Consts.ReadDB).Fields[0];
 
 			File.WriteAllBytes(DestDBFileName, bytes);
 		}
@@ -325,7 +325,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 			if (!Connected)
 				throw new TSDException(ErrorCode.NotInitialized);
 
-			Packet resultPacket = Query((int)TcpTerminalAccessProtocol.Consts.LinkTest);
+			Packet resultPacket = Query(TcpTerminalAccessProtocol.Consts.LinkTest);
 			// TerminalModel returns this cached value, which stays null until LinkTest succeeds.
 			_model = resultPacket.GetString(0);
 		}
@@ -338,7 +338,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 				// cleared either way.
 				try
 				{
-					Query((int)TcpTerminalAccessProtocol.Consts.CloseComm);
+					Query(TcpTerminalAccessProtocol.Consts.CloseComm);
 				}
 				catch { }
 				try
@@ -365,7 +365,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 				try
 				{
 					ConnectionContext connection = _acceptedConnections[i];
-					Query(connection, (int)TcpTerminalAccessProtocol.Consts.InitComm);
+					Query(connection, TcpTerminalAccessProtocol.Consts.InitComm);
 					DatabaseDriverType databaseDriver;
 					_activeConnectionSerialNumber = QuerySerialNumber(connection, out _activeConnectionVersion, out databaseDriver);
 					DatabaseDriver = databaseDriver;
@@ -553,7 +553,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 			// Reply fields: 0 serial, 1 protocol version, 2 database driver, 3 demo flag, 4 demo
 			// limit, and the error code last. Older terminals send fewer fields, so each is read
 			// only when the count shows it is there, and the defaults are used otherwise.
-			Packet resultPacket = Query(connection, (int)TcpTerminalAccessProtocol.Consts.SerialNumber, (int)TcpTerminalAccessProtocol.Consts.CurrentProtocol);
+			Packet resultPacket = Query(connection, TcpTerminalAccessProtocol.Consts.SerialNumber, (int)TcpTerminalAccessProtocol.Consts.CurrentProtocol);
 
 			protocolVersion = ProtocolVersion.Unknown;
 			if(resultPacket.Fields.Count > 2)
