@@ -5,11 +5,11 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 {
     class TSDException: System.Exception
     {
-         private BraroLin.IxbeNia.GalroNix.OLE.ErrorCode errorCode;
+         private ErrorCode errorCode;
         /// <summary>
         /// Создает исключение, инициализируя его переданным кодом ошибки.
         /// </summary>
-        public TSDException(BraroLin.IxbeNia.GalroNix.OLE.ErrorCode code)
+        public TSDException(ErrorCode code)
             : base(GetCodeDescription(code))
         {
             this.errorCode = code;

@@ -128,7 +128,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess.AndroidMassStorage
             var mode = int.Parse(taskName.Substring(1));
             // The second digit must be a value defined in the client's Mode enum. Otherwise the
             // task is rejected before the device config is touched.
-            if (!Enum.IsDefined(typeof(global::BraroLin.IxbeNia.GalroNix.AndroidMobileClient.ObjectModel.Mode), mode))
+            if (!Enum.IsDefined(typeof(Mode), mode))
                 throw new TSDException(ErrorCode.MethodParamError, string.Format("Задача {0} не поддерживается мобильным клиентом для Android.", taskName));
 
             // Reads, changes and writes the whole config in a single save. The nullable and empty
@@ -136,7 +136,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess.AndroidMassStorage
             var doc = LoadConfig();
             SetAppSettingsValue(doc, "TranslateUnits", XmlConvert.ToString(translateUnits));
             // Stored as the enum name, not the number.
-            SetAppSettingsValue(doc, "Mode", ((global::BraroLin.IxbeNia.GalroNix.AndroidMobileClient.ObjectModel.Mode)mode).ToString());
+            SetAppSettingsValue(doc, "Mode", ((Mode)mode).ToString());
 
             if (allowSurplus.HasValue)
                 SetAppSettingsValue(doc, "AllowSurplus", XmlConvert.ToString(allowSurplus.Value));
