@@ -78,8 +78,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess.AndroidMassStorage
 							AvailableMemory = availableMemory,
 							DeviceToken = deviceToken
 						};
-						bool deviceProbed = ProbeDevice(device);
-						if (deviceProbed)
+						if (ProbeDevice(device))
 						{
 							return device;
 						}

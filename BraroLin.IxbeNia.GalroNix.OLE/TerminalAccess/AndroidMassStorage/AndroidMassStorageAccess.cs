@@ -68,8 +68,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess.AndroidMassStorage
 							DatabasePath = databasePath,
 							AvailableMemory = availableMemory
 						};
-						bool deviceProbed = ProbeDevice(device);
-						if (deviceProbed)
+						if (ProbeDevice(device))
 						{
 							return device;
 						}
