@@ -30,7 +30,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess.AndroidMassStorage
 
 		protected override MassStorageDevice FindDevice()
 		{
-			List<String> drivers = new List<string>();
+			List<String> drives = new List<string>();
 
 			// Only ready, writable, non-floppy removable drives are candidates. Local drives are
 			// listed before redirected ones, so they are probed first.
@@ -39,13 +39,13 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess.AndroidMassStorage
 				    drive.IsReady &&
 				    (drive.RootDirectory.Attributes & FileAttributes.ReadOnly) != FileAttributes.ReadOnly && // HP iPAQ File Store is readonly, no need to touch it
 				    !IsFloppyDrive(drive))
-					drivers.Add(drive.RootDirectory.FullName);
+					drives.Add(drive.RootDirectory.FullName);
 
 			foreach (NetResource remoteDrive in WinApi.WNetResource(RESOURCE_TYPE.RESOURCETYPE_DISK, null))
 				if (remoteDrive.lpRemoteName.StartsWith(ConstsMassStorage.RemoteDesktopPathPrefix, StringComparison.CurrentCultureIgnoreCase))
-					drivers.Add(remoteDrive.lpLocalName ?? remoteDrive.lpRemoteName);
+					drives.Add(remoteDrive.lpLocalName ?? remoteDrive.lpRemoteName);
 
-			foreach (string disk in drivers)
+			foreach (string disk in drives)
 			{
 				String appDataDirectory = Path.Combine(disk, Consts.AppSubDir);
 				String configPath = Path.Combine(appDataDirectory, Consts.ConfigFileName);
