@@ -29,8 +29,8 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 		#region Private members
 
 		private List<ITerminalAccess> _allAccessProtocols = GetAvailableAccessProtocols();
-		private static ErrorCode mintState;
-		private static string mstrErrorDesc;
+		private static ErrorCode _lastResult;
+		private static string _errorDesc;
 		internal static string DllPath { get; private set; }
 		private static bool _sqlceDllsLoaded = false;
 		private readonly int _instanceNumber = ++_instanceCount;
@@ -120,8 +120,8 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 		{
 			if (Code != ErrorCode.OK)
 				_log.Warn(Message);
-			mintState = Code;
-			mstrErrorDesc = Message;
+			_lastResult = Code;
+			_errorDesc = Message;
 			return Code;
 		}
 
@@ -246,7 +246,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 
 		public ErrorCode LastResult
 		{
-			get { return mintState; }
+			get { return _lastResult; }
 		}
 
 		public string ОписаниеОшибки
@@ -256,7 +256,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 
 		public string ErrorDesc
 		{
-			get { return mstrErrorDesc; }
+			get { return _errorDesc; }
 		}
 
 		/// <summary>
