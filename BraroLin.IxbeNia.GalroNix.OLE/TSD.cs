@@ -339,7 +339,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 				ExternalEvent(Consts.AppName, "TerminalConnected", string.Empty);
 		}
 
-		private void TcpTerminalAccess_TerminalConnected(object sender, EventArgs e)
+		private void AccessProtocol_TerminalConnected(object sender, EventArgs e)
 		{
 			if (TerminalConnected != null)
 			{
@@ -355,7 +355,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 				ExternalEvent(Consts.AppName, "TerminalDisconnected", string.Empty);
 		}
 
-		private void TcpTerminalAccess_TerminalDisconnected(object sender, EventArgs e)
+		private void AccessProtocol_TerminalDisconnected(object sender, EventArgs e)
 		{
 			if (TerminalDisconnected != null)
 			{
@@ -389,7 +389,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 						data.SerialNumber));
 		}
 
-		private void TcpTerminalAccess_EventNotify(IEventData data)
+		private void AccessProtocol_EventNotify(IEventData data)
 		{
 			if (EventNotify != null)
 				EventNotify(data);
@@ -1772,12 +1772,12 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 				var connectionNotify = protocol as ITerminalConnectionNotify;
 				if (connectionNotify != null)
 				{
-					connectionNotify.TerminalConnected -= TcpTerminalAccess_TerminalConnected;
-					connectionNotify.TerminalDisconnected -= TcpTerminalAccess_TerminalDisconnected;
+					connectionNotify.TerminalConnected -= AccessProtocol_TerminalConnected;
+					connectionNotify.TerminalDisconnected -= AccessProtocol_TerminalDisconnected;
 				}
 				var onlineNotify = protocol as IOnlineNotify;
 				if (onlineNotify != null)
-					onlineNotify.EventNotify -= TcpTerminalAccess_EventNotify;
+					onlineNotify.EventNotify -= AccessProtocol_EventNotify;
 				try
 				{
 					protocol.StopListening();
@@ -1886,8 +1886,8 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 				var connectionNotify = protocol as ITerminalConnectionNotify;
 				if (connectionNotify != null)
 				{
-					connectionNotify.TerminalConnected += TcpTerminalAccess_TerminalConnected;
-					connectionNotify.TerminalDisconnected += TcpTerminalAccess_TerminalDisconnected;
+					connectionNotify.TerminalConnected += AccessProtocol_TerminalConnected;
+					connectionNotify.TerminalDisconnected += AccessProtocol_TerminalDisconnected;
 					connectionNotify.TerminalConnected -= RaiseTerminalConnectedExternalEvent;
 					connectionNotify.TerminalConnected += RaiseTerminalConnectedExternalEvent;
 					connectionNotify.TerminalDisconnected -= RaiseTerminalDisconnectedExternalEvent;
@@ -1897,7 +1897,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 				var onlineNotify = protocol as IOnlineNotify;
 				if (onlineNotify != null)
 				{
-					onlineNotify.EventNotify += TcpTerminalAccess_EventNotify;
+					onlineNotify.EventNotify += AccessProtocol_EventNotify;
 					onlineNotify.EventNotify -= RaiseEventNotifyExternalEvent;
 					onlineNotify.EventNotify += RaiseEventNotifyExternalEvent;
 				}
@@ -1911,14 +1911,14 @@ namespace BraroLin.IxbeNia.GalroNix.OLE
 					_log.Error("Ошибка вызова StartListening у протокола " + protocol.GetType().Name + ". Протокол удалён из списка протоколов.", x);
 					if (protocol is ITerminalConnectionNotify)
 					{
-						connectionNotify.TerminalConnected -= TcpTerminalAccess_TerminalConnected;
-						connectionNotify.TerminalDisconnected -= TcpTerminalAccess_TerminalDisconnected;
+						connectionNotify.TerminalConnected -= AccessProtocol_TerminalConnected;
+						connectionNotify.TerminalDisconnected -= AccessProtocol_TerminalDisconnected;
 						connectionNotify.TerminalConnected -= RaiseTerminalConnectedExternalEvent;
 						connectionNotify.TerminalDisconnected -= RaiseTerminalDisconnectedExternalEvent;
 					}
 					if (protocol is IOnlineNotify)
 					{
-						onlineNotify.EventNotify -= TcpTerminalAccess_EventNotify;
+						onlineNotify.EventNotify -= AccessProtocol_EventNotify;
 						onlineNotify.EventNotify -= RaiseEventNotifyExternalEvent;
 					}
 					try
