@@ -3,7 +3,7 @@ using System.Runtime.InteropServices;
 namespace BraroLin.IxbeNia.GalroNix.OLE
 {
 	/// <summary>
-	/// The host's add-in interface (the same interface 009's driver declares): Init hands over the
+	/// The host's add-in interface (the same interface the Sertify1CWin driver declares): Init hands over the
 	/// host's IAsyncEvent, GetInfo reports the add-in version. Guid and member order fix the vtable.
 	/// </summary>
 	[Guid("AB634001-F13D-11d0-A459-004095E1DAEA")]
