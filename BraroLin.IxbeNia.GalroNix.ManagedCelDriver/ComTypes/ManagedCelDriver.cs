@@ -623,7 +623,7 @@ namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.ComTypes {
         private string GetExtraInfoSeparator(string fieldName) {
             string result = String.Empty;
             
-            bool uncerscore = false;
+            bool lowerCaseFieldName = false;
             switch (_extraInfoSeparator) {
                 case ExtraInfoSeparator.Dot:
                     result += ".";
@@ -634,18 +634,18 @@ namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.ComTypes {
                     // as it continues the sentence; after a dot or no separator it keeps its
                     // capital. For example, with Comma, no new line and names on, the separator is
                     // ", единица измерения: ".
-                    uncerscore = true;
+                    lowerCaseFieldName = true;
                     break;
                 case ExtraInfoSeparator.Semicolon:
                     result += ";";
-                    uncerscore = true;
+                    lowerCaseFieldName = true;
                     break;
                 case ExtraInfoSeparator.None:
                     break;
             }
             result += _extraInfoNewLine ? "\r\n" : " ";
             if (_extraInfoName && !string.IsNullOrEmpty(fieldName)) {
-                if (uncerscore) {
+                if (lowerCaseFieldName) {
                     fieldName = fieldName[0].ToString().ToLower() + fieldName.Substring(1);
                 }
                 result += fieldName + ": ";
