@@ -26,7 +26,7 @@ namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.ComTypes {
     [ComVisible(true)]
     public class ManagedCelDriver : IManagedCelDriver {
         private readonly ILog _log;
-        private readonly OLE.TSD _ole;
+        private readonly TSD _ole;
 
         private string _locale;
         private ErrorCode _lastResult;
@@ -57,7 +57,7 @@ namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.ComTypes {
         public ManagedCelDriver() {
             _log = LogManager.GetLogger(GetType());
             try {
-                _ole = new OLE.TSD(false);
+                _ole = new TSD(false);
                 _ole.TerminalConnected += OnTerminalConnected;
                 _ole.TerminalDisconnected += OnTerminalDisconnected;
             } catch (Exception exception) {
