@@ -2,6 +2,7 @@ using System;
 using System.Collections.Generic;
 using System.Windows.Forms;
 using BraroLin.IxbeNia.GalroNix.ManagedCelDriver.Objects;
+using BraroLin.IxbeNia.GalroNix.ManagedCelDriver.XmlEntites;
 
 namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.UI
 {
@@ -23,7 +24,7 @@ namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.UI
                 Document = document;
                 _lineCount = document.Lines.Count;
                 _totalQty = 0;
-                foreach (BraroLin.IxbeNia.GalroNix.ManagedCelDriver.XmlEntites.XmlCollectedDataLine line in document.Lines)
+                foreach (XmlCollectedDataLine line in document.Lines)
                 {
                     _totalQty += line.Quantity;
                 }
