@@ -76,7 +76,6 @@ namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.Util
         /// </summary>
         public static void LogLeave(ILog log, MethodBase method, object res)
         {
-            ParameterInfo[] parameters = method.GetParameters();
             MethodInfo mi = (MethodInfo)method;
             string format;
             if (!_methodLeaveMessages.TryGetValue(method, out format))
