@@ -42,7 +42,7 @@ namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.Util
                             {
                                 formatBuilder.Append(", ");
                             }
-                            if (!paramInfo.IsOut && paramInfo.ParameterType.IsByRef)
+                            if (paramInfo.ParameterType.IsByRef)
                             {
                                 formatBuilder.Append("ref ");
                             }
@@ -52,11 +52,11 @@ namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.Util
                             // Quotes are chosen from the value passed on the first call and then
                             // cached. If the first value is null, that method's string arguments
                             // are never quoted.
-                            if (arg is string && arg != null) formatBuilder.Append('"');
+                            if (arg is string) formatBuilder.Append('"');
                             formatBuilder.Append('{');
                             formatBuilder.Append(paramIndex);
                             formatBuilder.Append('}');
-                            if (arg is string && arg != null) formatBuilder.Append('"');
+                            if (arg is string) formatBuilder.Append('"');
                             paramIndex++;
                         }
                     }
