@@ -42,7 +42,7 @@ namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.ComTypes {
         private bool _disconnectDevice = Consts.Defaults.DisconnectDevice;
         private TimeSpan _connectTimeout = Consts.Defaults.ConnectTimeout;
         private bool _showWaitingWindow = Consts.Defaults.ShowWaitingWindow;
-        private Objects.Mode _mode = Consts.Defaults.Mode;
+        private Mode _mode = Consts.Defaults.Mode;
         private bool _translateUnits = Consts.Defaults.TranslateUnits;
         private bool _clearTablesOnUpload = Consts.Defaults.ClearTablesOnUpload;
         private bool _chooseDocumentOnDownload = Consts.Defaults.ChooseDocumentOnDownload;
@@ -211,7 +211,7 @@ namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.ComTypes {
             } else if (name == Consts.ParameterNames.ShowWaitingWindow) {
                 _showWaitingWindow = (bool)value;
             } else if (name == Consts.ParameterNames.Mode) {
-                _mode = (Objects.Mode)(int)value;
+                _mode = (Mode)(int)value;
             } else if (name == Consts.ParameterNames.TranslateUnits) {
                 _translateUnits = (bool)value;
             } else if (name == Consts.ParameterNames.ClearTablesOnUpload) {
@@ -348,7 +348,7 @@ namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.ComTypes {
             CheckError(Consts.Functions.FlushTable, _ole.FlushTable(Consts.TableNames.Nomenclature));
 
             int rowsToDocuments = 0;
-            if (_mode == Objects.Mode.BarcodeNameTotal) {
+            if (_mode == Mode.BarcodeNameTotal) {
                 //Определяем номер документа
                 string docNum = null;
                 // Document numbers are tried as prefix plus 1, 2, and so on; the first one not
@@ -589,7 +589,7 @@ namespace BraroLin.IxbeNia.GalroNix.ManagedCelDriver.ComTypes {
         }
 
         private void SetMode() {
-            if (_mode != Objects.Mode.DoNotChange) { // при установке режима в "Автоопределение" ничего не делаем, драйвер сам разбирается
+            if (_mode != Mode.DoNotChange) { // при установке режима в "Автоопределение" ничего не делаем, драйвер сам разбирается
                 //устанавливаем номер задачи в baza.dbf
                 string task = (_translateUnits ? "1" : "0") + ((int)_mode - 1);
                 CheckError(Consts.Functions.WriteTask, _ole.WriteTask(task));
