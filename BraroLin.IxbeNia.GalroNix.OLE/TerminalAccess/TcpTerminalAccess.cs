@@ -250,7 +250,7 @@ namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess
 
 			if (_activeConnectionVersion < ProtocolVersion.NewChunkedTransfer) // CS before V3.1.9
 				Query(TcpTerminalAccessProtocol.Consts.WriteDB, bytes);
-			else if (_activeConnectionVersion >= ProtocolVersion.NewChunkedTransfer) // V3.1.9 and later
+			else // V3.1.9 and later
 			{
 				int chunkSize = (DatabaseDriver == DatabaseDriverType.Sqlite)
 					? Consts.LargeChunkSize
