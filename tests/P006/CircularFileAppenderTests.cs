@@ -15,11 +15,7 @@ public class CircularFileAppenderTests
     {
         string dir = Path.Combine(Path.GetTempPath(), "p006-" + Guid.NewGuid().ToString("N"));
         string file = Path.Combine(dir, "Log.txt");
-        var appender = new CircularFileAppender { File = file, CapacityString = "1KB", Layout = new PatternLayout("%message%newline") { Header = "HEADER\r\n" } };
-        appender.ActivateOptions();
-        var repository = LogManager.CreateRepository(Guid.NewGuid().ToString());
-        BasicConfigurator.Configure(repository, appender);
-        ILog log = LogManager.GetLogger(repository.Name, "test");
+        ILog log = Log(new CircularFileAppender { File = file, CapacityString = "1KB", Layout = new PatternLayout("%message%newline") { Header = "HEADER\r\n" } });
 
         log.Info("line 00");
         byte[] bom = Encoding.UTF8.GetPreamble();
@@ -40,7 +36,7 @@ public class CircularFileAppenderTests
         Assert.EndsWith("line 39" + new string('x', 40) + "\r\n", head);
         Assert.DoesNotContain("HEADER", head);
         Assert.Contains("line 20", Encoding.UTF8.GetString(content, (int)offset, content.Length - (int)offset));
-        repository.Shutdown();
+        log.Logger.Repository.Shutdown();
         Directory.Delete(dir, true);
     }
 
