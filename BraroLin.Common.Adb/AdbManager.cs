@@ -825,7 +825,7 @@ namespace BraroLin.Common.Adb
 				// ожидание завершения процесса
 				while (!p.HasExited)
 				{
-					if (p.WaitForExit((uint)1000))
+					if (p.WaitForExit(1000))
 						break;
 				}
 				// Вывод adb.exe в кодировке UTF-8 (cmd.exe переносит его в файлы без перекодирования)

@@ -215,7 +215,7 @@ namespace BraroLin.Common.Adb
 		public bool HasExited
 		{
 			// A zero timeout polls without blocking.
-			get { return this.WaitForExit((uint)0); }
+			get { return this.WaitForExit(0); }
 		}
 
 		/// <summary>
