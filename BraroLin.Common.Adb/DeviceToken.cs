@@ -44,8 +44,7 @@ namespace BraroLin.Common.Adb
 		/// <param name="obj">Объект для сравнения.</param>
 		public override bool Equals(object obj)
 		{
-			DeviceToken other = obj as DeviceToken;
-			return this.Equals(other);
+			return this.Equals(obj as DeviceToken);
 		}
 
 		/// <summary>
