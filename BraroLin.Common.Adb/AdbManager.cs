@@ -790,17 +790,17 @@ namespace BraroLin.Common.Adb
 			if (Path.DirectorySeparatorChar == '/')
 			{
 				System.Diagnostics.ProcessStartInfo psi = new System.Diagnostics.ProcessStartInfo(executable, arguments) { UseShellExecute = false, RedirectStandardOutput = true, RedirectStandardError = true, StandardOutputEncoding = Encoding.UTF8, StandardErrorEncoding = Encoding.UTF8 };
-				using (System.Diagnostics.Process up = System.Diagnostics.Process.Start(psi))
+				using (System.Diagnostics.Process process = System.Diagnostics.Process.Start(psi))
 				{
-					output = up.StandardOutput.ReadToEnd().Trim(new char[] { '\r', '\n' });
-					errorOutput = up.StandardError.ReadToEnd().Trim(new char[] { '\r', '\n' });
+					output = process.StandardOutput.ReadToEnd().Trim(new char[] { '\r', '\n' });
+					errorOutput = process.StandardError.ReadToEnd().Trim(new char[] { '\r', '\n' });
 					int status;
-					if (waitpid(up.Id, out status, 0) == up.Id)
+					if (waitpid(process.Id, out status, 0) == process.Id)
 						exitCode = (status >> 8) & 0xff;
 					else
 					{
-						up.WaitForExit();
-						exitCode = up.ExitCode;
+						process.WaitForExit();
+						exitCode = process.ExitCode;
 					}
 				}
 				this._log.DebugFormat("Код возврата: {0}", exitCode);
