@@ -1,7 +1,7 @@
 namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
 {
     /// <summary>
-    /// Режим работы. Settings stores it as int, and 002 sends it 0-based (WriteTask), so the order
+    /// Режим работы. Settings stores it as int, and the host driver (ManagedCelDriver) sends it 0-based (WriteTask), so the order
     /// is the stored format. BarcodeOnly has no screen of its own: it is the Barcode mode.
     /// </summary>
     public enum Modes
