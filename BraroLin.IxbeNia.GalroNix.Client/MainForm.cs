@@ -352,14 +352,14 @@ namespace BraroLin.IxbeNia.GalroNix.Client
             // A live connection disables settings, exchange and edit. Without one, edit is enabled
             // only when there are recorded events. The acquisition and connect buttons are never
             // changed here.
-            var visable = ConnectionManager.IsConnected && ConnectionManager.IsConnectionAlive;
+            var connectionAlive = ConnectionManager.IsConnected && ConnectionManager.IsConnectionAlive;
             bool showEditButton = false;
-            if (!visable)
+            if (!connectionAlive)
                 showEditButton = model.GetEventsCount() > 0;
 
-            editButton.Enabled = visable ? false : showEditButton;
-            settingsButton.Enabled = !visable;
-            dataExchangeButton.Enabled = !visable;
+            editButton.Enabled = connectionAlive ? false : showEditButton;
+            settingsButton.Enabled = !connectionAlive;
+            dataExchangeButton.Enabled = !connectionAlive;
         }
 
 
