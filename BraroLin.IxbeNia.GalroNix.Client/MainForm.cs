@@ -56,7 +56,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
 
             // splash is assigned on the splash thread, so wait here until it exists; otherwise
             // SetText below would hit null.
-            while ((object)splash == null)
+            while (splash == null)
                 System.Threading.Thread.Sleep(50);
 
             splash.SetText(TranslationTools.Translate("Инициализация сканера..."));
