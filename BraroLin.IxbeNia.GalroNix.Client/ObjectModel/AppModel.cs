@@ -298,14 +298,14 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
         /// </summary>
         public Nomenclature[] GetNomenclaturesByPieceUnitBarcode(string barcode)
         {
-            int sampleCount;
+            int coef;
             Nomenclature nomenclature;
             using (var dataLayerAgent = GetDataLayer())
             {
-                nomenclature = dataLayerAgent.DataLayer.GetBaseUnit(barcode, out sampleCount);
+                nomenclature = dataLayerAgent.DataLayer.GetBaseUnit(barcode, out coef);
             }
 
-            if (nomenclature != null && sampleCount == 1)
+            if (nomenclature != null && coef == 1)
                 return new[] { nomenclature };
             else
                 return new Nomenclature[0];
