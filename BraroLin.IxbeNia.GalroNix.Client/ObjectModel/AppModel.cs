@@ -416,8 +416,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
 
             foreach (var aiType in weightPositions)
             {
-                var x = gs1;
-                GS1.Element element = x.FirstOrDefault(x1 => x1.AI == aiType);
+                GS1.Element element = gs1.FirstOrDefault(el => el.AI == aiType);
                 if (element != null)
                 {
                     decimal quantity;
