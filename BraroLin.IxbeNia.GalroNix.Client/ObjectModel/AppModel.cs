@@ -673,9 +673,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                 return new Nomenclature[0];
             }
 
-            var masks = GetWeightcodeMasks();
-
-            foreach (string mask in masks)
+            foreach (string mask in GetWeightcodeMasks())
             {
                 string prefix;
                 string code;
@@ -959,7 +957,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
 
             using (var dataLayerAgent = GetDataLayer())
             {
-                var masks1 = 
+                var maskList = 
                 dataLayerAgent.DataLayer.GetMasks()
                     .Select((mask, index) => new
                                                  {
@@ -967,9 +965,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                                                      Index = index,
                                                      Prefix = mask.Substring(0, 2),
                                                      Len = GetMaskPrefixLen(mask)
-                                                 });
-
-                var maskList = masks1.ToList();
+                                                 }).ToList();
 
                 // Sorts by the two-character prefix, then by the longer leading digit run first,
                 // then by load order. For example, "2201CCCCCWWWWW" (digit run 4) is tried before
