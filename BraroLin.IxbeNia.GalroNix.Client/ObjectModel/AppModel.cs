@@ -730,18 +730,18 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                 decimal? weight = GetQuantityByGs1(gs1);
                 if (weight.HasValue || allowGs1WithoutQty)
                 {
-                    string barcode2;
-                    var list = GetNomenclaturesByGs1(gs1, out barcode2);
+                    string barcodeToAdd;
+                    var list = GetNomenclaturesByGs1(gs1, out barcodeToAdd);
 
-                    if (!string.IsNullOrEmpty(barcode2))
+                    if (!string.IsNullOrEmpty(barcodeToAdd))
                     {
                         nomenclatures.AddRange(list);
-                        barcode = barcode2;
+                        barcode = barcodeToAdd;
                         // A GS1 code without a quantity counts as one piece.
                         quantity = weight ?? 1;
 
                         _log.DebugFormat("Штрихкод опознан как GS1. В справочнике найдено товаров {0}; приоритетный штрихкод: \"{1}\"; количество: {2}",
-                        	             list.Count, barcode2, weight);
+                        	             list.Count, barcodeToAdd, weight);
 
                         // Если не нашли в справочнике товаров, то добавляем сам приоритетный штрихкод
                         if (AddUnknownBarcode && !list.Any())
@@ -750,7 +750,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                             // without its leading zero, or the customer part number), not under
                             // the raw GS1 string. It is then reloaded by that barcode, which was
                             // assigned to barcode just above.
-                            InsertNomenclature(barcode2, null, null, null);
+                            InsertNomenclature(barcodeToAdd, null, null, null);
                             nomenclatures.AddRange(GetNomenclatureByBarcode(barcode));
                         }
                     }
