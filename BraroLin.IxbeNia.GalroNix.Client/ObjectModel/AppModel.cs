@@ -787,10 +787,10 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                     return false;
                 }
 
-                string p1 = mask.Substring(0, 2);
-                string p2 = barcode.Substring(0, 2);
+                string maskPrefix = mask.Substring(0, 2);
+                string barcodePrefix = barcode.Substring(0, 2);
 
-                if (p2 != p1)
+                if (barcodePrefix != maskPrefix)
                 {
                     return false;
                 }
@@ -818,8 +818,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                                     return false;
 
                                 // Префикс продолжается, пока подряд с начала маски идут символы-разделители
-                                if (p2.Length == i)
-                                    p2 += maskSign;
+                                if (barcodePrefix.Length == i)
+                                    barcodePrefix += maskSign;
 
                                 break;
                             }
@@ -838,7 +838,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                     return false;
                 }
 
-                prefix = p2;
+                prefix = barcodePrefix;
 
                 return true;
             }
