@@ -1104,15 +1104,15 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                 }
 
                 int countPos = mask.IndexOf('Q') < 0 ? mask.IndexOf('W') : mask.IndexOf('Q');
-                char rnSign = mask[countPos];
+                char countSign = mask[countPos];
                 int countLen = 0;
-                while (countPos < mask.Length && mask[countPos] == rnSign)
+                while (countPos < mask.Length && mask[countPos] == countSign)
                 {
                     ++countLen;
                     ++countPos;
                 }
 
-                if (countLen > 16 || mask.IndexOf(rnSign, countPos) > 0)
+                if (countLen > 16 || mask.IndexOf(countSign, countPos) > 0)
                 {
                     return false;
                 }
