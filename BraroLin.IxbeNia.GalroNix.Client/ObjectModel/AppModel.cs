@@ -1193,16 +1193,16 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
         private class DataLayerAgent : IDisposable
         {
             private DataLayer mDL;
-            private bool mbolCloseOnAgentDisposure;
+            private bool mbolCloseOnAgentDispose;
             
-            internal DataLayerAgent(DataLayer DL, bool CloseOnAgentDisposure)
+            internal DataLayerAgent(DataLayer DL, bool CloseOnAgentDispose)
             {
-                mbolCloseOnAgentDisposure = CloseOnAgentDisposure;
+                mbolCloseOnAgentDispose = CloseOnAgentDispose;
                 mDL = DL;
             }
             public void Dispose()
             {
-                if (mbolCloseOnAgentDisposure)
+                if (mbolCloseOnAgentDispose)
                 {
                     mDL.Dispose();
                 }
