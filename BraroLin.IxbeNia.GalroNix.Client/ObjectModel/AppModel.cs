@@ -1064,7 +1064,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                     return false;
                 }
 
-                if (mask.Length > 256)
+                if (mask.Length > Settings.Consts.MASK_LENGTH)
                 {
                     return false;
                 }
