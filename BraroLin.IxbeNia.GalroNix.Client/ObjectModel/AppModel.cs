@@ -602,9 +602,9 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             return GetDocumentRow(document != null ? document.DocNum : null, nomenclature.ID);
         }
 
-        public DocumentRow GetDocumentRow(Nomenclature SelectedNomenclature)
+        public DocumentRow GetDocumentRow(Nomenclature nomenclature)
         {
-            return GetDocumentRow((string)null, SelectedNomenclature.ID);
+            return GetDocumentRow(null, nomenclature.ID);
         }
 
         public DocumentRow[] GetDocumentRows(string DocNum)
