@@ -67,7 +67,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             long totalLength = sr.BaseStream.Length;
             DataTable? headerTable = null;
 
-            bool anyNomenlatureAdded = false;
+            bool anyNomenclatureAdded = false;
             int linesRead = 0;
             int nomenclatureCount = 0;
             IsDataLimited = false;
@@ -107,13 +107,13 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                     // not undo this check. Cells and WeightcodeMasks may come in any order.
                     if(headerTable == DataTable.Nomenclature)
                     {
-                        anyNomenlatureAdded = true;
+                        anyNomenclatureAdded = true;
                     }
                     else if(headerTable == DataTable.Units ||
                             headerTable == DataTable.Documents ||
                             headerTable == DataTable.Events)
                     {
-                        if(!anyNomenlatureAdded)
+                        if(!anyNomenclatureAdded)
                             throw new Exception(TranslationTools.Translate("Таблица Nomenclature должна идти раньше, чем таблицы Units, Documents, Events."));
                     }
                     else if(headerTable == DataTable.WeightcodeMasks)
