@@ -82,8 +82,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                 // the fraction runs ahead of the lines actually parsed.
                 if(linesRead % Consts.LinesToReadForProgressNotify == 0)
                 {
-                    long currentLength = sr.BaseStream.Position;
-                    OnProgress((double)currentLength / (double)totalLength);
+                    OnProgress((double)sr.BaseStream.Position / totalLength);
                 }
                 linesRead++;
 

@@ -127,10 +127,9 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                 // empty list raises no progress at all.
                 if (i % Consts.RecordsToWriteForProgressNotify == 0)
                 {
-                    // The casts to double prevent integer division, which would give 0 for every
+                    // The cast to double prevents integer division, which would give 0 for every
                     // row.
-                    double percent = (((double)i) / ((double)rows.Count));
-                    OnProgress(percent);
+                    OnProgress((double)i / rows.Count);
                 }
                 WriteSectionRow(sw, rows[i]);
 
@@ -186,8 +185,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                     {
                         // A delimiter inside the value would split the field, so only such strings
                         // are quoted in this mode.
-                        int di = s.IndexOf(_fieldDelimiter);
-                        quote = di >= 0; 
+                        quote = s.IndexOf(_fieldDelimiter) >= 0;
                     }
                     else if (_quotingMode == QuotingMode.StringOnly)
                     {
