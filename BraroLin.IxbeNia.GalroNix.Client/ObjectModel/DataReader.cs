@@ -397,7 +397,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                    value[0] == DataWriter.Consts.QuoteChar && value[value.Length-1] == DataWriter.Consts.QuoteChar)
                 {
                     value = value.Substring(1, value.Length - 2);
-                    value = value.Replace(DataWriter.Consts.EscapedQuoteChar, DataWriter.Consts.QuoteChar.ToString());
+                    value = value.Replace(DataWriter.Consts.EscapedQuote, DataWriter.Consts.QuoteChar.ToString());
                     values[i] = value;
                 }
             }
@@ -432,7 +432,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                 }
                 if(i > nextQ)
                 {
-                    nextQ = str.IndexOf(DataWriter.Consts.EscapedQuoteChar, nextQ + DataWriter.Consts.EscapedQuoteChar.Length);
+                    nextQ = str.IndexOf(DataWriter.Consts.EscapedQuote, nextQ + DataWriter.Consts.EscapedQuote.Length);
                     if(nextQ < 0)
                         nextQ = str.Length;
                 }
@@ -456,7 +456,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                 else if(quoted && isInnerQuote)
                 {
                     //пропускаем маркер в кавычках        
-                    i += DataWriter.Consts.EscapedQuoteChar.Length - 1;
+                    i += DataWriter.Consts.EscapedQuote.Length - 1;
                 }
                 else if(!quoted && isSep)
                 {

@@ -26,7 +26,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
         {
             public static readonly string VersionString30 = "IxbeNia, Version 3.0";
             public static readonly char QuoteChar = '\"';
-            public static readonly string EscapedQuoteChar = "\"\"";
+            public static readonly string EscapedQuote = "\"\"";
             public static readonly int RecordsToWriteForProgressNotify = 10;
             /// <summary>
             /// Dots, colons and the space are escaped so the output never follows the current
@@ -211,7 +211,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             if (quote)
             {
                 // Embedded quotes are doubled before wrapping, so a"b becomes "a""b".
-                s = s.Replace(Consts.QuoteChar.ToString(), Consts.EscapedQuoteChar);
+                s = s.Replace(Consts.QuoteChar.ToString(), Consts.EscapedQuote);
                 s = Consts.QuoteChar + s + Consts.QuoteChar;
             }
 
