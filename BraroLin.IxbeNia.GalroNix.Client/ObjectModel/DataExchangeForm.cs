@@ -17,7 +17,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
         #region Constants
         private class Consts
         {
-            public static readonly string DefaultExtention = ".output";
+            public static readonly string DefaultExtension = ".output";
         }
         #endregion
 
@@ -99,7 +99,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             {
                 string fullName = System.IO.Path.Combine(
                     System.IO.Path.GetDirectoryName(lastUsedFileName),
-                    System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetFileName(lastUsedFileName)) + ".output");
+                    System.IO.Path.GetFileNameWithoutExtension(System.IO.Path.GetFileName(lastUsedFileName)) + Consts.DefaultExtension);
                 saveFileDialog1.InitialDirectory = System.IO.Path.GetDirectoryName(fullName);
                 saveFileDialog1.FileName = fullName;
             }
@@ -119,7 +119,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                 {
                     saveAs = System.IO.Path.Combine(
                         System.IO.Path.GetDirectoryName(saveAs),
-                        System.IO.Path.GetFileNameWithoutExtension(saveAs) + ".output");
+                        System.IO.Path.GetFileNameWithoutExtension(saveAs) + Consts.DefaultExtension);
                 }
                 else if (saveFileDialog1.FilterIndex == 2)
                 {
