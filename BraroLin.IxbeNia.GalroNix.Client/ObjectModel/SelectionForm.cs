@@ -64,7 +64,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
 			/// <summary>
 			/// The cap applies both to filtered searches and to the unfiltered list.
 			/// </summary>
-			internal static readonly int UnfilteredRowsLimit = 100;
+			internal static readonly int RowsLimit = 100;
 		}
 
 		private void RefreshArticlesTable()
@@ -75,11 +75,11 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
 				string text = nameTextBox.Text.Trim();
 				if (!string.IsNullOrEmpty(text))
 				{
-					arr = model.FindSimilarNomenclature(text, (SearchFields)comboBoxFields.SelectedItem, Consts.UnfilteredRowsLimit);
+					arr = model.FindSimilarNomenclature(text, (SearchFields)comboBoxFields.SelectedItem, Consts.RowsLimit);
 				}
 				else
 				{
-					arr = model.GetNomenclatures(Consts.UnfilteredRowsLimit);
+					arr = model.GetNomenclatures(Consts.RowsLimit);
 				}
 				_data = new NomenclatureView[arr.Length];
 				for (int i = 0; i < arr.Length; ++i)
@@ -95,7 +95,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
 					for (int i = 0; i < _data.Length; i++)
 					{
 						// With DisplayDocument on, this runs one document query per row, up to
-						// UnfilteredRowsLimit queries.
+						// RowsLimit queries.
 						Document[] docs = model.GetDocuments(_data[i].Nomenclature);
 						if (docs != null && docs.Length > 0)
 						{
