@@ -310,14 +310,14 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
 
 		private void dgArticles_KeyDown(object sender, KeyEventArgs e)
 		{
-			if (e.Modifiers == 0 && e.KeyCode == Keys.Enter)
+			if (e.Modifiers == Keys.None && e.KeyCode == Keys.Enter)
 			{
 				if (dgArticles.CurrentRowIndex >= 0)
 				{
 					DialogResult = DialogResult.OK;
 				}
 			}
-			else if (e.Modifiers == 0 && e.KeyCode == Keys.Escape)
+			else if (e.Modifiers == Keys.None && e.KeyCode == Keys.Escape)
 			{
 				if (dgArticles.CurrentRowIndex >= 0)
 				{
