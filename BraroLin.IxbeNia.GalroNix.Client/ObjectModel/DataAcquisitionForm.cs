@@ -287,7 +287,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                 bool recordCommited;
                 // Timed for the debug console. The result and recordCommited are not used, because
                 // the method shows its own messages.
-                Performance.MeasureOneToDebugConsole("DataAcquisitionForm.SelectNomenclatureFromBarcode", (MeasuredMethodDelegate)(() => this.SelectNomenclatureFromBarcode(e.Barcode, false, out recordCommited)));
+                Performance.MeasureOneToDebugConsole("DataAcquisitionForm.SelectNomenclatureFromBarcode", () => this.SelectNomenclatureFromBarcode(e.Barcode, false, out recordCommited));
             }
             catch (Exception exc)
             {
