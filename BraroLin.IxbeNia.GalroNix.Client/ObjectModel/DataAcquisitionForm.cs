@@ -284,10 +284,10 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                         return;
                     }
                 }
-                bool recordCommited;
-                // Timed for the debug console. The result and recordCommited are not used, because
+                bool recordCommitted;
+                // Timed for the debug console. The result and recordCommitted are not used, because
                 // the method shows its own messages.
-                Performance.MeasureOneToDebugConsole("DataAcquisitionForm.SelectNomenclatureFromBarcode", () => this.SelectNomenclatureFromBarcode(e.Barcode, false, out recordCommited));
+                Performance.MeasureOneToDebugConsole("DataAcquisitionForm.SelectNomenclatureFromBarcode", () => this.SelectNomenclatureFromBarcode(e.Barcode, false, out recordCommitted));
             }
             catch (Exception exc)
             {
@@ -470,8 +470,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
         {
             if (e.KeyCode == Keys.Enter && e.Modifiers == Keys.None)
             {
-                bool recordCommited;
-                this.SelectNomenclatureFromBarcode(this.barcodeTextBox.Text.Trim(), true, out recordCommited);
+                bool recordCommitted;
+                this.SelectNomenclatureFromBarcode(this.barcodeTextBox.Text.Trim(), true, out recordCommitted);
             }
         }
 
@@ -559,10 +559,10 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
 
             if (this.SelectedNomenclature != null)
             {
-                bool recordCommited;
+                bool recordCommitted;
                 // The pick is treated as a list selection, which decides whether auto-commit
                 // applies.
-                ProceedNomenclatureSelection(null, false, true, out recordCommited);
+                ProceedNomenclatureSelection(null, false, true, out recordCommitted);
             }
         }
 
@@ -570,10 +570,10 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
         /// Handles a scanned or typed barcode. It returns false when nothing was selected or the
         /// record was refused.
         /// </summary>
-        private bool SelectNomenclatureFromBarcode(string OriginalBarcode, bool isManualInput, out bool recordCommited)
+        private bool SelectNomenclatureFromBarcode(string OriginalBarcode, bool isManualInput, out bool recordCommitted)
         {
             // По умолчанию - не записали
-            recordCommited = false;
+            recordCommitted = false;
 
             Settings settings = Settings.Instance;
 
@@ -660,19 +660,19 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
 
             this.SelectDocumentRow();
 
-            return ProceedNomenclatureSelection(quantity, false, false, out recordCommited);
+            return ProceedNomenclatureSelection(quantity, false, false, out recordCommitted);
         }
 
         /// <summary>
         /// Fills the fields for SelectedNomenclature, resolves the document row, then decides
         /// whether to wait for input or commit at once. It returns false when the selection is
-        /// rejected. When it returns true, recordCommited tells whether a record was already
+        /// rejected. When it returns true, recordCommitted tells whether a record was already
         /// written.
         /// </summary>
-        private bool ProceedNomenclatureSelection(Nullable<decimal> quantity, bool isManualInput, bool selectedFromList, out bool recordCommited)
+        private bool ProceedNomenclatureSelection(Nullable<decimal> quantity, bool isManualInput, bool selectedFromList, out bool recordCommitted)
         {
             // По умолчанию - не записали
-            recordCommited = false;
+            recordCommitted = false;
 
             decimal total = 0m;
             decimal collected = 0m;
@@ -805,8 +805,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             }
             else
             {
-                recordCommited = CommitRecord(isManualInput);
-                return recordCommited;
+                recordCommitted = CommitRecord(isManualInput);
+                return recordCommitted;
             }
             return true;
         }
@@ -865,7 +865,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                 return false;
             }
 
-            bool recordCommited;
+            bool recordCommitted;
             if (settings.Mode != Modes.PartNumbers)
             {
                 // A barcode typed over the selected goods (or typed with no goods selected) is
@@ -876,8 +876,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                 {
                     // The lookup can commit the record itself when auto-commit is on. In that case
                     // return at once, so the same entry is not written a second time below.
-                    if (!SelectNomenclatureFromBarcode(barcodeTextBox.Text.Trim(), false, out recordCommited)) return false;
-                    if (recordCommited) return true;
+                    if (!SelectNomenclatureFromBarcode(barcodeTextBox.Text.Trim(), false, out recordCommitted)) return false;
+                    if (recordCommitted) return true;
                 }
             }
 
