@@ -97,9 +97,9 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             {
                 this.cellCombo.Items.Clear();
                 this.cellCombo.Items.Add(TranslationTools.Translate("не задана"));
-                foreach (object obj in this.model.GetCells())
+                foreach (Cell cell in this.model.GetCells())
                 {
-                    this.cellCombo.Items.Add(obj);
+                    this.cellCombo.Items.Add(cell);
                 }
                 this.cellCombo.SelectedIndex = 0;
             }
