@@ -106,13 +106,13 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                 cmbDocumentFilter.Visible = false;
                 _enableDocumentFilter = false;
                 // Удалим неактуальное содержимое выпадающего списка
-                object allDoc = cmbViewMode.Items[2];
+                object allRowsItem = cmbViewMode.Items[(int)ViewModes.AllRowsGrouped];
                 // Both items are captured before either is removed, because removing index 2 first
                 // would shift the fourth item down to index 2. Only CollectedData and
                 // AllNomenclatureGrouped remain.
-                object matched = cmbViewMode.Items[3];
-                cmbViewMode.Items.Remove(allDoc);
-                cmbViewMode.Items.Remove(matched);
+                object unmatchedRowsItem = cmbViewMode.Items[(int)ViewModes.UnmatchedRowsGrouped];
+                cmbViewMode.Items.Remove(allRowsItem);
+                cmbViewMode.Items.Remove(unmatchedRowsItem);
             }
 
             Cursor.Current = Cursors.WaitCursor;
