@@ -320,11 +320,11 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             // precedence.
             int gridWidth = dgEvents.ClientRectangle.Width - Tools.VScrollWidth - 1;
             gridWidth = gridWidth - dgts.GridColumnStyles.Count;
-            int column_width = (int)Math.Floor(((double)gridWidth / dgts.GridColumnStyles.Count));
+            int defaultColumnWidth = (int)Math.Floor(((double)gridWidth / dgts.GridColumnStyles.Count));
             foreach (DataGridColumnStyle dgcs in dgts.GridColumnStyles)
             {
                 int columnWidth = settings.GetEditGridColumnWidth(dgcs.MappingName);
-                dgcs.Width = columnWidth > 0 ? columnWidth : column_width;
+                dgcs.Width = columnWidth > 0 ? columnWidth : defaultColumnWidth;
             }
 
             Program.MaximizeWindow(this);
