@@ -688,13 +688,13 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
 
                 if (settings.Mode == Modes.PartNumbers)
                 {
-                    string serial_number = serialTextBox.Text.Trim();
+                    string serialNumber = serialTextBox.Text.Trim();
 
                     // The uniqueness lookup runs only when the serial number actually changed, so
                     // keeping the existing one never reports a clash.
-                    if (currentRow.SerialNumber != serial_number && model.SerialNumberExists(currentRow.Current.Nomenclature, serial_number))
+                    if (currentRow.SerialNumber != serialNumber && model.SerialNumberExists(currentRow.Current.Nomenclature, serialNumber))
                     {
-                        MessageBox.Show(string.Format(BraroLin.Common.Translation.TranslationTools.Translate("Серийный номер {0} для артикула {1} уже был считан!"), serial_number, currentRow.Current.Nomenclature.Barcode),
+                        MessageBox.Show(string.Format(BraroLin.Common.Translation.TranslationTools.Translate("Серийный номер {0} для артикула {1} уже был считан!"), serialNumber, currentRow.Current.Nomenclature.Barcode),
                                         BraroLin.Common.Translation.TranslationTools.Translate("Неуникальный серийный номер"), MessageBoxButtons.OK, MessageBoxIcon.Error, MessageBoxDefaultButton.Button1);
                         // The tab has already switched when this handler runs, so returning here
                         // writes none of the fields back.
@@ -793,10 +793,10 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
 
                 if (fSerialNumber)
                 {
-                    string serial_number = serialTextBox.Text.Trim();
-                    if (currentRow.Current.SerialNumber != serial_number)
+                    string serialNumber = serialTextBox.Text.Trim();
+                    if (currentRow.Current.SerialNumber != serialNumber)
                     {
-                        currentRow.Current.SerialNumber = serial_number;
+                        currentRow.Current.SerialNumber = serialNumber;
                     }
                 }
             }
