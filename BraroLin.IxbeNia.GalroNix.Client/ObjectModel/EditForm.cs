@@ -1026,7 +1026,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             }
         }
 
-        private void dataGrid1_DoubleClick(object sender, EventArgs e)
+        private void dgEvents_DoubleClick(object sender, EventArgs e)
         {
             tabControl1.SelectedIndex = tabControl1.TabPages.IndexOf(tabPage2);
         }
