@@ -1219,8 +1219,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                 doc.Load(configFile);
                 // Without this node, the file is treated as not loaded and the caller tries the
                 // next source.
-                var elems = (XmlElement)doc.SelectSingleNode("/configuration/appSettings");
-                if (elems == null)
+                var appSettings = (XmlElement)doc.SelectSingleNode("/configuration/appSettings");
+                if (appSettings == null)
                 {
                     return false;
                 }
@@ -1233,7 +1233,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                     // The key is placed inside double quotes in the XPath. Keys come from this
                     // class and contain no quote characters.
                     string xpath = string.Format("add[@key=\"{0}\"]/@value", valueName);
-                    var attr = (XmlAttribute)elems.SelectSingleNode(xpath);
+                    var attr = (XmlAttribute)appSettings.SelectSingleNode(xpath);
                     if (attr != null)
                     {
                         object val = values[valueName];
