@@ -1138,7 +1138,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             try
             {
                 // A stored value equal to 0 means false.
-                const int selected = 0;
+                const int falseValue = 0;
                 bool res = false;
 
                 // The keys are copied because values is written inside the loop.
@@ -1159,7 +1159,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                                 // fails on other types.
                                 if ((values[valueName]) is bool)
                                 {
-                                    value = ((int)value != selected);
+                                    value = ((int)value != falseValue);
                                 }
                                 values[valueName] = value;
                                 // This is true once at least one known value exists under the key.
