@@ -603,10 +603,10 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
         // Код клавиши ввода количества.
         public int QtyEnterHotkey
         {
-            get { return qtyEnterHotKey; }
-            set { qtyEnterHotKey = value; }
+            get { return qtyEnterHotkey; }
+            set { qtyEnterHotkey = value; }
         }
-        private int qtyEnterHotKey;
+        private int qtyEnterHotkey;
 
         // ширина колонки в пикселях грида редактирования документа.
         public int GetEditGridColumnWidth(string colname)
