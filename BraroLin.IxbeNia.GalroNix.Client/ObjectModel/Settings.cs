@@ -614,7 +614,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             int width;
             // An unknown column name returns 0, the same as the default width.
             if (!_editGridColumnWidths.TryGetValue(colname, out width))
-                width = 0;
+                width = Consts.DefaultEditGridColumnWidth;
             return width;
         }
 
