@@ -74,7 +74,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
             public static readonly string DefaultLabelFileNameTSPL = "Label.txt";
             public static readonly string DefaultPriceTagFileNameTSPL = "PriceTag.txt";
 
-            public static readonly int DefaultCameraHotKey = 112;
+            public static readonly int DefaultCameraHotKey = (int)System.Windows.Forms.Keys.F1;
             public static readonly Size DefaultPhotoSize = new Size(640, 480);
 
             public static readonly int DefaultEditGridColumnWidth = 0;
