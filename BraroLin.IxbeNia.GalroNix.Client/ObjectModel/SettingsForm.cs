@@ -304,10 +304,10 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
 
         // IndexOf returns -1 when the saved font is not installed. Nothing is selected then, and
         // okButton_Click keeps the old NameFontName.
-        var scrollFontIndex = cmbNameFontName.Items.IndexOf(settings.NameFontName);
-        if (scrollFontIndex >= 0)
+        var nameFontIndex = cmbNameFontName.Items.IndexOf(settings.NameFontName);
+        if (nameFontIndex >= 0)
         {
-          cmbNameFontName.SelectedIndex = scrollFontIndex;
+          cmbNameFontName.SelectedIndex = nameFontIndex;
         }
 
         // The value must lie within the 1 to 72 range set in the designer. Outside that range
