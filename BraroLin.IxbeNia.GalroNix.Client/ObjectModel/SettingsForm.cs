@@ -561,8 +561,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
     /// <param name="e">Аргументы события.</param>
     private void radDbLocation_CheckedChanged(object sender, EventArgs e)
     {
-      var radio = sender as RadioButton;
-      if (radio != null)
+      if (sender is RadioButton)
       {
         if (radOtherPath.Checked)
         {
