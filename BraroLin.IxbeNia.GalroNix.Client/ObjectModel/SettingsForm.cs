@@ -853,9 +853,9 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
       {
         // Every child of BarcodesPanel is treated as a BarcodeEnablePanel, because the load code
         // adds nothing else to it.
-        foreach (var obj in BarcodesPanel.Controls)
+        foreach (var control in BarcodesPanel.Controls)
         {
-          (obj as BarcodeEnablePanel).SaveNewBarcodeState();
+          (control as BarcodeEnablePanel).SaveNewBarcodeState();
         }
       }
 
