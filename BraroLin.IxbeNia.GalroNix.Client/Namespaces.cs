@@ -5,3 +5,4 @@ namespace BraroLin.IxbeNia.GalroNix.Client.BL.Commands { }
 namespace BraroLin.IxbeNia.GalroNix.Common.BusinessLogic { }
 namespace BraroLin.IxbeNia.GalroNix.OLE.TerminalAccess.AndroidMassStorage { }
 namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel.Schema { }
+namespace BraroLin.Drawing { }

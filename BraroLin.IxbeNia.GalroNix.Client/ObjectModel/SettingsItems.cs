@@ -58,20 +58,3 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
         public const bool AutoCommitRecordAfterNomenclatureSelection = true;
     }
 }
-
-namespace BraroLin.Drawing
-{
-    /// <summary>
-    /// A photo resolution offered in the camera settings, shown by its Description.
-    /// </summary>
-    internal class PhotoSizeItem
-    {
-        public System.Drawing.Size Size { get; set; }
-        public string Description { get; set; }
-
-        public override string ToString()
-        {
-            return Description;
-        }
-    }
-}
