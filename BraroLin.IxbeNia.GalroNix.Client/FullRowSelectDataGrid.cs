@@ -26,8 +26,8 @@ namespace BraroLin.IxbeNia.GalroNix.Client
             remove { this._selectedRowIndexChanged -= value; }
         }
 
-        private EventHandler<DoubeClickEventArgs> cellDoubleClick;
-        public event EventHandler<DoubeClickEventArgs> CellDoubleClick
+        private EventHandler<DoubleClickEventArgs> cellDoubleClick;
+        public event EventHandler<DoubleClickEventArgs> CellDoubleClick
         {
             add { cellDoubleClick += value; }
             remove { cellDoubleClick -= value; }
@@ -41,12 +41,12 @@ namespace BraroLin.IxbeNia.GalroNix.Client
             }
         }
 
-        protected virtual void OnCellDoubleClick(DoubeClickEventArgs e)
+        protected virtual void OnCellDoubleClick(DoubleClickEventArgs e)
         {
             // The handler is copied first, so an unsubscribe between the check and the call cannot
             // leave a null. BeginInvoke posts the call, so handlers run after OnMouseDown has
             // returned.
-            EventHandler<DoubeClickEventArgs> handler = cellDoubleClick;
+            EventHandler<DoubleClickEventArgs> handler = cellDoubleClick;
             if (handler != null)
                 BeginInvoke(handler, new object[] { this, e });
         }
@@ -201,7 +201,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                             e.Type == gridMouseDownHti.Type && e.Row == gridMouseDownHti.Row && e.Column== gridMouseDownHti.Column   &&                            
                             e.Type == HitTestType.Cell && cellDoubleClick != null)
                         {
-                            this.OnCellDoubleClick(new DoubeClickEventArgs(mea.X, mea.Y, e));
+                            this.OnCellDoubleClick(new DoubleClickEventArgs(mea.X, mea.Y, e));
                             // The double-tapped row becomes the selected and current row without
                             // raising SelectedRowIndexPropertyChanged here. With FixSelection the
                             // cell branch below is skipped, so the repaint is requested here.

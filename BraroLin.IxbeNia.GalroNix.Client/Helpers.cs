@@ -18,13 +18,13 @@ namespace BraroLin.IxbeNia.GalroNix.Client
     }
   }
 
-  public class DoubeClickEventArgs : EventArgs
+  public class DoubleClickEventArgs : EventArgs
   {
     private int _x;
     private int _y;
     private HitTestInfo _hti;
 
-    public DoubeClickEventArgs(int x, int y, HitTestInfo hti)
+    public DoubleClickEventArgs(int x, int y, HitTestInfo hti)
     {
       _x = x; _y = y; _hti = hti;
     }
