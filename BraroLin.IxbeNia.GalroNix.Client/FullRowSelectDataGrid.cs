@@ -180,7 +180,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                 {
                     #region Проверка даблклика на строке
 
-                    HitTestInfo e = this.HitTest(mea.X, mea.Y);
+                    HitTestInfo hti = this.HitTest(mea.X, mea.Y);
 
                     // Once the window since the last recorded first press has passed, this press
                     // starts a new pair. gridMouseDownTime starts as DateTime.MinValue, so the
@@ -191,21 +191,21 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                     if (isFirstClick)
                     {   
                         gridMouseDownTime = DateTime.Now;
-                        gridMouseDownHti = e;
+                        gridMouseDownHti = hti;
                     }
                     else
                     {                        
                         // A press counts only on the same row and column as the first one, only on
                         // a cell, and only when CellDoubleClick has a subscriber.
                         if (DateTime.Now < gridMouseDownTime.AddMilliseconds(SystemInformation.DoubleClickTime) &&
-                            e.Type == gridMouseDownHti.Type && e.Row == gridMouseDownHti.Row && e.Column== gridMouseDownHti.Column   &&                            
-                            e.Type == HitTestType.Cell && cellDoubleClick != null)
+                            hti.Type == gridMouseDownHti.Type && hti.Row == gridMouseDownHti.Row && hti.Column== gridMouseDownHti.Column   &&                            
+                            hti.Type == HitTestType.Cell && cellDoubleClick != null)
                         {
-                            this.OnCellDoubleClick(new DoubleClickEventArgs(mea.X, mea.Y, e));
+                            this.OnCellDoubleClick(new DoubleClickEventArgs(mea.X, mea.Y, hti));
                             // The double-tapped row becomes the selected and current row without
                             // raising SelectedRowIndexPropertyChanged here. With FixSelection the
                             // cell branch below is skipped, so the repaint is requested here.
-                            _selectedRowIndex = e.Row;
+                            _selectedRowIndex = hti.Row;
                             CurrentRowIndex = _selectedRowIndex;
                             if (fixSelection)
                                 Invalidate();
@@ -218,7 +218,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                     // Only header presses reach the base grid. Presses on cells never call
                     // base.OnMouseDown, so the base grid's own cell handling does not run. After a
                     // header press, focus goes back to the parent.
-                    if (e.Type == HitTestType.ColumnHeader)
+                    if (hti.Type == HitTestType.ColumnHeader)
                     {
                         base.OnMouseDown(mea);
                         if (this.Parent != null)
@@ -232,11 +232,11 @@ namespace BraroLin.IxbeNia.GalroNix.Client
 
                     #region Смена выделения
 
-                    if (e.Type == HitTestType.Cell)
+                    if (hti.Type == HitTestType.Cell)
                     {
-                        SelectedRowIndexChangedEventArgs srice = new SelectedRowIndexChangedEventArgs(_selectedRowIndex, e.Row);
+                        SelectedRowIndexChangedEventArgs srice = new SelectedRowIndexChangedEventArgs(_selectedRowIndex, hti.Row);
 
-                        _selectedRowIndex = e.Row;
+                        _selectedRowIndex = hti.Row;
                         if (_selectedRowIndex >= 0 && _selectedRowIndex < rowCount)
                             CurrentRowIndex = _selectedRowIndex;
                         Invalidate();
