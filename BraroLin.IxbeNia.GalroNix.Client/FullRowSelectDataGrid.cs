@@ -967,7 +967,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                 {
                     while (columnsToFitEnumerator.MoveNext())
                     {
-                        DataGridColumnStyle tbColumn = (DataGridColumnStyle)columnsToFitEnumerator.Current;
+                        DataGridColumnStyle tbColumn = columnsToFitEnumerator.Current;
                         int s = GetWidth4String(dg, tbColumn.HeaderText, true);
 
                         if (stylesWithFixedWidthToFitBetweenAll.ContainsKey(tbColumn))
