@@ -629,7 +629,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
             List<DataGridColumnStyle> nonIndexedStyles = new List<DataGridColumnStyle>();
 
             Dictionary<DataGridColumnStyle, int> stylesWithFixedWidth = new Dictionary<DataGridColumnStyle, int>();
-            Dictionary<DataGridColumnStyle, int> stylesWithFixedPercentedWidth = new Dictionary<DataGridColumnStyle, int>();
+            Dictionary<DataGridColumnStyle, int> stylesWithPercentWidth = new Dictionary<DataGridColumnStyle, int>();
             Dictionary<DataGridColumnStyle, bool> stylesWithFixedWidthToFitBetweenAll = new Dictionary<DataGridColumnStyle, bool>();
             Dictionary<DataGridColumnStyle, int> stylesWithFixedWidthToFitBetweenVisibleColumns = new Dictionary<DataGridColumnStyle, int>();
 
@@ -791,7 +791,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                     }
                     else if (columnWidthPercent > 0)
                     {
-                        stylesWithFixedPercentedWidth.Add(tmpStyle, columnWidthPercent);
+                        stylesWithPercentWidth.Add(tmpStyle, columnWidthPercent);
                     }
                     else if (columnWidthToFit)
                     {
@@ -898,7 +898,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                         int s = GetWidth4String(dg, styleWithFixedWidth.HeaderText, true);
 
                         if (!stylesWithFixedWidth.ContainsKey(styleWithFixedWidth) &&
-                            !stylesWithFixedPercentedWidth.ContainsKey(styleWithFixedWidth) &&
+                            !stylesWithPercentWidth.ContainsKey(styleWithFixedWidth) &&
                             !stylesWithFixedWidthToFitBetweenAll.ContainsKey(styleWithFixedWidth) &&
                             !stylesWithFixedWidthToFitBetweenVisibleColumns.ContainsKey(styleWithFixedWidth)
                             )
@@ -931,12 +931,12 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                         {
                             styleWithFixedWidth.Width = stylesWithFixedWidth[styleWithFixedWidth];
                         }
-                        else if (stylesWithFixedPercentedWidth.ContainsKey(styleWithFixedWidth))
+                        else if (stylesWithPercentWidth.ContainsKey(styleWithFixedWidth))
                         {
                             // Percentage of the available width, rounded down: 30 percent of 237
                             // gives 71.
                             styleWithFixedWidth.Width =
-                                (int) Math.Floor(allColumnsPureWidth*(stylesWithFixedPercentedWidth[styleWithFixedWidth]/100.0));
+                                (int) Math.Floor(allColumnsPureWidth*(stylesWithPercentWidth[styleWithFixedWidth]/100.0));
                         }
                         else 
                         {
