@@ -1117,13 +1117,13 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                 int autoincrementIndexValue = 0;
                 List<int> usedIndexes =
                     dataSourceColumnSettings.Where(s => s.Index != -1).Select(s => s.Index).ToList();
-                foreach (ColumnSetting columnSetting1 in dataSourceColumnSettings)
+                foreach (ColumnSetting setting in dataSourceColumnSettings)
                 {
-                    if (columnSetting1.Index == -1)
+                    if (setting.Index == -1)
                     {
                         while (usedIndexes.Contains(autoincrementIndexValue))
                             autoincrementIndexValue++;
-                        columnSetting1.Index = autoincrementIndexValue++;
+                        setting.Index = autoincrementIndexValue++;
                     }
                 }
             }
