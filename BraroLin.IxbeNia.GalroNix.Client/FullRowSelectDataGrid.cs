@@ -1076,11 +1076,11 @@ namespace BraroLin.IxbeNia.GalroNix.Client
             int vsbWidth;
             if (dg is FullRowSelectDataGrid)
             {
-                FullRowSelectDataGrid tmp = ((FullRowSelectDataGrid)dg);
-                gridLineWidth = tmp.GridLineWidth;
-                borderWidth = tmp.BorderWidth;
-                rowHeaderWidth = tmp.RowHeaderWidth;
-                vsbWidth = tmp.VertScrollBarWidth;
+                FullRowSelectDataGrid grid = ((FullRowSelectDataGrid)dg);
+                gridLineWidth = grid.GridLineWidth;
+                borderWidth = grid.BorderWidth;
+                rowHeaderWidth = grid.RowHeaderWidth;
+                vsbWidth = grid.VertScrollBarWidth;
             }
             else
             {
