@@ -1045,8 +1045,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                 DataColumn column = (tbl as DataTable).Columns[columnIndex];
                 foreach (DataRow valueRow in (tbl as DataTable).Rows)
                 {
-                    object value = valueRow[column];
-                    yield return value;
+                    yield return valueRow[column];
                 }
             }
             else
@@ -1054,8 +1053,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                 PropertyInfo prop = tbl.GetType().GetGenericArguments()[0].GetProperties(BindingFlags.Public | BindingFlags.Instance)[columnIndex];
                 foreach (var valueRow in (tbl as IEnumerable))
                 {
-                    object value = prop.GetValue(valueRow, null);
-                    yield return value;
+                    yield return prop.GetValue(valueRow, null);
                 }
                 
             }   
