@@ -1021,10 +1021,10 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                 string fill = new string(fillChar, isHeader?2:1);
                 if (isHeader)
                 {
-                    int isHeaderAutoIncrementBaseValue = 6;
-                    if (str.Trim().Length >= isHeaderAutoIncrementBaseValue)
+                    int charsPerExtraFillChar = 6;
+                    if (str.Trim().Length >= charsPerExtraFillChar)
                     {
-                        fill += new string(fillChar, str.Trim().Length/isHeaderAutoIncrementBaseValue);
+                        fill += new string(fillChar, str.Trim().Length/charsPerExtraFillChar);
                     }
                 }
                 string newStr = string.Format("{0}{1}", fill, str);
