@@ -154,31 +154,31 @@ namespace BraroLin.IxbeNia.GalroNix.Client
 		/// </summary>
 		private static Bitmap ShrinkImage(Bitmap image, Size size)
 		{
-			Size ClientSize = size;
+			Size fitSize = size;
 
 			// Если размеры изображения позволяют полностью втиснуть его в размер поля для
 			// фото, то возвращаем его без изменения.
-			if (image.Width <= ClientSize.Width && image.Height <= ClientSize.Height)
+			if (image.Width <= fitSize.Width && image.Height <= fitSize.Height)
 			{
 				return image;
 			}
 
 			// Если изображение шире, чем высоко, то высоту поля для фото сокращаем таким
 			// образом, чтобы картина не искажалась.
-			if (image.Width * ClientSize.Height >= ClientSize.Width * image.Height)
+			if (image.Width * fitSize.Height >= fitSize.Width * image.Height)
 			{
 				// The cross-multiplication compares aspect ratios without fractions. When the
 				// image is relatively wider, the width is kept and the height is scaled, truncated
 				// by integer division.
-				ClientSize.Height = ClientSize.Width * image.Height / image.Width;
+				fitSize.Height = fitSize.Width * image.Height / image.Width;
 			}
 			else
 			{
-				ClientSize.Width = ClientSize.Height * image.Width / image.Height;
+				fitSize.Width = fitSize.Height * image.Width / image.Height;
 			}
 
 			// Создаем битмап для уменьшенного изображения.
-			Bitmap newImage = new Bitmap(ClientSize.Width, ClientSize.Height, PixelFormat.Format32bppRgb);
+			Bitmap newImage = new Bitmap(fitSize.Width, fitSize.Height, PixelFormat.Format32bppRgb);
 
 			// Рисуем старое изображение в новом битмапе, изменяя размер.
 			using (Graphics graphics = Graphics.FromImage(newImage))
