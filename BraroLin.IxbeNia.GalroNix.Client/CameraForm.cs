@@ -120,20 +120,20 @@ namespace BraroLin.IxbeNia.GalroNix.Client
 				Bitmap bitmap = new Bitmap(new MemoryStream(File.ReadAllBytes(_imageFileName)));
 				// ShrinkImage returns the same instance when the photo already fits. The file is
 				// rewritten only when a smaller copy was made.
-				Bitmap shrinkedBitmap = ShrinkImage(bitmap, Settings.Instance.PhotoSize);
-				if (shrinkedBitmap != bitmap)
+				Bitmap shrunkBitmap = ShrinkImage(bitmap, Settings.Instance.PhotoSize);
+				if (shrunkBitmap != bitmap)
 				{
-					shrinkedBitmap.Save(_imageFileName, ImageFormat.Jpeg);
-					shrinkedBitmap.Dispose();
+					shrunkBitmap.Save(_imageFileName, ImageFormat.Jpeg);
+					shrunkBitmap.Dispose();
 				}
-				shrinkedBitmap = null;
+				shrunkBitmap = null;
 
 				// Выводим изображение в соответствии с размером элемента управления.
-				shrinkedBitmap = ShrinkImage(bitmap, picPhoto.Size);
-				if (shrinkedBitmap != bitmap)
+				shrunkBitmap = ShrinkImage(bitmap, picPhoto.Size);
+				if (shrunkBitmap != bitmap)
 					bitmap.Dispose();
 				bitmap = null;
-				picPhoto.Image = shrinkedBitmap;
+				picPhoto.Image = shrunkBitmap;
 
 				// Подстраиваем размер контролов в соответствии с изображением фотографии.
 				ResizePictureBox();
