@@ -1007,12 +1007,12 @@ namespace BraroLin.IxbeNia.GalroNix.Client.ObjectModel
                       select kv;
             foreach (var item in qry)
             {
-                var value = (Symbology)Enum.Parse(typeof(Symbology), item.Key.Replace(Consts.BarcodeTypePrefix, ""), false);
+                var symbology = (Symbology)Enum.Parse(typeof(Symbology), item.Key.Replace(Consts.BarcodeTypePrefix, ""), false);
                 // UserSymbologyState is only added to here. A type whose entry is now empty, or
                 // not True or False, keeps any value set by an earlier Reload.
                 bool state;
                 if (Boolean.TryParse(item.Value.ToString(), out state))
-                    UserSymbologyState[value] = state;
+                    UserSymbologyState[symbology] = state;
             }
 
             // Язык, заданный через реестр.
