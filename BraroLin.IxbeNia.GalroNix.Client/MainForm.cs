@@ -203,13 +203,13 @@ namespace BraroLin.IxbeNia.GalroNix.Client
 
         private void dataAcqusitionButton_Click(object sender, EventArgs e)
         {
-            Nomenclature numberNomenclature = null;
+            Nomenclature partNomenclature = null;
             bool cancel = false;
 
             _buttonNavigation.SelectButton(dataAcquisitionButton);
             Settings.Instance.Reload();
             // In PartNumbers mode the part-number picker reopens after each acquisition until it
-            // is cancelled. In other modes the body runs once and numberNomenclature stays null.
+            // is cancelled. In other modes the body runs once and partNomenclature stays null.
             do
             {
                 cancel = false;
@@ -219,9 +219,9 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                     {
                         partNumberForm.Owner = this;
                         cancel = partNumberForm.ShowDialog() != DialogResult.OK;
-                        numberNomenclature = partNumberForm.PartNomenclature;
+                        partNomenclature = partNumberForm.PartNomenclature;
                         // No part chosen counts as cancel even if the dialog returned OK.
-                        if (numberNomenclature == null)
+                        if (partNomenclature == null)
                         {
                             cancel = true;
                         }
@@ -233,7 +233,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
                 {
                     using (DataAcquisitionForm dataAcquisitionForm = new DataAcquisitionForm(model))
                     {
-                        dataAcquisitionForm.PartNomenclature = numberNomenclature;
+                        dataAcquisitionForm.PartNomenclature = partNomenclature;
                         dataAcquisitionForm.Owner = this;
                         dataAcquisitionForm.ShowDialog();
                     }
