@@ -36,7 +36,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
             this.dataAcquisitionButton.TabIndex = 0;
             this.dataAcquisitionButton.TabStop = false;
             this.dataAcquisitionButton.Text = "Сбор данных";
-            this.dataAcquisitionButton.Click += new System.EventHandler(this.dataAcqusitionButton_Click);
+            this.dataAcquisitionButton.Click += new System.EventHandler(this.dataAcquisitionButton_Click);
             // 
             // dataExchangeButton
             // 

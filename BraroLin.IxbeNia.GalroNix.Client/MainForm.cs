@@ -180,7 +180,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
         {
             if (e.Button == dataAcquisitionButton)
             {
-                this.dataAcqusitionButton_Click(dataAcquisitionButton, EventArgs.Empty);
+                this.dataAcquisitionButton_Click(dataAcquisitionButton, EventArgs.Empty);
             }
             else if (e.Button == editButton)
             {
@@ -201,7 +201,7 @@ namespace BraroLin.IxbeNia.GalroNix.Client
 
         }
 
-        private void dataAcqusitionButton_Click(object sender, EventArgs e)
+        private void dataAcquisitionButton_Click(object sender, EventArgs e)
         {
             Nomenclature partNomenclature = null;
             bool cancel = false;

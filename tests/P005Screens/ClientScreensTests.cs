@@ -39,7 +39,7 @@ namespace BraroLin.Tests.P005Screens
         private Form OpenDataAcquisition(Modes mode)
         {
             _ui.Configure(s => { s.Mode = mode; s.AutoCommitRecord = false; });
-            _ui.Handler(_ui.Main, "dataAcqusitionButton_Click");
+            _ui.Handler(_ui.Main, "dataAcquisitionButton_Click");
             return _ui.WaitForm("DataAcquisitionForm");
         }
 
