@@ -34,7 +34,7 @@ namespace BraroLin.Logging.Circular
         private string mstrAppPath ;
 
         private System.Threading.Semaphore mtxLock;
-        private bool _lockAquired;
+        private bool _lockAcquired;
         private string OldFullFileName;
         private bool mbolHeaderWritten;
 
@@ -83,7 +83,7 @@ namespace BraroLin.Logging.Circular
                         mtxLock = null;
                     }
 
-                    _lockAquired = false;
+                    _lockAcquired = false;
 
                     mstrFileName = value;
                     String strFileName = Environment.ExpandEnvironmentVariables(mstrFileName);
@@ -301,18 +301,18 @@ namespace BraroLin.Logging.Circular
 
         private void AcquireLock()
         {
-            if (!_lockAquired && (this.mtxLock != null) && (!this.mtxLock.WaitOne(this.mintLockWaitTimeout, false)))
+            if (!_lockAcquired && (this.mtxLock != null) && (!this.mtxLock.WaitOne(this.mintLockWaitTimeout, false)))
             {
                 throw new Exception(String.Format("Файл '{0}' заблокирован другим потоком.", this.mstrFileName));
             }
-            _lockAquired = true;
+            _lockAcquired = true;
         }
 
         private void ReleaseLock()
         {
-            if ((this.mtxLock != null) && _lockAquired)
+            if ((this.mtxLock != null) && _lockAcquired)
             {
-                _lockAquired = false;
+                _lockAcquired = false;
                 mtxLock.Release();
             }
         }
