@@ -1,4 +1,4 @@
 using System.Reflection;
 
-// 006 has no VersionConsts; its version is set here.
+// This assembly has no VersionConsts; its version is set here.
 [assembly: AssemblyVersion("1.0.0.0")]
