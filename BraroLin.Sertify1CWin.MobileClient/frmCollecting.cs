@@ -594,7 +594,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
             }
 
             //Запомним признак изменения количества пользователем, чтобы восстановить его после обработки ШК.
-            bool oldDirtyQty = _qtyChangedByUser;
+            bool oldQtyChanged = _qtyChangedByUser;
 
 
             //Если ШК пуст - заканчиваем обработку.
@@ -609,7 +609,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
                 // Scans that arrive while a quantity is being entered are dropped. The scanner
                 // raises events even though the barcode field is disabled.
                 _switchedTask = false;
-                _qtyChangedByUser = oldDirtyQty;
+                _qtyChangedByUser = oldQtyChanged;
                 return;
             }
 
@@ -620,7 +620,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
                 txtQty.Focus();
                 txtBarcode.Enabled = false;
                 _switchedTask = false;
-                _qtyChangedByUser = oldDirtyQty;
+                _qtyChangedByUser = oldQtyChanged;
                 return;
             }
 
@@ -680,7 +680,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
                     //Покажем информацию о старом задании, если оно было.
                     ShowRowInfo();
                     _switchedTask = false;
-                    _qtyChangedByUser = oldDirtyQty;
+                    _qtyChangedByUser = oldQtyChanged;
                     return;
                 }
                 //Если есть разрешение на сбор, оставляем задание пустым
@@ -705,7 +705,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
             if (noBarcode) { //означает, что мы в режиме просмотра или редактирования
                 MessageBox.Show(string.Format(BraroLin.Common.Translation.TranslationTools.Translate("Штрихкод {0} в задаче не найден!"), barcode), this.Text, MessageBoxButtons.OK, MessageBoxIcon.Exclamation, MessageBoxDefaultButton.Button1);
                 _switchedTask = false;
-                _qtyChangedByUser = oldDirtyQty;
+                _qtyChangedByUser = oldQtyChanged;
                 return;
             }
 
@@ -745,7 +745,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
 
             //Обработаем пошаманенные флаги
             _switchedTask = false;
-            _qtyChangedByUser = oldDirtyQty;
+            _qtyChangedByUser = oldQtyChanged;
             //Если автоматическое сохранение включено.
             if (_currentState == State.Collect)
                 if (Settings.AutoSaveQty)
