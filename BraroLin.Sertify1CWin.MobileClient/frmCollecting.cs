@@ -625,7 +625,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
             }
 
             //Получаем задание по ШК
-            Task curTask = _currentTask;
+            Task prevTask = _currentTask;
             BraroLin.Common.Performance.MeasureOneToDebugConsole(
                 "DataLayer.GetTask",
                 delegate
@@ -669,9 +669,9 @@ namespace BraroLin.Sertify1CWin.MobileClient
                     //Если нет разрешения на сбор неизвестных ШК
                     System.Windows.Forms.MessageBox.Show(string.Format(BraroLin.Common.Translation.TranslationTools.Translate("Штрихкод {0} в задаче не найден!"), barcode), this.Text, System.Windows.Forms.MessageBoxButtons.OK, System.Windows.Forms.MessageBoxIcon.Exclamation, System.Windows.Forms.MessageBoxDefaultButton.Button1);
                     //Вернем старое задание, если оно было
-                    if (curTask != null)
+                    if (prevTask != null)
                     {
-                        _currentTask = curTask;
+                        _currentTask = prevTask;
                     }
                     //Просим ввести другой ШК
                     txtBarcode.Enabled = true;
