@@ -825,10 +825,10 @@ namespace BraroLin.Sertify1CWin.MobileClient
             if (_currentState == State.Edit)
             {
                 //В режиме редактирования - используем количество из редактируемого задания
-                double Q = _collectedItems[_currentCollectedItemIndex].CollectedQty;
-                txtQty.Text = Q.ToString();
+                double qty = _collectedItems[_currentCollectedItemIndex].CollectedQty;
+                txtQty.Text = qty.ToString();
                 // A negative row cannot be changed here, because the field disables itself.
-                if (Q < 0)
+                if (qty < 0)
                 {
                     txtQty.Enabled = false;
                 }
