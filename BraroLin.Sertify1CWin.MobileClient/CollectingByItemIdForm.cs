@@ -50,7 +50,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
 		private DataLayer _DL;
 		private Int32 _currentCollectedTaskIndex;
 		private Int32[] _collectedDataRowIds;
-		private AsyncWorker _loadCollectedTasksItemIds;
+		private AsyncWorker _loadCollectedDataRowIds;
 		private Boolean _enteringEditMode = false;
 
 		#endregion
@@ -691,7 +691,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
 			try
 			{
 				_collectedDataRowIds = null;
-				_loadCollectedTasksItemIds = null;
+				_loadCollectedDataRowIds = null;
 
 				if (!AskForSave())
 				{
@@ -727,7 +727,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
 
 				// The first collected row is fetched alone so the view opens at once. The full id
 				// list loads in the background and replaces the single-id array.
-				_loadCollectedTasksItemIds = new AsyncWorker(
+				_loadCollectedDataRowIds = new AsyncWorker(
 					delegate
 					{
 						Performance.MeasureOneToDebugConsole("DataLayer.GetTasksItemIdsWithCollectedData"
@@ -894,11 +894,11 @@ namespace BraroLin.Sertify1CWin.MobileClient
 				return;
 			}
 
-			if (_loadCollectedTasksItemIds != null)
+			if (_loadCollectedDataRowIds != null)
 			{
 				// Waits for the background load so that _collectedDataRowIds is the full list
 				// before any index into it is used.
-				_loadCollectedTasksItemIds.Wait();
+				_loadCollectedDataRowIds.Wait();
 			}
 
 			if (_collectedDataRowIds.Length == 0)

@@ -35,7 +35,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
         /// </summary>
         private int[] _collectedDataRowIds = null;
 
-        private BraroLin.Common.AsyncWorker _loadCollectedTasksItemIds = null;
+        private BraroLin.Common.AsyncWorker _loadCollectedDataRowIds = null;
         
         /// <summary>
         /// false while code, not the user, sets txtQty.
@@ -1032,7 +1032,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
                 // Cleared so that SwitchToTask does not wait on a worker from an earlier view
                 // session.
                 _collectedDataRowIds = null;
-                _loadCollectedTasksItemIds = null;
+                _loadCollectedDataRowIds = null;
 
                 if (!AskForSave())
                 {
@@ -1077,7 +1077,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
                 SwitchToTask(SwitchMode.Forward);
 
                 //В фоне загрузим все идентификаторы собранных строк
-                _loadCollectedTasksItemIds = new BraroLin.Common.AsyncWorker(
+                _loadCollectedDataRowIds = new BraroLin.Common.AsyncWorker(
                     delegate
                     {
                         BraroLin.Common.Performance.MeasureOneToDebugConsole(
@@ -1232,12 +1232,12 @@ namespace BraroLin.Sertify1CWin.MobileClient
             if (!(_currentState == State.View || _currentState == State.Edit))
                 return;
 
-            //Нужно дождаться _loadCollectedTasksItemIds, если он выполняется
-            if (_loadCollectedTasksItemIds != null)
+            //Нужно дождаться _loadCollectedDataRowIds, если он выполняется
+            if (_loadCollectedDataRowIds != null)
             {
                 // The background load replaces _collectedDataRowIds, so it must finish before the
                 // array is indexed.
-                _loadCollectedTasksItemIds.Wait();
+                _loadCollectedDataRowIds.Wait();
             }
 
             if (_collectedDataRowIds.Length == 0)
