@@ -449,9 +449,9 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
         /// </summary>
         /// <param name="enableQtyControl">Включить контроль количества</param>
         /// <param name="clearCollectedTasks">Очищать перед началом каждой съемки</param>
-        /// <param name="uploadOriginalDB">выгружать файл оригинала</param>
+        /// <param name="downloadOriginalDB">выгружать файл оригинала</param>
         /// <returns></returns>
-        public bool GetSettings( ref bool enableQtyControl, ref bool clearCollectedTasks, ref bool uploadOriginalDB, ref bool allowUnknownBarcodes, ref bool autoSaveQty, ref string language )
+        public bool GetSettings( ref bool enableQtyControl, ref bool clearCollectedTasks, ref bool downloadOriginalDB, ref bool allowUnknownBarcodes, ref bool autoSaveQty, ref string language )
         {
             // Every method takes _syncRoot because all of them share one connection and the same
             // prepared command objects. Their parameter values are overwritten on each call.
@@ -461,7 +461,7 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
                 {
                     enableQtyControl = (bool)reader[ "EnableQtyControl" ];
                     clearCollectedTasks = (bool)reader[ "ClearCollectedTasks" ];
-                    uploadOriginalDB = (bool)reader[ "DownloadOriginalDB" ];
+                    downloadOriginalDB = (bool)reader[ "DownloadOriginalDB" ];
                     allowUnknownBarcodes = (bool)reader[ "AllowUnknownBarcodes" ];
                     autoSaveQty = (bool)reader[ "AutoSaveQty" ];
                     // Language may be NULL, for example after AddColumn adds it to an existing
