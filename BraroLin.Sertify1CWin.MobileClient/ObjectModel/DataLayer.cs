@@ -544,10 +544,10 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
                 // With item codes loaded, the collected row is joined to Tasks by ItemId,
                 // otherwise by Barcode. In both cases the Barcode returned is the scanned one from
                 // CollectedData, and the task columns are null when no task matches.
-                SqlCeCommand getTaskByIdCommand = itemIdPresented ? this.getTaskByIdCommand : getTaskByIdJoinBarcodeCommand;
-                getTaskByIdCommand.Parameters[ "@ID" ].Value = id;
-                getTaskByIdCommand.Parameters[ "@DBNumber" ].Value = _dbNumber;
-                using( SqlCeDataReader reader = getTaskByIdCommand.ExecuteReader() )
+                SqlCeCommand command = itemIdPresented ? getTaskByIdCommand : getTaskByIdJoinBarcodeCommand;
+                command.Parameters[ "@ID" ].Value = id;
+                command.Parameters[ "@DBNumber" ].Value = _dbNumber;
+                using( SqlCeDataReader reader = command.ExecuteReader() )
                 {
                     Task task = null;
                     if( reader.Read() )
