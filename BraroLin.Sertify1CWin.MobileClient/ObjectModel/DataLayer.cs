@@ -108,8 +108,8 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
             getTasksItemIdsWithCollectedDataCommand = new SqlCeCommand(getTasksItemIdsWithCollectedDataCommandText, _connection);
             getTasksItemIdsWithCollectedDataCommand.Parameters.Add("@DBNumber", SqlDbType.Int);
 
-            getRowDataIdsCommand = new SqlCeCommand( getRowDataIdsCommandText, _connection );
-            getRowDataIdsCommand.Parameters.Add( "@DBNumber", SqlDbType.Int );
+            getDataRowIdsCommand = new SqlCeCommand( getDataRowIdsCommandText, _connection );
+            getDataRowIdsCommand.Parameters.Add( "@DBNumber", SqlDbType.Int );
 
             getFirstTaskItemIdWithCollectedDataCommand = new SqlCeCommand( getFirstTaskItemIdWithCollectedDataCommandText, _connection );
             getFirstTaskItemIdWithCollectedDataCommand.Parameters.Add("@DBNumber", SqlDbType.Int);
@@ -201,7 +201,7 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
 				WHERE DBNumber = @DBNumber
 				GROUP BY DBNumber, ItemId";
 
-        readonly static string getRowDataIdsCommandText = @"
+        readonly static string getDataRowIdsCommandText = @"
 				SELECT ID
 				FROM CollectedData
 				WHERE DBNumber = @DBNumber
@@ -332,7 +332,7 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
         SqlCeCommand hasCollectedTasksCommand = null;
         SqlCeCommand getTasksBarcodesWithCollectedDataCommand = null;
         SqlCeCommand getTasksItemIdsWithCollectedDataCommand = null;
-        SqlCeCommand getRowDataIdsCommand = null;
+        SqlCeCommand getDataRowIdsCommand = null;
         SqlCeCommand getFirstTaskBarcodeWithCollectedDataCommand = null;
         SqlCeCommand getFirstTaskItemIdWithCollectedDataCommand = null;
         SqlCeCommand getFirstDataRowIdCommand = null;
@@ -728,8 +728,8 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
             lock( _syncRoot )
             {
                 List<int> dataIds = new List<int>();
-                getRowDataIdsCommand.Parameters[ "@DBNumber" ].Value = _dbNumber;
-                using( SqlCeDataReader reader = getRowDataIdsCommand.ExecuteReader() )
+                getDataRowIdsCommand.Parameters[ "@DBNumber" ].Value = _dbNumber;
+                using( SqlCeDataReader reader = getDataRowIdsCommand.ExecuteReader() )
                 {
                     while( reader.Read() )
                         dataIds.Add( (int)reader[ "ID" ] );
