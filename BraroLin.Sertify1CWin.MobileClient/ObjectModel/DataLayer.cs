@@ -805,8 +805,7 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
                 getCollectedQtyCommand.Parameters[ "@DBNumber" ].Value = _dbNumber;
                 // SUM over no matching rows returns NULL. EscapeNull turns that into 0, so an item
                 // with nothing scanned reads as zero.
-                double result = EscapeNull<double>( getCollectedQtyCommand.ExecuteScalar(), 0 );
-                return result;
+                return EscapeNull<double>( getCollectedQtyCommand.ExecuteScalar(), 0 );
             }
         }
 
@@ -816,8 +815,7 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
             {
                 getCollectedQtyByItemIdCommand.Parameters[ "@ItemId" ].Value = itemId;
                 getCollectedQtyByItemIdCommand.Parameters[ "@DBNumber" ].Value = _dbNumber;
-                double result = EscapeNull<double>( getCollectedQtyByItemIdCommand.ExecuteScalar(), 0 );
-                return result;
+                return EscapeNull<double>( getCollectedQtyByItemIdCommand.ExecuteScalar(), 0 );
             }
         }
 
@@ -827,8 +825,7 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
             {
                 getCollectedQtyByIdCommand.Parameters[ "@ID" ].Value = id;
                 getCollectedQtyByIdCommand.Parameters[ "@DBNumber" ].Value = _dbNumber;
-                double result = EscapeNull<double>( getCollectedQtyByIdCommand.ExecuteScalar(), 0 );
-                return result;
+                return EscapeNull<double>( getCollectedQtyByIdCommand.ExecuteScalar(), 0 );
             }
         }
 
@@ -918,8 +915,7 @@ namespace BraroLin.Sertify1CWin.MobileClient.ObjectModel
                 getCollectedRowQtyCommand.Parameters[ "@ID" ].Value = ID;
                 // There is no null guard here: an ID with no row makes ExecuteScalar return null,
                 // and the cast then throws.
-                double result = (double)getCollectedRowQtyCommand.ExecuteScalar();
-                return result;
+                return (double)getCollectedRowQtyCommand.ExecuteScalar();
             }
         }
 
