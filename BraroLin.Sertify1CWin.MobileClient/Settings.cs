@@ -54,10 +54,10 @@ namespace BraroLin.Sertify1CWin.MobileClient
         // A non-empty SetLanguage registry value overrides the stored language once. It is saved
         // to the database and then deleted, so later starts use the database value. With false,
         // DeleteValue does not throw if the value is already gone.
-        string s = (string)Registry.GetValue(Consts.RegKeyFull, "SetLanguage", null);
-        if (!string.IsNullOrEmpty(s))
+        string language = (string)Registry.GetValue(Consts.RegKeyFull, "SetLanguage", null);
+        if (!string.IsNullOrEmpty(language))
         {
-          Language = s;   // And saves to db
+          Language = language;   // And saves to db
           // Remove regkey to prevent overriding
           using (RegistryKey key =
             Registry.LocalMachine.OpenSubKey(Consts.RegKey, true))
