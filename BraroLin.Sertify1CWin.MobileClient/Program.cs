@@ -65,12 +65,11 @@ namespace BraroLin.Sertify1CWin.MobileClient
       fAppender.Layout = layout;
 
       // The file will be in the same directory as the module.
-      string aptPath = AppPath;
-      if (!Directory.Exists(aptPath))
+      if (!Directory.Exists(AppPath))
       {
-        Directory.CreateDirectory(aptPath);
+        Directory.CreateDirectory(AppPath);
       }
-      string logPath = Path.Combine(aptPath, "Sertify1cWinMobileClient.log");
+      string logPath = Path.Combine(AppPath, "Sertify1cWinMobileClient.log");
 
       fAppender.File = logPath;
       // Every level, down to debug, is written to the file.
