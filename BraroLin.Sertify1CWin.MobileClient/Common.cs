@@ -95,7 +95,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
 
         /// <summary>
         /// Registry.GetValue and SetValue leave the key open, and Mono keeps the values of an open key
-        /// cached in the process, so 009's writes from the PC would never be read here. These open and
+        /// cached in the process, so the host driver's writes from the PC would never be read here. These open and
         /// close RegKeyName's key on each call, and every use of that key goes through them, since one key
         /// left open keeps the cache. Like Registry.GetValue, GetValue gives null when the key is absent.
         /// </summary>
