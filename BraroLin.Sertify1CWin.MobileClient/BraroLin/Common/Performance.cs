@@ -8,11 +8,11 @@ namespace BraroLin.Common
     [System.Runtime.InteropServices.DllImport("coredll")]
     private static extern uint GetTickCount();
 
-    private static double lr;
+    private static double _lastResult;
     public static double LastResult
     {
-      get { return lr; }
-      private set { lr = value; }
+      get { return _lastResult; }
+      private set { _lastResult = value; }
     }
 
     /// <summary>
