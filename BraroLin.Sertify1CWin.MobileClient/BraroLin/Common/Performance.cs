@@ -31,8 +31,7 @@ namespace BraroLin.Common
 
     public static double MeasureOneToDebugConsole(string methodName, MeasuredMethodDelegate method)
     {
-      double result = MeasureOne(method);
-      return result;
+      return MeasureOne(method);
     }
 
     private static double GetTimer()
