@@ -33,7 +33,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
 		}
 
 		#region Mappers
-		static Converter<BraroLin.Sertify1CWin.MobileClient.ObjectModel.Task, Item> _taskToCollectedToItem = delegate(BraroLin.Sertify1CWin.MobileClient.ObjectModel.Task x)
+		static Converter<BraroLin.Sertify1CWin.MobileClient.ObjectModel.Task, Item> _collectedTaskToItem = delegate(BraroLin.Sertify1CWin.MobileClient.ObjectModel.Task x)
 		{
 			return
 				new Item
@@ -62,7 +62,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
 			this.InitializeComponent();
 
 			Program.MaximizeWindow(this);
-			this._items = dl.GetCollectedTasks().ConvertAll(_taskToCollectedToItem);
+			this._items = dl.GetCollectedTasks().ConvertAll(_collectedTaskToItem);
 
 			var amount = 0.0;
 			foreach (var item in this._items)
