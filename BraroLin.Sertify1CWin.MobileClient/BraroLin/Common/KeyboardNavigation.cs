@@ -25,11 +25,11 @@ namespace BraroLin.Common
             List<Button> buttons = new List<Button>();
             // Only direct children of the form are scanned, so buttons inside panels are not
             // navigated.
-            foreach (Object ob in owner.Controls)
+            foreach (Object control in owner.Controls)
             {
-                if (ob is Button)
+                if (control is Button)
                 {
-                    var button = (Button)ob;
+                    var button = (Button)control;
                     button.GotFocus += Button_GotFocus;
                     SetButtonFontBold(button, false);
                     buttons.Add(button);
