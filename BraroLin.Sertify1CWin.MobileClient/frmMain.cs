@@ -48,8 +48,8 @@ namespace BraroLin.Sertify1CWin.MobileClient
 			// first.
 			tmrInitReader.Enabled = true;
 
-			Version V = Assembly.GetExecutingAssembly().GetName().Version;
-			string version = string.Format("{0}.{1}.{2} rev {3}", V.Major, V.Minor, V.Build, V.Revision);
+			Version assemblyVersion = Assembly.GetExecutingAssembly().GetName().Version;
+			string version = string.Format("{0}.{1}.{2} rev {3}", assemblyVersion.Major, assemblyVersion.Minor, assemblyVersion.Build, assemblyVersion.Revision);
 			lblVer.Text = string.Format(TranslationTools.Translate("Версия {0}"), version);
 			
 			Common.ExchangeState = DataExchangeState.Unready;
