@@ -165,7 +165,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
 		private void frmDataExchange_KeyDown(object sender, KeyEventArgs e)
 		{
 			// KeyPreview is set on the form, so Escape closes it whichever control has focus.
-			if ((e.KeyCode == Keys.Escape) && (e.Modifiers == 0))
+			if ((e.KeyCode == Keys.Escape) && (e.Modifiers == Keys.None))
 				Close();
 		}
 

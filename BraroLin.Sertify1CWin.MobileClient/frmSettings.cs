@@ -80,7 +80,7 @@ namespace BraroLin.Sertify1CWin.MobileClient
 
 		private void frmSettings_KeyDown(object sender, KeyEventArgs e)
 		{
-			if ((e.KeyCode == Keys.Escape) && (e.Modifiers == 0))
+			if ((e.KeyCode == Keys.Escape) && (e.Modifiers == Keys.None))
 				Close();
 		}
 	}

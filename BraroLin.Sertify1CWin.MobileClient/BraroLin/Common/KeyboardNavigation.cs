@@ -63,17 +63,17 @@ namespace BraroLin.Common
             if (_buttons.Length == 0)
                 return;
             // Keys pressed together with a modifier are left to the form.
-            if (e.Modifiers == 0 && e.KeyCode == Keys.Down)
+            if (e.Modifiers == Keys.None && e.KeyCode == Keys.Down)
             {
                 MoveButtonSelection(true);
                 e.Handled = true;
             }
-            else if (e.Modifiers == 0 && e.KeyCode == Keys.Up)
+            else if (e.Modifiers == Keys.None && e.KeyCode == Keys.Up)
             {
                 MoveButtonSelection(false);
                 e.Handled = true;
             }
-            else if (e.Modifiers == 0 && e.KeyCode == Keys.Enter)
+            else if (e.Modifiers == Keys.None && e.KeyCode == Keys.Enter)
             {
                 OnButtonClick(_buttons[_currentButton]);
                 e.Handled = true;
