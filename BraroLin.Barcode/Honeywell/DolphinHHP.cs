@@ -365,29 +365,29 @@ namespace BraroLin.Barcode.Honeywell {
 
         public override TerminalModel Model {
             get {
-                int val = GetModelNum();
+                int modelNum = GetModelNum();
                 try {
                     // A 6500 on Windows Mobile gets its own enum member and must be checked before
                     // the generic name lookup.
-                    if (val == 6500 && SystemInfo.IsWindowsMobile) {
+                    if (modelNum == 6500 && SystemInfo.IsWindowsMobile) {
                         return TerminalModel.HoneywellDolphin6500WM;
                     }
-                    if (val == 0x20733036) {
+                    if (modelNum == 0x20733036) {
                         return TerminalModel.HoneywellDolphin60S;
                     }
-                    if (val == 0x20653037) {
+                    if (modelNum == 0x20653037) {
                         return TerminalModel.HoneywellDolphin70E;
                     }
-                    if (val == 0x30313136) {
+                    if (modelNum == 0x30313136) {
                         return TerminalModel.HoneywellDolphin6110;
                     }
-                    if (val == 0x30313536) {
+                    if (modelNum == 0x30313536) {
                         return TerminalModel.HoneywellDolphin6510;
                     }
                     // For any other number the enum name is built from it, for example 7600 gives
                     // "HoneywellDolphin7600". A name with no matching member throws, which returns
                     // Unknown.
-                    TerminalModel model = (TerminalModel)Enum.Parse(typeof(TerminalModel), "HoneywellDolphin" + val, false);
+                    TerminalModel model = (TerminalModel)Enum.Parse(typeof(TerminalModel), "HoneywellDolphin" + modelNum, false);
                     return model;
                 }
                 catch {
