@@ -387,8 +387,7 @@ namespace BraroLin.Barcode.Honeywell {
                     // For any other number the enum name is built from it, for example 7600 gives
                     // "HoneywellDolphin7600". A name with no matching member throws, which returns
                     // Unknown.
-                    TerminalModel model = (TerminalModel)Enum.Parse(typeof(TerminalModel), "HoneywellDolphin" + modelNum, false);
-                    return model;
+                    return (TerminalModel)Enum.Parse(typeof(TerminalModel), "HoneywellDolphin" + modelNum, false);
                 }
                 catch {
                     return TerminalModel.Unknown;
