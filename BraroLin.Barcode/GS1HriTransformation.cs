@@ -23,13 +23,13 @@ namespace BraroLin.Barcode {
             if (barcode.StartsWith(fnc1System)) {
                 barcode = barcode.Substring(fnc1System.Length);
             }
-            GS1 g = null;
+            GS1 gs1 = null;
             bool isGS1 = false;
             switch (symb) {
                 case Symbology.EAN128:
                 case Symbology.RSSExpanded:
                     // For these symbologies, GS1 content is assumed and parsing is always tried.
-                    isGS1 = GS1.TryParse(barcode, out g);
+                    isGS1 = GS1.TryParse(barcode, out gs1);
                     break;
                 case Symbology.Unknown:
                 case Symbology.QR:
@@ -37,12 +37,12 @@ namespace BraroLin.Barcode {
                     // For 2D and unknown codes, parsing is tried only when a GS (0x1D) separator
                     // is present. Plain text is left alone.
                     if (barcode.IndexOf("\x1d") >= 0) {
-                        isGS1 = GS1.TryParse(barcode, out g);
+                        isGS1 = GS1.TryParse(barcode, out gs1);
                     }
                     break;
             }
             if (isGS1) {
-                barcode = g.ToString();
+                barcode = gs1.ToString();
                 // The result is a new BarcodeData with the original symbology. The input object is
                 // not modified.
                 BarcodeData bd = new BarcodeData(barcode, symb);
