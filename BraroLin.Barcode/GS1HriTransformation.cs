@@ -45,8 +45,7 @@ namespace BraroLin.Barcode {
                 barcode = gs1.ToString();
                 // The result is a new BarcodeData with the original symbology. The input object is
                 // not modified.
-                BarcodeData bd = new BarcodeData(barcode, symb);
-                return bd;
+                return new BarcodeData(barcode, symb);
             }
             // The original object is returned, including any "]C1" prefix, because stripping only
             // affected the local copy.
