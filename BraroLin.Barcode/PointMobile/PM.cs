@@ -39,9 +39,7 @@ namespace BraroLin.Barcode.PointMobile {
         public override string SerialNumber {
             get {
                 if (mstrSerialNumber == null) {
-                    string serial;
-                    DeviceApi.aDeviceGetSerialNumber(out serial);
-                    mstrSerialNumber = serial;
+                    DeviceApi.aDeviceGetSerialNumber(out mstrSerialNumber);
                 }
                 return mstrSerialNumber;
             }
