@@ -48,7 +48,6 @@ namespace BraroLin.Common.Translation
 
                 var key = text.Substring(begin, end - begin);
                 var message = text.Substring(end + 3, messageLength).TrimEnd(new char[] { '\r', '\n' });
-                _messages.ContainsKey(key);
                 // Empty keys or messages are dropped; a repeated key keeps its last message.
                 if (!String.IsNullOrEmpty(key) && !String.IsNullOrEmpty(message))
                     _messages[key] = message;
