@@ -24,7 +24,7 @@ namespace BraroLin.Common.Translation
             }
 
             _messages.Clear();
-            for (int begin = 0, end = 0, fileEnd = 0; begin < text.Length - 1; begin = fileEnd)
+            for (int begin = 0, end = 0, messageEnd = 0; begin < text.Length - 1; begin = messageEnd)
             {
                 if (begin == 0 && text[0] == '[')
                 {
@@ -38,12 +38,12 @@ namespace BraroLin.Common.Translation
                 }
                 end = text.IndexOf("]\r\n", begin);
                 if (end < 0) break;
-                fileEnd = text.IndexOf("\r\n[", end + 1);
-                if (fileEnd < 0) fileEnd = text.Length;
+                messageEnd = text.IndexOf("\r\n[", end + 1);
+                if (messageEnd < 0) messageEnd = text.Length;
 
                 // A key directly followed by the next "[" line gives -2 here; the clamped empty
                 // message is skipped.
-                int messageLength = fileEnd - end - 3;   // 3 = "]\r\n".Length
+                int messageLength = messageEnd - end - 3;   // 3 = "]\r\n".Length
                 if (messageLength < 0) messageLength = 0;
 
                 var key = text.Substring(begin, end - begin);
