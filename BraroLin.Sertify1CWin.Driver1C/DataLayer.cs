@@ -164,16 +164,16 @@ namespace BraroLin.Sertify1CWin.Driver1C
       cmdAddTaskRow.Parameters["@DBNumber"].Value = dbNumber;
       // An empty ItemId is stored as NULL, so the ItemId lookup never matches it later.
       cmdAddTaskRow.Parameters["@ItemId"].Value = string.IsNullOrEmpty(record.ItemId) ? DBNull.Value :(object)record.ItemId;
-      cmdAddTaskRow.Parameters["@Barcode"].Value = (object)record.Barcode;
-      cmdAddTaskRow.Parameters["@Name"].Value = (object)record.Name;
+      cmdAddTaskRow.Parameters["@Barcode"].Value = record.Barcode;
+      cmdAddTaskRow.Parameters["@Name"].Value = record.Name;
       // Null optional text fields are stored as empty strings; Barcode, Name and Quality are
       // passed unchanged.
-      cmdAddTaskRow.Parameters["@Unit"].Value = (object)(record.Unit ?? "");
-      cmdAddTaskRow.Parameters["@GoodsDescription"].Value = (object)(record.GoodsDescription ?? "");
-      cmdAddTaskRow.Parameters["@GoodsSeries"].Value = (object)(record.GoodsSeries ?? "");
-      cmdAddTaskRow.Parameters["@Quality"].Value = (object)record.Quality;
-      cmdAddTaskRow.Parameters["@Price"].Value = (object)record.Price;
-      cmdAddTaskRow.Parameters["@Quantity"].Value = (object)record.Quantity;
+      cmdAddTaskRow.Parameters["@Unit"].Value = record.Unit ?? "";
+      cmdAddTaskRow.Parameters["@GoodsDescription"].Value = record.GoodsDescription ?? "";
+      cmdAddTaskRow.Parameters["@GoodsSeries"].Value = record.GoodsSeries ?? "";
+      cmdAddTaskRow.Parameters["@Quality"].Value = record.Quality;
+      cmdAddTaskRow.Parameters["@Price"].Value = record.Price;
+      cmdAddTaskRow.Parameters["@Quantity"].Value = record.Quantity;
 
       cmdAddTaskRow.ExecuteNonQuery();
       return true;
