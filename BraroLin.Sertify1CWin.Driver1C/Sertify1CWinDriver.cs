@@ -695,8 +695,7 @@ namespace BraroLin.Sertify1CWin.Driver1C
 
                 foreach (XmlRecord xr in xTable.Records)
                 {
-                    TaskLine drec = new TaskLine(xr);
-                    records.Add(drec);
+                    records.Add(new TaskLine(xr));
                 }
 
                 // dbNumber is fixed at 0 here. FullLoad from the XML decides whether existing
