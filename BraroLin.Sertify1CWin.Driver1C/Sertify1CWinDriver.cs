@@ -962,10 +962,10 @@ namespace BraroLin.Sertify1CWin.Driver1C
 
             // The file is opened read-only with no sharing. This fails if the terminal client has
             // the database open.
-            IntPtr hDst = RAPI.CeCreateFile(strMobileDBPath, RAPI.DesiredAccess.GENERIC_READ,
+            IntPtr hSrc = RAPI.CeCreateFile(strMobileDBPath, RAPI.DesiredAccess.GENERIC_READ,
                                FileShare.None, IntPtr.Zero, FileMode.Open, 0, IntPtr.Zero);
 
-            if (hDst == (IntPtr)(-1))
+            if (hSrc == (IntPtr)(-1))
             {
                 int nLastError = RAPI.CeGetLastError();
                 _log.WarnFormat("CeCreateFile: ошибка открытия файла \"{0}\" 0x{1:x}: {2}", strMobileDBPath, nLastError, new Win32Exception(nLastError).Message);
@@ -975,8 +975,8 @@ namespace BraroLin.Sertify1CWin.Driver1C
 
             // The pointer is moved to the end and then rewound to the start before copying. This
             // leaves the copy starting at offset 0.
-            RAPI.CeSetFilePointer(hDst, 0, IntPtr.Zero, SeekOrigin.End);
-            RAPI.CeSetFilePointer(hDst, 0, IntPtr.Zero, SeekOrigin.Begin);
+            RAPI.CeSetFilePointer(hSrc, 0, IntPtr.Zero, SeekOrigin.End);
+            RAPI.CeSetFilePointer(hSrc, 0, IntPtr.Zero, SeekOrigin.Begin);
 
             // Each read creates a new temp file. The path is kept in strDBPath so that WriteAll
             // can send the same file back.
@@ -991,7 +991,7 @@ namespace BraroLin.Sertify1CWin.Driver1C
                 byte[] buffer = new byte[1 << 18];
                 do
                 {
-                    if (!RAPI.CeReadFile(hDst, buffer, buffer.Length,
+                    if (!RAPI.CeReadFile(hSrc, buffer, buffer.Length,
                                            ref bytesRead, IntPtr.Zero))
                     {
                         readFailed = true;
@@ -1002,7 +1002,7 @@ namespace BraroLin.Sertify1CWin.Driver1C
                 } while (bytesRead > 0);
             }
 
-            RAPI.CeCloseHandle(hDst);
+            RAPI.CeCloseHandle(hSrc);
 
             // A failed read leaves a truncated copy, which is dropped rather than used.
             if (readFailed)
