@@ -260,7 +260,7 @@ namespace BraroLin.Sertify1CWin.Driver1C
             catch (Exception x)
             {
                 HandleError(MethodInfo.GetCurrentMethod(), x);
-                return (bool)LocalLog.LogLeave(_log, MethodInfo.GetCurrentMethod(), false, deviceId); ;
+                return (bool)LocalLog.LogLeave(_log, MethodInfo.GetCurrentMethod(), false, deviceId);
             }
         }
 
